@@ -1,0 +1,65 @@
+using UnityEngine;
+using DG.Tweening;
+
+/// <summary>
+/// Flickers engine sprites each frame and grows them up to double size while burning.
+/// </summary>
+public class EngineAnimator : MonoBehaviour {
+	[SerializeField] private SpriteRenderer m_flareSpriteRenderer;
+	[SerializeField] private SpriteRenderer m_streakSpriteRenderer;
+	[SerializeField] private Vector3 m_originalFlareScale;
+	[SerializeField] private Vector3 m_originalStreakScale;
+
+	[SerializeField] private Color m_normalColor;
+	[SerializeField] private Color m_burnColor;
+
+	private bool m_rampScale;
+	private float m_additionScale = 1;
+	void Update(){
+		float a = Random.Range(0.8f,1.2f);
+		float b = a;
+		float f = 1f;
+		// Ramps by 1 per second inside the 1 to 2 range, so a full ramp takes one second.
+		m_additionScale+=m_rampScale?Time.deltaTime:-Time.deltaTime;
+		m_additionScale = Mathf.Clamp(m_additionScale,1,2);
+
+		Color c = m_flareSpriteRenderer.color;
+		c.a = f;
+		m_flareSpriteRenderer.color = c;
+		m_flareSpriteRenderer.transform.rotation = Quaternion.identity;
+		// This reads and writes the streak transform, and the streak block below overwrites it, so
+		// the flare sprite itself is never scaled here.
+		Vector3 flareScale = m_streakSpriteRenderer.transform.localScale;
+		flareScale.x = m_originalFlareScale.x*a*m_additionScale;
+		flareScale.y = m_originalFlareScale.y*b*m_additionScale;
+		m_streakSpriteRenderer.transform.localScale = flareScale;
+
+		a = Random.Range(0.8f,1.2f);
+		b = Random.Range(0.8f,1.2f);
+
+		Vector3 streakScale = m_streakSpriteRenderer.transform.localScale;
+		streakScale.x = m_originalStreakScale.x*a*m_additionScale;
+		streakScale.y = m_originalStreakScale.y*b*m_additionScale;
+		m_streakSpriteRenderer.transform.localScale = streakScale;
+
+		c = m_streakSpriteRenderer.color;
+		c.a = f;
+		m_streakSpriteRenderer.color = c;
+	}
+
+	/// <summary>
+	/// Colour tweens are started on every call; the scale ramp follows m_rampScale in Update.
+	/// </summary>
+	public void UpdateBurn(bool isBurning) {
+		if(isBurning){
+			m_streakSpriteRenderer.DOColor(m_burnColor,0.3f);
+			m_flareSpriteRenderer.DOColor(m_burnColor,0.3f);
+			m_rampScale = true;
+		} else {
+			m_streakSpriteRenderer.DOColor(m_normalColor,0.4f);
+			m_flareSpriteRenderer.DOColor(m_normalColor,0.4f);
+			m_rampScale = false;
+		}
+
+	}
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using UnityEngine;
+using ShipBuilding.Projectiles;
+
+/// <summary>
+/// Reuses projectile instances per prefab; the key is the prefab's index in m_poolList.
+/// </summary>
+public class ProjectileCache:NonPersistentSingleton<ProjectileCache>
+{
+    [SerializeField]
+    List<Projectile> m_poolList;
+    
+    /* projectileID, ProjectileInstances*/
+    private Dictionary<int,List<Projectile>> m_pool = new Dictionary<int,List<Projectile>>();
+
+
+    public Projectile Spawn(Projectile projectile,Transform parent)
+    {
+        // A prefab missing from m_poolList gets index -1, so all such prefabs share one pool.
+        int projectileID = m_poolList.IndexOf(projectile);
+        AssertPool(projectile);
+
+        foreach(Projectile proj in m_pool[projectileID]) {
+            // Inactive instances count as free; a projectile returns to the pool by being
+            // deactivated.
+            if(!proj.gameObject.activeSelf) { 
+                proj.transform.parent = parent;
+                proj.gameObject.SetActive(true);
+                return proj;
+            }
+        }
+
+        // No free instance, so the pool grows by one and never shrinks.
+        Projectile p = Object.Instantiate(projectile);
+        p.transform.parent = parent;
+        m_pool[projectileID].Add(p);
+        return p;
+    }
+
+    private void AssertPool(Projectile projectile)
+    {
+        int projectileID = m_poolList.IndexOf(projectile);
+
+        if(!m_pool.ContainsKey(projectileID)) {
+            m_pool.Add(projectileID,new List<Projectile>());
+        }
+    }
+
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace UI.Popup {
+  public class TimeoutPopup : Popup {
+    [SerializeField]
+    protected float m_timer; // a timer that closes the popup when finished
+
+    void Update() {
+      // The time is counted in scaled seconds, so a time scale of zero stops the countdown.
+      m_timer -= Time.deltaTime;
+
+      if (m_timer < 0) {
+        Close();
+      }
+    }
+  }
+}

@@ -1,0 +1,22 @@
+using Utils;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UI
+{
+	/// <summary>
+	/// Utility script for translating texts.
+	/// </summary>
+	public class TextLocalizer : MonoBehaviour {
+		string m_originalText;
+
+	    private void Start()
+	    {
+	        Text m_text = GetComponent<Text>();
+	        // The original text is kept as the lookup key, because the displayed text is replaced
+	        // with the translation.
+	        m_originalText = m_text.text;
+	        m_text.text = Localizer.Instance.Convert(m_originalText);
+	    }
+	}
+}

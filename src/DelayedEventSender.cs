@@ -7,6 +7,7 @@ using System.Collections;
 public class DelayedEventSender : MonoBehaviour 
 {
 	public EventManager.IEvent evnt;
+	public System.Action send;
 	public float delay;
 	
 	void Start () {
@@ -19,7 +20,7 @@ public class DelayedEventSender : MonoBehaviour
 			// zero.
 			delay -= Time.deltaTime;
 			if(delay < 0) {
-				EventManager.Send(evnt);
+				send();
 				// The object is destroyed after sending, so each instance fires only once.
 				Destroy(gameObject);
 				break;

@@ -38,6 +38,7 @@ public partial class EventManager
 		GameObject go = new GameObject("DelayedEventSender");
 		DelayedEventSender sender = go.AddComponent<DelayedEventSender>();
 		sender.evnt = evnt;
+		sender.send = () => Send(evnt);
 		sender.delay = delay;
 	}
 

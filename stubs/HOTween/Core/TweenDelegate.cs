@@ -1,0 +1,8 @@
+// Stand-in for HOTween's callback delegates (Holoville.HOTween.Core).
+namespace Holoville.HOTween.Core
+{
+    public static class TweenDelegate
+    {
+        public delegate void TweenCallback();
+    }
+}

@@ -1,17 +1,135 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
     /// <summary>
     /// The start: does the engine's part. It builds the scenes' root objects with the game's own
     /// components, runs the frames and shows what the player sees. It holds no game logic.
+    ///
+    /// Usage: Host [--server URL] [--data FOLDER] [--verbose] [--selftest]
+    /// Then one action a line on standard input:
+    ///   press NAME          press the active button of that name
+    ///   type NAME TEXT      enter text into the active input field of that name
+    ///   drag X1 Y1 X2 Y2    drag the pointer from one screen point to another
+    ///   wait SECONDS        let the game run
+    ///   show                print the screen again
+    ///   quit
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            return RunSelfTest();
+            string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "shipgame");
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--selftest")
+                {
+                    return RunSelfTest();
+                }
+                if (args[i] == "--verbose")
+                {
+                    EngineHost.Verbose = true;
+                }
+                else if (args[i] == "--server" && i + 1 < args.Length)
+                {
+                    Scenes.ServerUrl = args[++i];
+                }
+                else if (args[i] == "--data" && i + 1 < args.Length)
+                {
+                    data = args[++i];
+                }
+            }
+            if (RunSelfTest() != 0)
+            {
+                return 1;
+            }
+            Start(data);
+            EngineHost.RunSeconds(5f);
+            Console.WriteLine(View.Describe());
+            string line;
+            while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                if (line.Trim() == "quit")
+                {
+                    break;
+                }
+                Console.WriteLine("> " + line);
+                Console.WriteLine(Act(line));
+                Console.WriteLine(View.Describe());
+            }
+            EngineHost.SendApplicationQuit();
+            return 0;
+        }
+
+        /// <summary>
+        /// Starts the game as the engine would: the first scene, then frames on demand.
+        /// </summary>
+        public static void Start(string dataFolder)
+        {
+            EngineHost.Reset();
+            Directory.CreateDirectory(dataFolder);
+            EngineHost.PersistentDataPath = dataFolder;
+            EngineHost.SceneBuilder = Scenes.Build;
+            Application.LoadLevel("LoadAssets");
+            EngineHost.Frame();
+        }
+
+        /// <summary>
+        /// Carries out one action of the player and lets the game answer it.
+        /// </summary>
+        public static string Act(string line)
+        {
+            string[] p = line.Trim().Split(' ');
+            string result = "ok";
+            switch (p[0])
+            {
+                case "press":
+                    Button b = View.Button(p[1]);
+                    result = b != null && b.Press() ? "pressed " + p[1] : "no such button: " + p[1];
+                    break;
+                case "type":
+                    InputField f = EngineHost.All<InputField>().FirstOrDefault(x => x.name == p[1] && x.gameObject.activeInHierarchy);
+                    result = f != null && f.EnterText(string.Join(" ", p.Skip(2))) ? "typed" : "no such field: " + p[1];
+                    break;
+                case "drag":
+                    Drag(new Vector2(Num(p[1]), Num(p[2])), new Vector2(Num(p[3]), Num(p[4])));
+                    break;
+                case "wait":
+                    EngineHost.RunSeconds(Num(p[1]));
+                    return result;
+                case "show":
+                    return result;
+                case "objects":
+                    return string.Join("\n", EngineHost.Objects.Where(g => g.transform.parent == null)
+                        .Select(g => g.name + (g.activeSelf ? "" : " (inactive)") + ": " + string.Join(", ", g.GetComponents<Component>().Select(c => c.GetType().Name))));
+                default:
+                    return "unknown action: " + p[0];
+            }
+            EngineHost.RunSeconds(2f);
+            return result;
+        }
+
+        public static void Drag(Vector2 from, Vector2 to)
+        {
+            InputHost.SetMouse(from, true);
+            EngineHost.RunFrames(2);
+            for (int i = 1; i <= 10; i++)
+            {
+                InputHost.SetMouse(Vector2.Lerp(from, to, i / 10f), true);
+                EngineHost.Frame();
+            }
+            InputHost.SetMouse(to, false);
+            EngineHost.RunFrames(2);
+        }
+
+        private static float Num(string s)
+        {
+            return float.Parse(s, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

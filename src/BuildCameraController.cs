@@ -112,7 +112,7 @@ public class BuildCameraController : NonPersistentSingleton<BuildCameraControlle
 
     public void OnDrag()
     {
-        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FlowState.FirstPlay)
+        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FlowState.AfterFlow)
         {
             return;
         }
@@ -127,7 +127,7 @@ public class BuildCameraController : NonPersistentSingleton<BuildCameraControlle
 
     public void EndDrag()
     {
-        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FlowState.FirstPlay)
+        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FlowState.AfterFlow)
         {
             return;
         }
@@ -158,7 +158,7 @@ public class BuildCameraController : NonPersistentSingleton<BuildCameraControlle
 
     public void OnClick()
     {
-        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FlowState.FirstPlay)
+        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FlowState.AfterFlow)
         {
             return;
         }

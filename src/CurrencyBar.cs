@@ -62,7 +62,7 @@ public class CurrencyBar : MonoBehaviour
                 // value.
                 m_softTween.Kill();
             }
-            m_softTween = HOTween.To(this, 0.5f, new TweenParms().Prop("softCurrency", soft));
+            m_softTween = HOTween.To(this, 0.5f, new TweenParms().Prop("m_softCurrency", soft));
         }
 
         if (hard != m_oldHardCurrency)
@@ -71,7 +71,7 @@ public class CurrencyBar : MonoBehaviour
             {
                 m_hardTween.Kill();
             }
-            m_hardTween = HOTween.To(this, 0.5f, new TweenParms().Prop("hardCurrency", hard));
+            m_hardTween = HOTween.To(this, 0.5f, new TweenParms().Prop("m_hardCurrency", hard));
         }
 
         m_oldSoftCurrency = soft;
@@ -79,9 +79,9 @@ public class CurrencyBar : MonoBehaviour
 
         m_levelText.text = PlayerData.playerLevel.ToString();
 
-        // The shop button is turned off before the flow reaches ShowComplete, but nothing here
+        // The shop button is turned off before the flow reaches AfterFlow, but nothing here
         // turns it back on later.
-        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState()  < FirstTimeFlow.FlowState.ShowComplete)
+        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState()  < FirstTimeFlow.FlowState.AfterFlow)
         {
             m_shopButton.interactable = false;
             m_shopIcon.sprite = m_shopIconDisabled;

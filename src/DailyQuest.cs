@@ -49,7 +49,7 @@ public class DailyQuest : NonPersistentSingleton<DailyQuest>
     {
  		// Runs AutoPlay once per scene, only after the doors have opened and the first-play flow
  		// is reached.
- 		if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.FirstPlay && BehaviourSingleton<UI.Doors>.Instance.IsOpen() && m_opened == false && !BehaviourSingleton<BattleManager>.Instance.canSellLastShip && !BehaviourSingleton<BattleManager>.Instance.shipEmptied)
+ 		if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.AfterFlow && BehaviourSingleton<UI.Doors>.Instance.IsOpen() && m_opened == false && !BehaviourSingleton<BattleManager>.Instance.canSellLastShip && !BehaviourSingleton<BattleManager>.Instance.shipEmptied)
         {
             StartCoroutine(this.AutoPlay());
         }

@@ -6,7 +6,7 @@ public class ForfeitButton : MonoBehaviour
     void Awake()
     {
         // The forfeit button stays hidden up to and including the tutorial's buy-new-ship step.
-        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() <= FirstTimeFlow.TutorialState.BUY_NEW_SHIP)
+        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() <= FirstTimeFlow.FlowState.Buy2)
             this.gameObject.SetActive(false);
     }
 

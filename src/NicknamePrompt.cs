@@ -66,7 +66,7 @@ public class NicknamePrompt : NonPersistentSingleton<NicknamePrompt> {
 	}
 
 	public void TryName() {
-		if (m_chosenGender == PlayerData.Genders.Unknown) {
+		if (m_chosenGender == PlayerData.Genders.None) {
 			NameFailed ("Choose gender");
 			return;
 		}

@@ -16,7 +16,7 @@ public class Profile : MonoBehaviour {
     /// With no gender set, the choice panel opens and the portrait stays as is.
     /// </summary>
     public void UpdateStats() {
-        if(PlayerData.gender != PlayerData.Genders.Undefined) {
+        if(PlayerData.gender != PlayerData.Genders.None) {
             m_character.sprite = GetProgressionSprite(PlayerData.gender, PlayerData.playerLevel);
         } else {
             m_panel.SetActive(true);

@@ -50,7 +50,7 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
 
 		m_battleSlot = BehaviourSingleton<BattleManager>.Instance.battleSlot;
 		m_isPracticeMatch = BehaviourSingleton<BattleManager>.Instance.isPracticeMatch;
-		if(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.State.PVP_FREE_INTRO) {
+		if(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FlowState.Nickname) {
 			EventManager.Send( new BattleManager.StartBattleEvent() { playerData = BehaviourSingleton<Shipyard>.Instance.GetSlotData(m_battleSlot), enemyData = JsonConvert.DeserializeObject<Shipyard.SlotData>( BehaviourSingleton<FirstTimeFlow>.Instance.GetBattleShip()) } );
 		}
 		else {

@@ -24,6 +24,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
     [SerializeField] private bool m_useLocalEnemies;
     [SerializeField] private bool m_useLocalConfig;
     [SerializeField] private bool m_dontLogin;
+    [SerializeField] private string m_serverPath = PRODUCTION_SERVER_PATH;
     string m_configHash = string.Empty;
 
     public bool fbLoginGoingOn
@@ -89,9 +90,9 @@ public class ServerManager : BehaviourSingleton<ServerManager>
     {
         base.Awake();
 
-        // The URL is fixed to production before the Adjust environment check, so Adjust always
-        // starts in Production mode.
-        m_url = PRODUCTION_SERVER_PATH;
+        // The URL comes from the m_serverPath setting; Adjust starts in Production mode only
+        // against the production server.
+        m_url = m_serverPath;
         DebugWrapper.Log("m_url " + m_url);
         if (string.IsNullOrEmpty(m_configHash))
         {
@@ -117,9 +118,8 @@ public class ServerManager : BehaviourSingleton<ServerManager>
                 
             }
 
-            // The key checked here differs from the key that is read. The read uses
-            // "FBPermissionCheck", which is the key written in OnLoggedIn.
-            if (PlayerPrefs.HasKey("FacebookPermissions"))
+            // "FBPermissionCheck" is the key written in OnLoggedIn.
+            if (PlayerPrefs.HasKey("FBPermissionCheck"))
             {
                 m_previousFBPermission = PlayerPrefs.GetString("FBPermissionCheck");
             }
@@ -913,9 +913,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         Dictionary<string, string> parameters = new Dictionary<string, string>();
         parameters["deviceID"] = GetDeviceID();
         parameters["loginType"] = "guest";
-        // The coroutine is started by name with a non-IEnumerator method. Unity's string overload
-        // expects a coroutine, unlike the direct call in OnLoggedIn.
-        StartCoroutine("LoadSessionKey", parameters);
+        LoadSessionKey(parameters);
     }
 
     public void CashRewardForBattle(string replay)

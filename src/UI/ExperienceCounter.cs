@@ -89,7 +89,7 @@ namespace UI
 
             while (x > 0)
             {
-                int xpRequired = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel + 1);
+                long xpRequired = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel + 1);
 
                 if (x + y >= xpRequired)
                 {
@@ -160,7 +160,7 @@ namespace UI
                 foreach (var bp in blueprints)
                 {
                     var popup2 = UnityUtil.Instantiate(m_blueprintUnlockPopupPrefab);
-                    popup2.SetBlueprint(bp);
+                    popup2.blueprint = bp;
 
                     m_popupQueue.Add(popup2);
                 }

@@ -145,7 +145,7 @@ namespace UI {
 		void OnApplicationPause (bool pauseStatus) {
 			// Only after onboarding: on resume outside active building, closes the doors and logs
 			// in again; with the shop or Facebook login open it just refreshes timers.
-			if (FirstTimeFlow.Instance.GetCurrentState () >= FirstTimeFlow.FTFState.Done) {
+			if (FirstTimeFlow.Instance.GetCurrentState () >= FirstTimeFlow.FlowState.AllDone) {
 				if (m_shipyard == null || !m_shipyard.gameObject.activeSelf || m_shipyard.isBuildDeactive()) {
 					if (!pauseStatus) {
                         if (!ShopPopup.shopOpen && !ServerManager.Instance.fbLoginGoingOn) {

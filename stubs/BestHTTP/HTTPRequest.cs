@@ -100,11 +100,15 @@ namespace BestHTTP
                 throw new InvalidOperationException("A request can be sent only once.");
             }
             m_state = HTTPRequestStates.Queued;
-            Task.Run(Run);
+            m_task = Task.Run(Run);
             return this;
         }
 
-        // IEnumerator: a coroutine that yields this request resumes once the request has ended.
+        private Task m_task;
+
+        // IEnumerator: a coroutine that yields this request resumes once the request has ended. The
+        // stand-in's frame loop runs faster than the clock, so a step waits for the answer: the
+        // request takes one frame of game time.
         public object Current
         {
             get { return null; }
@@ -112,6 +116,10 @@ namespace BestHTTP
 
         public bool MoveNext()
         {
+            if (m_task != null)
+            {
+                m_task.Wait();
+            }
             return !IsDone;
         }
 

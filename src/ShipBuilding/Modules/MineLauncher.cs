@@ -58,7 +58,7 @@ namespace ShipBuilding.Modules
 
                 m_deployTimer = m_deployDelay;
 
-                Mine missile = NonPersistentSingleton<ProjectileCache>.Instance.Spawn( m_minePrefab ) as Mine;
+                Mine missile = NonPersistentSingleton<ProjectileCache>.Instance.Spawn( m_minePrefab, null ) as Mine;
                 missile.SetSide( m_side );
                 missile.lifetime = m_mineLifetime;
                 missile.aliveTime = m_mineLifetime;

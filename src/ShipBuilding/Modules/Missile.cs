@@ -102,7 +102,7 @@ namespace ShipBuilding.Modules
         /// </summary>
         protected virtual ShipBuilding.Projectiles.Missile SpawnProjectile(Ship enemy)
         {
-            ShipBuilding.Projectiles.Missile missile = NonPersistentSingleton<ProjectileCache>.Instance.Spawn( m_missilePrefab ) as ShipBuilding.Projectiles.Missile;
+            ShipBuilding.Projectiles.Missile missile = NonPersistentSingleton<ProjectileCache>.Instance.Spawn( m_missilePrefab, null ) as ShipBuilding.Projectiles.Missile;
             missile.SetSide( m_side );
             missile.SetTarget( enemy );
             missile.lifetime = m_missileLifetime;

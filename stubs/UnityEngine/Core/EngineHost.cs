@@ -501,6 +501,12 @@ namespace UnityEngine
             return Prefabs.Build(prefab, false);
         }
 
+        // A hidden prefab asset: not in the scene; Instantiate makes live copies.
+        public static GameObject BuildAsset(JObject prefab)
+        {
+            return Prefabs.Build(prefab, true);
+        }
+
         public static Object CreatePlaceholder(Type t, string name)
         {
             return Prefabs.CreatePlaceholder(t, name, null);

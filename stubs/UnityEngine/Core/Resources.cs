@@ -75,6 +75,19 @@ namespace UnityEngine
             {
                 return cached;
             }
+            // A prefab is built once per path: every type asked for is a component of that one object.
+            string full = Path.Combine(EngineHost.ResourcesPath, path);
+            if (IsPrefabWanted(type) && File.Exists(full + PrefabExt))
+            {
+                string prefabKey = "prefab|" + path;
+                if (!s_cache.TryGetValue(prefabKey, out cached) || !Object.IsAlive(cached))
+                {
+                    cached = Prefabs.Build(JObject.Parse(File.ReadAllText(full + PrefabExt)), true);
+                    s_cache[prefabKey] = cached;
+                }
+                GameObject g = (GameObject)cached;
+                return type == typeof(Object) || type == typeof(GameObject) ? g : (Object)g.GetComponent(type);
+            }
             Object o = LoadUncached(Path.Combine(EngineHost.ResourcesPath, path), type);
             if (o != null)
             {
@@ -90,10 +103,6 @@ namespace UnityEngine
 
         private static Object LoadUncached(string full, Type type)
         {
-            if (IsPrefabWanted(type) && File.Exists(full + PrefabExt))
-            {
-                return FromPrefab(full + PrefabExt, type);
-            }
             if (type == typeof(Object) || type == typeof(TextAsset))
             {
                 string file = FindFile(full);
@@ -109,16 +118,6 @@ namespace UnityEngine
                 return Prefabs.CreatePlaceholder(type, nameOnly, null);
             }
             return null;
-        }
-
-        private static Object FromPrefab(string file, Type type)
-        {
-            GameObject g = Prefabs.Build(JObject.Parse(File.ReadAllText(file)), true);
-            if (type == typeof(Object) || type == typeof(GameObject))
-            {
-                return g;
-            }
-            return g.GetComponent(type);
         }
 
         // The file at that path with any extension (an exact name first), not a prefab.

@@ -62,6 +62,12 @@ namespace UnityEngine.EventSystems
         public bool isValid { get { return gameObject != null; } }
     }
 
+    // Receives a press of the pointer over its object's graphic.
+    public interface IPointerDownHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
     public class EventSystem : UIBehaviour
     {
         private static EventSystem s_current;
@@ -187,6 +193,14 @@ namespace UnityEngine.EventSystems
             if (Input.GetMouseButtonDown(0))
             {
                 m_pressed = TopSelectable();
+                List<RaycastResult> hits = new List<RaycastResult>();
+                PointerEventData data = new PointerEventData(this) { position = Input.mousePosition };
+                RaycastAll(data, hits);
+                IPointerDownHandler handler = hits.Count > 0 ? hits[0].gameObject.GetComponentInParent<IPointerDownHandler>() : null;
+                if (handler != null)
+                {
+                    handler.OnPointerDown(data);
+                }
             }
             if (Input.GetMouseButtonUp(0))
             {

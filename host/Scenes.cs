@@ -27,6 +27,9 @@ namespace Host
                 case "IntroScene":
                     IntroScene();
                     break;
+                case "PlayerMenu":
+                    PlayerMenu();
+                    break;
                 default:
                     throw new ArgumentException("No such scene: " + scene);
             }
@@ -64,10 +67,66 @@ namespace Host
             Button("facebook", canvas.transform, animator.LoginFB);
             Button("guest", canvas.transform, animator.LoginGuest);
             Button("tap", intro.transform, animator.ContinueIntro);
-            Make("DoorOpener", canvas.transform, typeof(DoorOpener)).SetActive(true);
+            Make("DoorOpener", canvas.transform, typeof(DoorOpener));
             GameObject music = Make("Music", null, typeof(Unibill.Demo.MusicStarter));
             Set(music.GetComponent<Unibill.Demo.MusicStarter>(), "m_musicType", Audio.AudioManager.Music.Intro);
             Activate(canvas, music);
+        }
+
+        private static GameObject Camera(params Type[] components)
+        {
+            GameObject camera = Make("Main Camera", null, new[] { typeof(Camera) }.Concat(components).ToArray());
+            camera.tag = "MainCamera";
+            camera.GetComponent<Camera>().orthographic = true;
+            camera.transform.position = new Vector3(0, 0, -10);
+            return camera;
+        }
+
+        private static GameObject Screen(GameObject menu, string field, params Type[] components)
+        {
+            GameObject screen = Make(field, menu.transform, components);
+            UI.PlayerMenu owner = menu.GetComponent<UI.PlayerMenu>();
+            Type type = field == "m_shipyard" ? typeof(UI.ShipyardUI) : typeof(GameObject);
+            Set(owner, field, type == typeof(GameObject) ? (object)screen : screen.GetComponent(type));
+            return screen;
+        }
+
+        /// <summary>
+        /// The main menu: the shipyard and the other screens, the menu bar with the currencies.
+        /// </summary>
+        private static void PlayerMenu()
+        {
+            GameObject camera = Camera(typeof(BuildCamera), typeof(BuildCameraController));
+            GameObject uiCamera = Make("UI Camera", null, typeof(Camera));
+            GameObject canvas = Canvas("Menu");
+            GameObject menuObject = Make("PlayerMenu", canvas.transform, typeof(UI.PlayerMenu));
+            UI.PlayerMenu menu = menuObject.GetComponent<UI.PlayerMenu>();
+            Screen(menuObject, "m_shipyard", typeof(UI.ShipyardUI), typeof(ModulePicker), typeof(UI.ModuleUIHandler),
+                typeof(BuildCostPanel), typeof(BuildHelper), typeof(PowerMeter), typeof(HelpModuleDrag), typeof(FTFHighlighter), typeof(MouseOverFix));
+            Screen(menuObject, "m_techTree", typeof(UI.TechTree.TechTree));
+            Screen(menuObject, "m_social", typeof(SocialNavigation), typeof(FriendsList));
+            Screen(menuObject, "m_leaderboards", typeof(League));
+            Screen(menuObject, "m_profile", typeof(UI.ProfileNavigation), typeof(Profile), typeof(UI.ProfileStats));
+            Screen(menuObject, "m_options", typeof(Options));
+            Screen(menuObject, "m_ffa", typeof(FFASetup));
+            Screen(menuObject, "m_ffaBattle");
+            Screen(menuObject, "m_menuBar", typeof(CurrencyBar), typeof(DailyQuest));
+            GameObject modPanel = Make("m_modPanel", menuObject.transform.Find("m_shipyard"), typeof(UI.ModUI));
+            Set(menuObject.transform.Find("m_shipyard").GetComponent<UI.ShipyardUI>(), "m_modPanel", modPanel);
+            Set(menuObject.transform.Find("m_shipyard").GetComponent<UI.ShipyardUI>(), "m_shipPrefab", Resources.Load<Ship>("Prefabs/Ship"));
+            Make("DoorOpener", canvas.transform, typeof(DoorOpener));
+            GameObject music = Make("Music", null, typeof(Unibill.Demo.MusicStarter));
+            Set(music.GetComponent<Unibill.Demo.MusicStarter>(), "m_musicType", Audio.AudioManager.Music.Menu);
+            Wire(canvas);
+            OnClick(menu, "m_profileButton", menu.GoToProfile);
+            OnClick(menu, "m_shipyardButton", menu.GoToShipyard);
+            OnClick(menu, "m_socialButton", menu.GoToSocial);
+            OnClick(menu, "m_leaderboardButton", menu.GoToLeaderboards);
+            OnClick(menu, "m_teachTreeButton", menu.GoToTechTree);
+            OnClick(menu, "m_techTreeButton", menu.GoToTechTree);
+            OnClick(menu, "m_optionsButton", menu.GoToOptions);
+            OnClick(menu, "m_ffaButton", menu.GoToFFA);
+            Activate(camera, uiCamera, canvas, music);
         }
 
         /// <summary>
@@ -109,10 +168,13 @@ namespace Host
             Set(doors, "m_tips", new List<string> { "%TIP_1%", "%TIP_2%", "%TIP_3%" });
 
             GameObject shipyard = Make("Shipyard", null, typeof(Shipyard));
+            GameObject battle = Make("BattleManager", null, typeof(BattleManager));
+            Set(battle.GetComponent<BattleManager>(), "m_shipPrefab", Resources.Load<Ship>("Prefabs/Ship"));
+            Set(battle.GetComponent<BattleManager>(), "m_resultPopupPrefab", Resources.Load<BattleResultPopup>("Prefabs/BattleResultPopup"));
             GameObject server = Make("ServerManager", null, typeof(ServerManager));
             Set(server.GetComponent<ServerManager>(), "m_serverPath", ServerUrl);
 
-            Activate(camera, settings, localizer, achievements, flow, modules, blueprints, audio, services, popups, doorsCanvas, shipyard, server);
+            Activate(camera, settings, localizer, achievements, flow, modules, blueprints, audio, services, popups, doorsCanvas, shipyard, battle, server);
         }
     }
 }

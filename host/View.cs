@@ -18,7 +18,8 @@ namespace Host
             Transform popups = PopupRoot();
             foreach (GameObject root in EngineHost.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy))
             {
-                if (root.transform == popups)
+                UI.Doors doors = root.GetComponent<UI.Doors>();
+                if (root.transform == popups || (doors != null && doors.IsOpen()))
                 {
                     continue;
                 }

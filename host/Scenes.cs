@@ -12,7 +12,7 @@ namespace Host
     /// <summary>
     /// Builds each scene's root objects as the engine would load them from the scene files.
     /// </summary>
-    public static class Scenes
+    public static partial class Scenes
     {
         /// <summary>The game server the ServerManager talks to.</summary>
         public static string ServerUrl = "http://localhost:8888";
@@ -35,12 +35,27 @@ namespace Host
             }
         }
 
+        private static readonly List<Action> s_afterWire = new List<Action>();
+
+        /// <summary>
+        /// Runs once the scene being built is wired: for listeners on the placeholders.
+        /// </summary>
+        private static void AfterWire(Action action)
+        {
+            s_afterWire.Add(action);
+        }
+
         private static void Activate(params GameObject[] roots)
         {
             foreach (GameObject go in roots)
             {
                 Wire(go);
             }
+            foreach (Action action in s_afterWire.ToList())
+            {
+                action();
+            }
+            s_afterWire.Clear();
             foreach (GameObject go in roots)
             {
                 go.SetActive(true);
@@ -51,26 +66,6 @@ namespace Host
         {
             GameObject canvas = Make(name, null, typeof(Canvas));
             return canvas;
-        }
-
-        /// <summary>
-        /// The landing screen: Facebook or guest, then the intro's texts, one tap at a time.
-        /// </summary>
-        private static void IntroScene()
-        {
-            GameObject canvas = Canvas("Intro");
-            GameObject intro = Make("IntroAnimator", canvas.transform, typeof(IntroAnimator), typeof(Animator));
-            IntroAnimator animator = intro.GetComponent<IntroAnimator>();
-            Animations(intro.GetComponent<Animator>(), ("IntroStart", 1f, "AnimateFirstText"), ("IntroContinueZoom", 1f, "AnimateSecondText"),
-                ("IntroContinueStation", 1f, null), ("IntroStationText", 1f, "AnimateThirdText"));
-            Set(animator, "m_animator", intro.GetComponent<Animator>());
-            Button("facebook", canvas.transform, animator.LoginFB);
-            Button("guest", canvas.transform, animator.LoginGuest);
-            Button("tap", intro.transform, animator.ContinueIntro);
-            Make("DoorOpener", canvas.transform, typeof(DoorOpener));
-            GameObject music = Make("Music", null, typeof(Unibill.Demo.MusicStarter));
-            Set(music.GetComponent<Unibill.Demo.MusicStarter>(), "m_musicType", Audio.AudioManager.Music.Intro);
-            Activate(canvas, music);
         }
 
         private static GameObject Camera(params Type[] components)
@@ -89,44 +84,6 @@ namespace Host
             Type type = field == "m_shipyard" ? typeof(UI.ShipyardUI) : typeof(GameObject);
             Set(owner, field, type == typeof(GameObject) ? (object)screen : screen.GetComponent(type));
             return screen;
-        }
-
-        /// <summary>
-        /// The main menu: the shipyard and the other screens, the menu bar with the currencies.
-        /// </summary>
-        private static void PlayerMenu()
-        {
-            GameObject camera = Camera(typeof(BuildCamera), typeof(BuildCameraController));
-            GameObject uiCamera = Make("UI Camera", null, typeof(Camera));
-            GameObject canvas = Canvas("Menu");
-            GameObject menuObject = Make("PlayerMenu", canvas.transform, typeof(UI.PlayerMenu));
-            UI.PlayerMenu menu = menuObject.GetComponent<UI.PlayerMenu>();
-            Screen(menuObject, "m_shipyard", typeof(UI.ShipyardUI), typeof(ModulePicker), typeof(UI.ModuleUIHandler),
-                typeof(BuildCostPanel), typeof(BuildHelper), typeof(PowerMeter), typeof(HelpModuleDrag), typeof(FTFHighlighter), typeof(MouseOverFix));
-            Screen(menuObject, "m_techTree", typeof(UI.TechTree.TechTree));
-            Screen(menuObject, "m_social", typeof(SocialNavigation), typeof(FriendsList));
-            Screen(menuObject, "m_leaderboards", typeof(League));
-            Screen(menuObject, "m_profile", typeof(UI.ProfileNavigation), typeof(Profile), typeof(UI.ProfileStats));
-            Screen(menuObject, "m_options", typeof(Options));
-            Screen(menuObject, "m_ffa", typeof(FFASetup));
-            Screen(menuObject, "m_ffaBattle");
-            Screen(menuObject, "m_menuBar", typeof(CurrencyBar), typeof(DailyQuest));
-            GameObject modPanel = Make("m_modPanel", menuObject.transform.Find("m_shipyard"), typeof(UI.ModUI));
-            Set(menuObject.transform.Find("m_shipyard").GetComponent<UI.ShipyardUI>(), "m_modPanel", modPanel);
-            Set(menuObject.transform.Find("m_shipyard").GetComponent<UI.ShipyardUI>(), "m_shipPrefab", Resources.Load<Ship>("Prefabs/Ship"));
-            Make("DoorOpener", canvas.transform, typeof(DoorOpener));
-            GameObject music = Make("Music", null, typeof(Unibill.Demo.MusicStarter));
-            Set(music.GetComponent<Unibill.Demo.MusicStarter>(), "m_musicType", Audio.AudioManager.Music.Menu);
-            Wire(canvas);
-            OnClick(menu, "m_profileButton", menu.GoToProfile);
-            OnClick(menu, "m_shipyardButton", menu.GoToShipyard);
-            OnClick(menu, "m_socialButton", menu.GoToSocial);
-            OnClick(menu, "m_leaderboardButton", menu.GoToLeaderboards);
-            OnClick(menu, "m_teachTreeButton", menu.GoToTechTree);
-            OnClick(menu, "m_techTreeButton", menu.GoToTechTree);
-            OnClick(menu, "m_optionsButton", menu.GoToOptions);
-            OnClick(menu, "m_ffaButton", menu.GoToFFA);
-            Activate(camera, uiCamera, canvas, music);
         }
 
         /// <summary>

@@ -6,43 +6,6 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>
-    /// Starts the server stand-in and the game through the host, as a player on a new device would.
-    /// </summary>
-    public sealed class GameFixture : IDisposable
-    {
-        public readonly GameServer.Server Server = new GameServer.Server();
-        public readonly string Url;
-        public readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-        public GameFixture()
-        {
-            Url = "http://localhost:" + GameServer.Server.FreePort();
-            Server.Start(Url + "/");
-            Host.Scenes.ServerUrl = Url;
-        }
-
-        /// <summary>
-        /// Starts the game and plays through the landing screen and the intro as a guest.
-        /// </summary>
-        public void StartAsNewPlayer()
-        {
-            Host.Program.Start(Data);
-            EngineHost.RunSeconds(3f);
-            Host.Program.Act("press guest");
-            for (int i = 0; i < 12 && Application.loadedLevelName == "IntroScene"; i++)
-            {
-                Host.Program.Act("press tap");
-            }
-        }
-
-        public void Dispose()
-        {
-            EngineHost.Reset();
-            Server.Stop();
-        }
-    }
-
     public class StartUpTests : IClassFixture<GameFixture>
     {
         private static int Stored(string field)
@@ -74,6 +37,16 @@ namespace Game.Tests
             Host.Program.Start(m_game.Data);
             EngineHost.RunSeconds(5f);
             Assert.Equal(name, PlayerData.nickname);
+        }
+
+        [Fact]
+        public void VeteranSeesTheCurrenciesOfTheServer()
+        {
+            m_game.StartAsVeteran();
+
+            Assert.Equal("PlayerMenu", Application.loadedLevelName);
+            Assert.Equal("2,000", Host.View.Text("m_softText"));
+            Assert.Equal("50", Host.View.Text("m_hardText"));
         }
     }
 }

@@ -25,6 +25,10 @@ namespace Host
             TechTreeScreen(menuObject);
             FfaScreens(menuObject);
             MenuScreens(menuObject);
+            // m_teachTreeButton and m_techTreeButton are the one tech tree button.
+            Button techTree = Make<Button>("m_techTreeButton", menuObject.transform);
+            Set(menu, "m_teachTreeButton", techTree);
+            Set(menu, "m_techTreeButton", techTree);
             Make("DoorOpener", canvas.transform, typeof(DoorOpener));
             GameObject music = Make("Music", null, typeof(Unibill.Demo.MusicStarter));
             Set(music.GetComponent<Unibill.Demo.MusicStarter>(), "m_musicType", Audio.AudioManager.Music.Menu);
@@ -35,7 +39,6 @@ namespace Host
                 OnClick(menu, "m_socialButton", menu.GoToSocial);
                 OnClick(menu, "m_leaderboardButton", menu.GoToLeaderboards);
                 OnClick(menu, "m_teachTreeButton", menu.GoToTechTree);
-                OnClick(menu, "m_techTreeButton", menu.GoToTechTree);
                 OnClick(menu, "m_optionsButton", menu.GoToOptions);
                 OnClick(menu, "m_ffaButton", menu.GoToFFA);
             });

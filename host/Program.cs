@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,10 +13,14 @@ namespace Host
     /// components, runs the frames and shows what the player sees. It holds no game logic.
     ///
     /// Usage: Host [--server URL] [--data FOLDER] [--verbose] [--selftest]
+    ///             [--scene BlueprintEditor [--blueprint NAME]] (the developers' blueprint editor)
     /// Then one action a line on standard input:
-    ///   press NAME          press the active button of that name
+    ///   press NAME          press the active button (or toggle) of that name
     ///   type NAME TEXT      enter text into the active input field of that name
     ///   drag X1 Y1 X2 Y2    drag the pointer from one screen point to another
+    ///   key KEY             press a key (Escape, Space, Alpha1 .. Alpha5)
+    ///   click X Y [right]   click a screen point (with the right button)
+    ///   point X Y           move the pointer to a screen point
     ///   wait SECONDS        let the game run
     ///   show                print the screen again
     ///   quit
@@ -25,6 +30,7 @@ namespace Host
         public static int Main(string[] args)
         {
             string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "shipgame");
+            string scene = "LoadAssets";
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--selftest")
@@ -43,12 +49,20 @@ namespace Host
                 {
                     data = args[++i];
                 }
+                else if (args[i] == "--scene" && i + 1 < args.Length)
+                {
+                    scene = args[++i];
+                }
+                else if (args[i] == "--blueprint" && i + 1 < args.Length)
+                {
+                    Scenes.EditedBlueprint = args[++i];
+                }
             }
             if (RunSelfTest() != 0)
             {
                 return 1;
             }
-            Start(data);
+            Start(data, scene);
             EngineHost.RunSeconds(5f);
             Console.WriteLine(View.Describe());
             string line;
@@ -62,20 +76,31 @@ namespace Host
                 Console.WriteLine(Act(line));
                 Console.WriteLine(View.Describe());
             }
+            Data.Blueprint edited = Scenes.EditorBlueprint();
             EngineHost.SendApplicationQuit();
+            if (edited != null)
+            {
+                // The editor hands back the blueprint it edited, in its file format.
+                Console.WriteLine(edited.ToJson());
+            }
             return 0;
         }
 
         /// <summary>
         /// Starts the game as the engine would: the first scene, then frames on demand.
         /// </summary>
-        public static void Start(string dataFolder)
+        public static void Start(string dataFolder, string scene = "LoadAssets")
         {
             EngineHost.Reset();
+            // A start is a new process: no event listener of an earlier run is left.
+            foreach (Type e in typeof(EventManager).Assembly.GetTypes().Where(t => typeof(EventManager.IEvent).IsAssignableFrom(t) && !t.ContainsGenericParameters))
+            {
+                typeof(EventManager).GetNestedType("EventMethodListener`1", BindingFlags.NonPublic).MakeGenericType(e).GetField("method").SetValue(null, null);
+            }
             Directory.CreateDirectory(dataFolder);
             EngineHost.PersistentDataPath = dataFolder;
             EngineHost.SceneBuilder = Scenes.Build;
-            Application.LoadLevel("LoadAssets");
+            Application.LoadLevel(scene);
             EngineHost.Frame();
         }
 
@@ -90,7 +115,8 @@ namespace Host
             {
                 case "press":
                     Button b = View.Button(p[1]);
-                    result = b != null && b.Press() ? "pressed " + p[1] : "no such button: " + p[1];
+                    Toggle toggle = b == null ? View.Toggle(p[1]) : null;
+                    result = (b != null ? b.Press() : toggle != null && toggle.Press()) ? "pressed " + p[1] : "no such button: " + p[1];
                     break;
                 case "type":
                     InputField f = EngineHost.All<InputField>().FirstOrDefault(x => x.name == p[1] && x.gameObject.activeInHierarchy);
@@ -98,6 +124,17 @@ namespace Host
                     break;
                 case "drag":
                     Drag(new Vector2(Num(p[1]), Num(p[2])), new Vector2(Num(p[3]), Num(p[4])));
+                    break;
+                case "key":
+                    InputHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), p[1]));
+                    break;
+                case "click":
+                case "point":
+                    Vector2 at = new Vector2(Num(p[1]), Num(p[2]));
+                    int button = p.Length > 3 && p[3] == "right" ? 1 : 0;
+                    InputHost.SetMouseButton(button, at, p[0] == "click");
+                    EngineHost.Frame();
+                    InputHost.SetMouseButton(button, at, false);
                     break;
                 case "wait":
                     EngineHost.RunSeconds(Num(p[1]));

@@ -30,6 +30,15 @@ namespace Host
                 case "PlayerMenu":
                     PlayerMenu();
                     break;
+                case BattleManager.BATTLE_SCENE:
+                    Battle();
+                    break;
+                case "NamePrompt":
+                    NamePrompt();
+                    break;
+                case "BlueprintEditor":
+                    BlueprintEditor();
+                    break;
                 default:
                     throw new ArgumentException("No such scene: " + scene);
             }
@@ -104,6 +113,7 @@ namespace Host
             GameObject achievements = Make("Achievements", null, typeof(Achievements));
             GameObject flow = Make("FirstTimeFlow", null, typeof(FirstTimeFlow));
             Set(flow.GetComponent<FirstTimeFlow>(), "m_enemyShips", Resources.LoadAll<TextAsset>("EnemyShips"));
+            TutorialPopups(flow.GetComponent<FirstTimeFlow>());
             GameObject modules = Make("ModuleDatabase", null, typeof(Data.ModuleDatabase));
             Set(modules.GetComponent<Data.ModuleDatabase>(), "m_values",
                 Resources.LoadAll<GameObject>("Modules").Select(g => g.GetComponent<ShipBuilding.Modules.Module>()).ToList());
@@ -115,6 +125,17 @@ namespace Host
             PopupManager popupManager = popups.AddComponent<PopupManager>();
             GameObject loading = Make("m_loadingPopup", popups.transform, typeof(Popup));
             Set(popupManager, "m_loadingPopup", loading.GetComponent<Popup>());
+            TechTreePopups(popupManager);
+            StorePopups(popups);
+            // The message popups' buttons, as the prefabs' listeners.
+            GenericPopup okPopup = Resources.Load<GenericPopup>("Prefabs/GenericPopup");
+            okPopup.transform.Find("ok").GetComponent<Button>().onClick.AddListener(okPopup.OnButton);
+            YesNoPopup yesNoPopup = Resources.Load<YesNoPopup>("Prefabs/YesNoPopup");
+            yesNoPopup.transform.Find("yes").GetComponent<Button>().onClick.AddListener(yesNoPopup.OnYesButton);
+            yesNoPopup.transform.Find("no").GetComponent<Button>().onClick.AddListener(yesNoPopup.OnNoButton);
+            Set(popupManager, "m_okPopupPrefab", okPopup);
+            Set(popupManager, "m_yesNoPopup", yesNoPopup);
+            Set(popupManager, "m_rateGamePrefab", yesNoPopup);
 
             GameObject doorsCanvas = Canvas("Doors");
             Doors doors = doorsCanvas.AddComponent<Doors>();
@@ -123,11 +144,14 @@ namespace Host
             Animations(doorAnimator, ("DoorsClose", 0.5f, "OnClose"), ("DoorsOpen", 0.5f, "OnOpen"));
             Set(doors, "m_animator", doorAnimator);
             Set(doors, "m_tips", new List<string> { "%TIP_1%", "%TIP_2%", "%TIP_3%" });
+            // The tip is a label on the doors: it takes no pointer (open doors are off the screen).
+            Text tip = Make<Text>("m_text", doorsCanvas.transform);
+            tip.raycastTarget = false;
+            Set(doors, "m_text", tip);
 
             GameObject shipyard = Make("Shipyard", null, typeof(Shipyard));
             GameObject battle = Make("BattleManager", null, typeof(BattleManager));
-            Set(battle.GetComponent<BattleManager>(), "m_shipPrefab", Resources.Load<Ship>("Prefabs/Ship"));
-            Set(battle.GetComponent<BattleManager>(), "m_resultPopupPrefab", Resources.Load<BattleResultPopup>("Prefabs/BattleResultPopup"));
+            BattlePopups(battle.GetComponent<BattleManager>(), popupManager);
             GameObject server = Make("ServerManager", null, typeof(ServerManager));
             Set(server.GetComponent<ServerManager>(), "m_serverPath", ServerUrl);
 

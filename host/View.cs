@@ -15,6 +15,10 @@ namespace Host
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("== " + Application.loadedLevelName + " ==");
+            if (Application.loadedLevelName == "BlueprintEditor")
+            {
+                sb.Append(Scenes.DescribeEditor());
+            }
             Transform popups = PopupRoot();
             foreach (GameObject root in EngineHost.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy))
             {
@@ -53,6 +57,11 @@ namespace Host
             {
                 sb.AppendLine(indent + "[buttons] " + string.Join(", ", buttons));
             }
+            List<string> toggles = root.GetComponentsInChildren<Toggle>(false).Where(t => t.interactable).Select(t => t.name + (t.isOn ? " on" : " off")).ToList();
+            if (toggles.Count > 0)
+            {
+                sb.AppendLine(indent + "[toggles] " + string.Join(", ", toggles));
+            }
         }
 
         private static Transform PopupRoot()
@@ -73,6 +82,11 @@ namespace Host
         public static Button Button(string name)
         {
             return EngineHost.All<Button>().LastOrDefault(x => x.name == name && x.gameObject.activeInHierarchy);
+        }
+
+        public static Toggle Toggle(string name)
+        {
+            return EngineHost.All<Toggle>().LastOrDefault(x => x.name == name && x.gameObject.activeInHierarchy);
         }
     }
 }

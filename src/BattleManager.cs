@@ -597,7 +597,20 @@ public class BattleManager : BehaviourSingleton<BattleManager>
         BattleResultPopup popup = Instantiate(m_resultPopupPrefab);
         popup.SetStats(won, m_enemyName, killBlow, level, experience, r.experienceGain, soft, hard, r.softGain, r.hardGain, rating, newRating, r.enemyRating, tip);
 
-        // The popup counts up from the values before the battle; the gains are booked now.
+        // The popup counts up from the values before the battle; the gains are booked now. A
+        // tutorial battle pays into the tutorial's statistics (PlayerData's currency and level
+        // setters write the real values).
+        if (m_fakeResults)
+        {
+            FirstTimeFlow flow = FirstTimeFlow.Instance;
+            long required = Settings.Instance.GetXPRequirementForLevel(level + 1);
+            bool levelUp = experience + r.experienceGain >= required;
+            flow.fakeSoft = soft + r.softGain;
+            flow.fakeHard = hard + r.hardGain;
+            flow.fakeLevel = levelUp ? level + 1 : level;
+            flow.fakeExperience = experience + r.experienceGain - (levelUp ? required : 0);
+            return;
+        }
         PlayerData.softCurrency = soft + r.softGain;
         PlayerData.hardCurrency = hard + r.hardGain;
         if (r.experienceGain > 0)
@@ -605,11 +618,6 @@ public class BattleManager : BehaviourSingleton<BattleManager>
             PlayerData.AddExperience(r.experienceGain);
         }
         PlayerData.rating = newRating;
-
-        if (m_fakeResults)
-        {
-            return;
-        }
 
         if (!m_isPracticeMatch)
         {

@@ -252,8 +252,10 @@ public class BuildCamera : NonPersistentSingleton<BuildCamera>
         // Calculate new pos.
         Vector3 pos = new Vector3(Screen.width / 2f, Screen.height / 2f) - Input.mousePosition;
 
-        // Convert from pixel to world coordinate space.
-        pos *= (m_zoomInSize * 2f) / Screen.height;
+        // Convert from pixel to world coordinate space, at the size ZoomTo zooms to, so the point
+        // under the cursor stays there.
+        float cameraMainSize = UI.ShipyardUI.Instance.GetCameraSize();
+        pos *= ((m_zoomInSize > cameraMainSize ? cameraMainSize - 1f : m_zoomInSize) * 2f) / Screen.height;
         mousePos += pos;
 
         ZoomTo(mousePos);

@@ -90,7 +90,7 @@ public class DailyQuest : NonPersistentSingleton<DailyQuest>
                 if (dailyComplete)
                 {
                     // Forces the displayed progress to full when completing.
-                    PlayerData.dailyProgress = 3;
+                    PlayerData.dailyProgress = BehaviourSingleton<Settings>.Instance.dailyTaskLimit;
                 }
 
                 // Play the progress flash...

@@ -27,12 +27,10 @@ public class EngineAnimator : MonoBehaviour {
 		c.a = f;
 		m_flareSpriteRenderer.color = c;
 		m_flareSpriteRenderer.transform.rotation = Quaternion.identity;
-		// This reads and writes the streak transform, and the streak block below overwrites it, so
-		// the flare sprite itself is never scaled here.
-		Vector3 flareScale = m_streakSpriteRenderer.transform.localScale;
+		Vector3 flareScale = m_flareSpriteRenderer.transform.localScale;
 		flareScale.x = m_originalFlareScale.x*a*m_additionScale;
 		flareScale.y = m_originalFlareScale.y*b*m_additionScale;
-		m_streakSpriteRenderer.transform.localScale = flareScale;
+		m_flareSpriteRenderer.transform.localScale = flareScale;
 
 		a = Random.Range(0.8f,1.2f);
 		b = Random.Range(0.8f,1.2f);

@@ -97,7 +97,6 @@ public class FriendsList : MonoBehaviour
     {
         if (Facebook.Unity.FB.IsLoggedIn)
         {
-            Facebook.Unity.FB.LogOut();
             BehaviourSingleton<ServerManager>.Instance.Logout();
         }
         else

@@ -118,8 +118,9 @@ public class IntroAnimator : MonoBehaviour
             }
             else if (m_animation.Equals("IntroStationText"))
             {
-                // Marks the intro as seen before the server login goes on.
+                // Marks the intro as seen, on the server too, before the server login goes on.
                 BehaviourSingleton<Achievements>.Instance.Set("IntroShown", 1);
+                BehaviourSingleton<Achievements>.Instance.UploadFile();
                 BehaviourSingleton<UI.Doors>.Instance.Close();
                 m_shipyard.gameObject.SetActive(true);
                 BehaviourSingleton<ServerManager>.Instance.ContinueLogin();

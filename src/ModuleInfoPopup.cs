@@ -250,7 +250,7 @@ public class ModuleInfoPopup : Popup {
     if(m.armor > 0f)
       t += "%ARMOR%: " + m.armor + "\n";
     if(m.reflect > 0f)
-      t += "%REFLECT%: " + Mathf.FloorToInt((1f - m.reflect) * 100) + "%\n";
+      t += "%REFLECT%: " + Mathf.RoundToInt((1f - m.reflect) * 100) + "%\n";
     if(m.powerUsage > 0f)
       t += "%POWER_USE%: " + m.powerUsage + "\n";
     if(m.mass > 0f)

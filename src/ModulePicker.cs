@@ -16,6 +16,7 @@ public class ModulePicker : NonPersistentSingleton<ModulePicker>
     [SerializeField] private Transform m_container;
     [SerializeField] private ScrollRect m_scrollRect;
     [SerializeField] private float m_hintRepeatDelay = 4f;
+    [SerializeField] private float m_buttonSpacing = 110f;
 
     private List<ModuleButton> m_buttons = new List<ModuleButton>();
     private string[] m_shownDragHint;
@@ -44,6 +45,7 @@ public class ModulePicker : NonPersistentSingleton<ModulePicker>
             button.transform.SetParent(m_container, false);
             button.gameObject.SetActive(true);
             button.SetModule(prefab);
+            button.transform.localPosition = new Vector3(m_buttons.Count * m_buttonSpacing, 0f, 0f);
             m_buttons.Add(button);
         }
         // The template may sit in the list itself; it only serves as the model.

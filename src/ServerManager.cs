@@ -186,14 +186,6 @@ public class ServerManager : BehaviourSingleton<ServerManager>
             m_retentionBattleList = ((Newtonsoft.Json.Linq.JArray) playerData["retentionBattles"]).ToObject<List<RetentionBattleData>>();
         }
 
-        if (playerData.ContainsKey("ffaCD"))
-        {
-            // The ffaCD cooldown is stored before the notification is built, so the notification
-            // uses the fresh timer.
-            PlayerData.FFATimer = Convert.ToInt64(playerData["ffaCD"]);
-            Singleton<LocalNotificationWrapper>.Instance.CreateFFANotification();
-        }
-
         PlayerData.nickname = (string) playerData["nickname"];
         PlayerData.softCurrency = Convert.ToInt32(playerData["softCurrency"]);
         PlayerData.hardCurrency = Convert.ToInt32(playerData["hardCurrency"]);
@@ -202,6 +194,14 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         PlayerData.rating = Convert.ToInt32(playerData["rating"]);
         PlayerData.wins = Convert.ToInt32(playerData["leagueWins"]);
         PlayerData.losses = Convert.ToInt32(playerData["leagueLosses"]);
+
+        if (playerData.ContainsKey("ffaCD"))
+        {
+            // The ffaCD cooldown is stored before the notification is built, so the notification
+            // uses the fresh timer (and the level set above).
+            PlayerData.FFATimer = Convert.ToInt64(playerData["ffaCD"]);
+            Singleton<LocalNotificationWrapper>.Instance.CreateFFANotification();
+        }
 
         if (playerData.ContainsKey("timeToNextDaily"))
         {
@@ -468,6 +468,8 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         m_previousFBPermission = BehaviourSingleton<Settings>.Instance.applicationVersionHACK;
         PlayerPrefs.SetString("FBPermissionCheck", m_previousFBPermission);
 
+        // The session is replaced: friends that arrive first wait for it.
+        m_loggedIn = false;
         Dictionary<string, string> parameters = new Dictionary<string, string>();
         parameters["deviceID"] = GetDeviceID();
         parameters["loginType"] = "facebook";

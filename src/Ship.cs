@@ -376,7 +376,8 @@ public class Ship : MonoBehaviour
 
                 Module m = m_grid[i, j].GetModule();
                 m_grid[i, j].gameObject.layer = side;
-                if (m != null)
+                // Once per module, at its root cell; a module covers several cells.
+                if (m != null && m.cell == m_grid[i, j])
                 {
                     m.maxHealth *= levelBonus;
                     Gun gun = m as Gun;

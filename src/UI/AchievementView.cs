@@ -17,6 +17,12 @@ namespace UI
         [SerializeField]
         private ScrollRect m_scrollRect;
 
+        // The rows are built once, when the view first shows.
+        private void Start()
+        {
+            Setup();
+        }
+
         /// <summary>
         /// Each call adds another full set of rows; existing children are not removed.
         /// </summary>

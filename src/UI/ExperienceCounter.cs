@@ -65,8 +65,8 @@ namespace UI
             long y = m_playerExperience;
             int levelGained = 0;
 
-            // Parsed from the text, which SetStats resets to "0"; text with dot separators would
-            // fail to parse.
+            // Parsed once from the text, which SetStats resets to "0"; every count-up starts from
+            // it (text with dot separators would fail to parse).
             long currentXP = Convert.ToInt32(m_experienceAmount.text);
 
 
@@ -76,13 +76,11 @@ namespace UI
 
             while (t < totalTime)
             {
-                currentXP = Convert.ToInt32(m_experienceAmount.text);
-                // Adds the lerped amount to the already displayed value every frame, so the shown
-                // total grows faster than x.
-                long xpToAdd = (int)Mathf.Lerp(0, x, t / totalTime);
-                m_experienceAmount.text = TextNumberDotDivider.Convert((currentXP + xpToAdd).ToString());
                 yield return new WaitForSeconds(Time.deltaTime);
                 t += Time.deltaTime;
+                // Counts from the value shown at the start; the last step lands on it plus x.
+                long xpToAdd = (int)Mathf.Lerp(0, x, t / totalTime);
+                m_experienceAmount.text = TextNumberDotDivider.Convert((currentXP + xpToAdd).ToString());
             }
 
              yield return new WaitForSeconds(1.0f);
@@ -101,17 +99,16 @@ namespace UI
 
                     while (t < totalTime)
                     {
-                        currentXP = Convert.ToInt32(m_experienceAmount.text);
-                        long xpToAdd = (int)Mathf.Lerp(0, targetToLevelUp, t / totalTime);
-                        m_experienceAmount.text = TextNumberDotDivider.Convert((currentXP + xpToAdd).ToString());
                         yield return new WaitForSeconds(Time.deltaTime);
                         t += Time.deltaTime;
+                        long xpToAdd = (int)Mathf.Lerp(0, targetToLevelUp, t / totalTime);
+                        m_experienceAmount.text = TextNumberDotDivider.Convert((currentXP + xpToAdd).ToString());
                     }
 
                     yield return new WaitForSeconds(0.25f);
 
-                    // A fill target of 2 overshoots, so the circle is clamped and appears full.
-                    HOTween.To(m_experienceCircleFill, 0.5f, "fillAmount", 2);
+                    // The circle fills up for the level reached.
+                    HOTween.To(m_experienceCircleFill, 0.5f, "fillAmount", 1);
                     yield return new WaitForSeconds(0.5f);
                     // Carries the remainder into the next level, e.g. 80 gained plus 150 held
                     // minus 200 leaves 30 with y reset to 0.
@@ -125,11 +122,10 @@ namespace UI
 
                     while (t < totalTime)
                     {
-                        currentXP = Convert.ToInt32(m_experienceAmount.text);
-                        long xpToAdd = (int)Mathf.Lerp(0, x, t / totalTime);
-                        m_experienceAmount.text = TextNumberDotDivider.Convert((currentXP + xpToAdd).ToString());
                         yield return new WaitForSeconds(Time.deltaTime);
                         t += Time.deltaTime;
+                        long xpToAdd = (int)Mathf.Lerp(0, x, t / totalTime);
+                        m_experienceAmount.text = TextNumberDotDivider.Convert((currentXP + xpToAdd).ToString());
                     }
 
                     yield return new WaitForSeconds(0.25f);

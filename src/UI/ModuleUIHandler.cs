@@ -19,6 +19,7 @@ namespace UI {
 		private ShipBuilding.Modules.Module m_lastModulePrefab;
 
 		private bool m_isDraggingModule;
+		private bool m_pickedUp;
 
 		private ShipCell RaycastCell(Ray ray) {
 			RaycastHit2D[] hits = Physics2D.GetRayIntersectionAll(ray);
@@ -135,6 +136,9 @@ namespace UI {
 						if (module != null) {
 							m_dragModule = module;
 							m_isDraggingModule = true;
+							// The layout before the pick-up is what undo restores; the drop adds none.
+							m_ship.AddCurrentToUndo();
+							m_pickedUp = true;
 							m_ship.ClearModule (module);
 							m_ship.HighlightCells (m_dragModule);
 							BuildCamera.Instance.OnModuleDragStart (true);
@@ -190,6 +194,8 @@ namespace UI {
 			BuildCamera.Instance.OnModuleDragEnd ();
 			m_isDraggingModule = false;
 			m_wasDraggingModule = true;
+			bool pickedUp = m_pickedUp;
+			m_pickedUp = false;
 
 			// Releasing over any UI element discards the module instead of placing it.
 			if (MouseOverFix.Instance.isOver) {
@@ -214,10 +220,12 @@ namespace UI {
 				// cell under the pointer, destroys the dragged instance.
 				Ship.ModulePlacement placement = m_ship.CanPlace(cellPos.x, cellPos.y, moduleSize.x, moduleSize.y,m_dragModule);
 				if (placement == Ship.ModulePlacement.Valid) {
-					m_ship.AddCurrentToUndo();
+					if (!pickedUp)
+						m_ship.AddCurrentToUndo();
 					m_ship.PlaceModule(cellPos.x, cellPos.y, m_dragModule, true);
 				} else if (placement == Ship.ModulePlacement.BlockedByOthers) {
-					m_ship.AddCurrentToUndo();
+					if (!pickedUp)
+						m_ship.AddCurrentToUndo();
 					m_ship.ClearModules(cellPos.x, cellPos.y, moduleSize.x, moduleSize.y);
 					m_ship.PlaceModule(cellPos.x, cellPos.y, m_dragModule, true);
 				} else if (placement == Ship.ModulePlacement.Invalid) {

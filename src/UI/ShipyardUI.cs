@@ -58,8 +58,10 @@ namespace UI
         [SerializeField] private ReplacePopup m_replacePopupPrefab;
         [SerializeField] private TradeShipPopup m_tradePopupPrefab;
 
-        // Kept across scene loads: buying a ship or a slot reloads the menu, which then opens here.
+        // Kept across scene loads within a session: buying a ship or a slot reloads the menu, which
+        // then opens here; a new login starts at the first slot.
         private static int s_lastSlot;
+        private static string s_lastSession;
 
         private List<Ship> m_ships = new List<Ship>();
         private bool m_shipsBuilt;
@@ -343,6 +345,11 @@ namespace UI
         private void EnterYard()
         {
             FirstTimeFlow.FlowData flow = Flow;
+            if (s_lastSession != PlayerData.sessionId)
+            {
+                s_lastSession = PlayerData.sessionId;
+                s_lastSlot = 0;
+            }
             int slot = Doors.Instance.TryToOpenSlot();
             if (slot >= 0)
             {
@@ -1204,7 +1211,8 @@ namespace UI
             Show(m_practiceButton, hasShip && flow.isPracticeButtonVisible, flow.isBattleButtonInteractable);
             Show(m_repairButton, repair > 0f, true);
             Show(m_buyButton, yard && SlotCount > 0 && (!hasShip || !guidedBuy), flow.isBuyButtonInteractable && CanBuyHere(flow));
-            Show(m_tradeButton, hasShip && !guidedBuy && flow.isMainMenuInteractable, true);
+            // The server takes a ship in trade only when a lost battle offered it (the slot's canSell).
+            Show(m_tradeButton, hasShip && !guidedBuy && flow.isMainMenuInteractable && Shipyard.Instance.GetSlotData(m_currentSlot).canSell, true);
             Show(m_modsButton, hasShip && ship.ModCount() > 0, flow.isMainMenuInteractable);
             Show(m_buySlotButton, slotForSale, true);
 

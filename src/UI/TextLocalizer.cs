@@ -17,6 +17,17 @@ namespace UI
 	        // with the translation.
 	        m_originalText = m_text.text;
 	        m_text.text = Localizer.Instance.Convert(m_originalText);
+	        EventManager.Attach<Localizer.LocalizeTextsEvent>(OnLocalizeTexts);
+	    }
+
+	    private void OnDestroy()
+	    {
+	        EventManager.Detach<Localizer.LocalizeTextsEvent>(OnLocalizeTexts);
+	    }
+
+	    private void OnLocalizeTexts(Localizer.LocalizeTextsEvent e)
+	    {
+	        GetComponent<Text>().text = Localizer.Instance.Convert(m_originalText);
 	    }
 	}
 }

@@ -65,6 +65,7 @@ namespace Utils
                 }
 
                 m_languageData = dataToSet;
+                EventManager.Send(new LocalizeTextsEvent());
 			}
 		}
 

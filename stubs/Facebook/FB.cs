@@ -226,8 +226,8 @@ namespace Facebook.Unity
             }
             else
             {
-                AccessToken token = new AccessToken("test-token-" + FBTestUser.UserId + "-" + (++s_counter),
-                    FBTestUser.UserId, permissions ?? new string[0]);
+                // The token is the user's id: the server stand-in, which cannot ask Facebook, takes it as the account.
+                AccessToken token = new AccessToken(FBTestUser.UserId, FBTestUser.UserId, permissions ?? new string[0]);
                 AccessToken.CurrentAccessToken = token;
                 result.AccessToken = token;
                 result.RawResult = "{" + Pair("user_id", token.UserId) + "," + Pair("access_token", token.TokenString) + "}";

@@ -29,6 +29,7 @@ namespace GameServer
         private const string NickTaken = "11";
         private const string ShipInRepair = "12";
         private const string ConfigOutdated = "13";
+        private const string UnderMaintenance = "14";
         private const string FacebookTokenNotValid = "15";
         private const string FacebookAccountDoesNotExist = "17";
 
@@ -77,8 +78,16 @@ namespace GameServer
             }
         }
 
+        // While true every request is answered 14, as by a server under maintenance.
+        public bool Maintenance { get; set; }
+
+        // The next this many requests are carried out but answered only after StallTime, when the client has given up.
+        public int Stalls;
+        public TimeSpan StallTime = TimeSpan.FromSeconds(13);
+
         public string Prefix { get; private set; }
-        public string ConfigHash { get; private set; }
+        // Changes when a new config is deployed; a request with another hash is answered 13.
+        public string ConfigHash { get; set; }
 
         public static int FreePort()
         {
@@ -157,7 +166,17 @@ namespace GameServer
                 }
                 else
                 {
+                    bool stall;
+                    lock (m_lock)
+                    {
+                        stall = Stalls > 0;
+                        Stalls -= stall ? 1 : 0;
+                    }
                     reply = Handle(path, ParseForm(body));
+                    if (stall)
+                    {
+                        System.Threading.Thread.Sleep(StallTime);
+                    }
                 }
                 byte[] data = Encoding.UTF8.GetBytes(reply);
                 context.Response.ContentType = "text/plain; charset=utf-8";
@@ -192,6 +211,10 @@ namespace GameServer
             lock (m_lock)
             {
                 m_now = DateTime.UtcNow;
+                if (Maintenance)
+                {
+                    return UnderMaintenance;
+                }
                 Request r = new Request(fields);
                 if (action == "AuthenticationServer")
                 {
@@ -622,12 +645,13 @@ namespace GameServer
             {
                 return InvalidSlot;
             }
-            if (SecondsLeft(s.RepairUntil) > 0)
+            bool practice = r.Get("practice") == "true";
+            // A practice match is allowed during a repair and costs no durability.
+            if (SecondsLeft(s.RepairUntil) > 0 && !practice)
             {
                 return ShipInRepair;
             }
             int slot = p.Slots.IndexOf(s);
-            bool practice = r.Get("practice") == "true";
             Battle last = p.Battle;
             int rerolls = r.Get("reroll") == "true" && last != null && last.Slot == slot ? last.Rerolls + 1 : 0;
             int rerollCost = (int)Bp(s.Blueprint)["rrc"];
@@ -728,7 +752,7 @@ namespace GameServer
             bool emptied = false;
             int emptyMoney = 0;
             bool canSell = false;
-            if (slot != null && slot.Blueprint != null)
+            if (slot != null && slot.Blueprint != null && (battle == null || !battle.Practice))
             {
                 JObject ownBp = Bp(slot.Blueprint);
                 slot.CanSell = false;

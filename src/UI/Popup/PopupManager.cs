@@ -67,21 +67,18 @@ namespace UI.Popup {
 	}
 
     /// <summary>
-    /// Only one warning per title stays open: an earlier one with the same title, or a destroyed
-    /// entry, is closed and removed before the new one is added.
+    /// Only one warning per title stays open: an earlier one with the same title is closed, and it
+    /// and destroyed entries are removed before the new one is added.
     /// </summary>
     public void ShowWarningPopup(string title, string message, string buttonText = "OK", System.Action callback = null) {
-      GenericPopup warningToDelete = null;
-      for(int i = 0; i < m_warningPopups.Count; i++)
-        if(m_warningPopups[i] == null || m_warningPopups[i].title == title) {
-          warningToDelete = m_warningPopups[i];
-          break;
+      // The popups hold the localized title.
+      string shownTitle = BehaviourSingleton<Localizer>.Instance.Convert(title);
+      for(int i = m_warningPopups.Count - 1; i >= 0; i--)
+        if(m_warningPopups[i] == null || m_warningPopups[i].title == shownTitle) {
+          if(m_warningPopups[i] != null)
+            m_warningPopups[i].Close();
+          m_warningPopups.RemoveAt(i);
         }
-
-      if(warningToDelete != null)
-        warningToDelete.Close();
-
-      m_warningPopups.Remove(warningToDelete);
 
       var popup = (GenericPopup)Instantiate(m_okPopupPrefab);
       popup.title = BehaviourSingleton<Localizer>.Instance.Convert(title);
@@ -127,7 +124,7 @@ namespace UI.Popup {
     }
 
     public bool IsLoading() {
-      return m_loadingPopup != null;
+      return m_loadingPopup.gameObject.activeSelf;
     }
 
     /// <summary>

@@ -458,6 +458,11 @@ namespace UnityEngine
                     Messages.Send(c, m);
                 }
             }
+            // Then the player unloads the scene: every object is destroyed (OnDisable, OnDestroy).
+            foreach (GameObject g in Objects.Where(g => g.transform.parent == null))
+            {
+                DestroyNow(g);
+            }
         }
 
         // ---- reset ----

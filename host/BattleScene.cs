@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using ShipBuilding.Projectiles;
+using UI.Popup;
+using static Host.Wiring;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        private static readonly string[] s_effects = { "BulletEffect", "HitEffect", "LaserBeam", "ModuleExplosion", "Smoke" };
+        private static readonly string[] s_projectiles = { "MissileProjectile", "TorpedoProjectile", "EMPTorpedoProjectile", "MineProjectile", "ScrapProjectile" };
+
+        /// <summary>
+        /// A league battle: the pre-battle screen (opponent, reroll, fight), the battle's camera, HUD,
+        /// effect and projectile pools.
+        /// </summary>
+        private static void Battle()
+        {
+            GameObject camera = Make("Main Camera", null, typeof(Camera), typeof(BattleCameraController));
+            camera.tag = "MainCamera";
+            camera.GetComponent<Camera>().orthographic = true;
+            camera.transform.position = new Vector3(0, 0, -15);
+
+            GameObject pools = Make("Pools", null, typeof(EffectManager), typeof(ProjectileCache));
+            Set(pools.GetComponent<EffectManager>(), "m_poolList", s_effects.Select(n => Resources.Load<Effect>("Prefabs/" + n)).ToList());
+            Set(pools.GetComponent<EffectManager>(), "m_poolCounts", s_effects.Select(n => 40).ToList());
+            Set(pools.GetComponent<ProjectileCache>(), "m_poolList", s_projectiles.Select(n => Resources.Load<Projectile>("Prefabs/" + n)).ToList());
+
+            GameObject canvas = Canvas("BattleHUD");
+            RerollManager reroll = Make<RerollManager>("Reroll", canvas.transform);
+            Set(reroll, "m_shipPrefab", Resources.Load<Ship>("Prefabs/Ship"));
+            Set(reroll, "m_camera", camera.GetComponent<Camera>());
+            RerollButton rerollButton = Make<RerollButton>("RerollButton", reroll.transform);
+            Make("Meters", canvas.transform, typeof(PowerMeter), typeof(UI.BattleHealthMeter), typeof(DurabilityBar), typeof(DamageCounter));
+            Make("Intro", canvas.transform, typeof(BattleIntro));
+            TipManager tips = Make<TipManager>("Tips", canvas.transform);
+            Set(tips, "m_ballisticTips", new List<string> { "%TIP_BALLISTIC%" });
+            Set(tips, "m_missileTips", new List<string> { "%TIP_MISSILE%" });
+            Set(tips, "m_laserTips", new List<string> { "%TIP_LASER%" });
+            Set(tips, "m_miscTips", new List<string> { "%TIP_MISC%" });
+            Button forfeit = Make("m_forfeitButton", canvas.transform, typeof(Button), typeof(ForfeitButton)).GetComponent<Button>();
+            forfeit.onClick.AddListener(forfeit.GetComponent<ForfeitButton>().Forfeit);
+            // The health grid toggle, and the tutorial's hand that points at it.
+            Button health = Make("m_healthToggle", canvas.transform, typeof(Button), typeof(HealthToggle)).GetComponent<Button>();
+            health.onClick.AddListener(health.GetComponent<HealthToggle>().Toggle);
+            Make("Hand", canvas.transform, typeof(HelpModuleDrag));
+            GameObject stats = Make("BattleData", null, typeof(SpriteRenderer), typeof(BattleDataUI));
+
+            // The opponent's panel opens with its buttons locked until an opponent is shown.
+            AfterWire(() =>
+            {
+                OnClick(reroll, "m_rerollButton", rerollButton.Reroll).interactable = false;
+                OnClick(reroll, "m_fightButton", rerollButton.Fight).interactable = false;
+            });
+            Activate(camera, pools, canvas, stats);
+        }
+
+        /// <summary>
+        /// The battle's persistent popups: the result (its opening clip starts the count-ups, OK
+        /// leaves the battle), the league-up, the offer to sell a lost ship and the emptied ship.
+        /// </summary>
+        private static void BattlePopups(BattleManager battle, PopupManager popups)
+        {
+            BattleResultPopup result = Resources.Load<BattleResultPopup>("Prefabs/BattleResultPopup");
+            Animations(result.GetComponent<Animator>(), ("VictoryOpen", 1f, "StartAnimation"));
+            Listen(result.transform.Find("m_okButton").GetComponent<Button>(), result.OkButtonPressed);
+            LeagueUp league = Resources.Load<LeagueUp>("Prefabs/LeagueUpPopup");
+            Listen(league.transform.Find("share").GetComponent<Button>(), league.ShareInFB);
+            Listen(league.transform.Find("ok").GetComponent<Button>(), league.Close);
+            SellShipAfterBattlePopup sell = Resources.Load<SellShipAfterBattlePopup>("Prefabs/SellShipAfterBattlePopup");
+            Listen(sell.transform.Find("sell").GetComponent<Button>(), sell.SellShip);
+            Listen(sell.transform.Find("keep").GetComponent<Button>(), sell.DontSell);
+            ShipEmptiedPopup emptied = Resources.Load<ShipEmptiedPopup>("Prefabs/ShipEmptiedPopup");
+            Listen(emptied.transform.Find("ok").GetComponent<Button>(), emptied.Close);
+            Set(battle, "m_shipPrefab", Resources.Load<Ship>("Prefabs/Ship"));
+            Set(battle, "m_resultPopupPrefab", result);
+            Set(battle, "m_sellShipPopupPrefab", sell);
+            Set(popups, "m_shipEmptiedPopup", emptied);
+        }
+    }
+}

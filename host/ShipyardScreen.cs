@@ -21,7 +21,7 @@ namespace Host
         private static void ShipyardScreen(GameObject menuObject)
         {
             GameObject shipyard = Screen(menuObject, "m_shipyard", typeof(UI.ShipyardUI), typeof(ModulePicker), typeof(UI.ModuleUIHandler),
-                typeof(BuildCostPanel), typeof(BuildHelper), typeof(PowerMeter), typeof(HelpModuleDrag), typeof(FTFHighlighter), typeof(MouseOverFix));
+                typeof(BuildCostPanel), typeof(BuildHelper), typeof(PowerMeter), typeof(FTFHighlighter), typeof(MouseOverFix));
             UI.ShipyardUI ui = shipyard.GetComponent<UI.ShipyardUI>();
             Transform root = shipyard.transform;
             Set(ui, "m_shipPrefab", Resources.Load<Ship>("Prefabs/Ship"));
@@ -66,8 +66,9 @@ namespace Host
             GameObject circle = YardPart(handler, "m_holdCircleImage", root, 0, 0, typeof(Image));
             circle.GetComponent<Image>().raycastTarget = false;
             Set(handler, "m_holdCircleTransform", circle.transform);
-            HelpModuleDrag help = shipyard.GetComponent<HelpModuleDrag>();
-            GameObject hand = YardPart(help, "m_image", root, 0, 0, typeof(Image));
+            // The tutorial's hand: its tweens move and scale the helper's own object.
+            HelpModuleDrag help = YardPart(null, "help", root, 0, 0, typeof(HelpModuleDrag)).GetComponent<HelpModuleDrag>();
+            GameObject hand = YardPart(help, "m_image", help.transform, 0, 0, typeof(Image));
             hand.GetComponent<Image>().raycastTarget = false;
             Set(help, "m_gameObject", hand);
             GameObject helpText = YardPart(shipyard.GetComponent<BuildHelper>(), "m_text", root, 0, 250, typeof(Text));

@@ -181,6 +181,11 @@ namespace Game.Tests
             BuyScout();
             Assert.Equal("Slot 1/3 / Scout (Light) / Durability: 5/5 / Next slot: 30", Info);
             Assert.Equal("1,500", Host.View.Text("m_softText"));
+            Press("m_buyButton");
+            Press("m_buyConfirmButton");
+            Assert.Equal("Replace your ship with Scout?", Host.View.Text("text"));
+            Press("yes");
+            Assert.Equal("1,000", Host.View.Text("m_softText"));
 
             // A swipe to the left shows the next slot; the arrow goes back.
             Host.Program.Drag(new Vector2(900, 360), new Vector2(300, 360));

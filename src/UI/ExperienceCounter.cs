@@ -150,8 +150,8 @@ namespace UI
                 m_experienceCircleFill.fillAmount = 0;
                 yield return new WaitForSeconds(0.5f);
 
-                // Uses the level before this level-up.
-                var blueprints = Data.BattleData.GetBlueprintsUnlockedAtLevel(m_playerLevel + i);
+                // The ships unlocked at the level just reached.
+                var blueprints = Data.BattleData.GetBlueprintsUnlockedAtLevel(m_playerLevel + i + 1);
 
                 foreach (var bp in blueprints)
                 {

@@ -47,8 +47,8 @@ public class DailyQuest : NonPersistentSingleton<DailyQuest>
 
     private void Update()
     {
- 		// Runs AutoPlay once per scene, only after the doors have opened and the first-play flow
- 		// is reached.
+ 		// Runs AutoPlay once per scene, only after the doors have opened and the first free-play
+ 		// state (AfterFlow) is reached.
  		if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.AfterFlow && BehaviourSingleton<UI.Doors>.Instance.IsOpen() && m_opened == false && !BehaviourSingleton<BattleManager>.Instance.canSellLastShip && !BehaviourSingleton<BattleManager>.Instance.shipEmptied)
         {
             StartCoroutine(this.AutoPlay());

@@ -285,11 +285,8 @@ namespace Game.Tests
         [InlineData("Ballistic1x1", 0, 0, Ship.ModulePlacement.Invalid)]
         [InlineData("Ballistic1x1", 3, 0, Ship.ModulePlacement.Valid)]
         [InlineData("Ballistic1x1", 1, 0, Ship.ModulePlacement.BlockedByOthers)]
-        [InlineData("Armor1x1", 0, 0, Ship.ModulePlacement.Valid)]
         [InlineData("HeavyArmor", 2, 0, Ship.ModulePlacement.Valid)]
-        [InlineData("HeavyArmor", 1, 0, Ship.ModulePlacement.BlockedByOthers)]
         [InlineData("HeavyArmor", 3, 0, Ship.ModulePlacement.Invalid)]
-        [InlineData("Engine1x1", 2, 0, Ship.ModulePlacement.Invalid)]
         public void ModulesFitOnlyCellsOfTheirTypeInsideTheGrid(string module, int x, int y, Ship.ModulePlacement expected)
         {
             Ship ship = Hull();

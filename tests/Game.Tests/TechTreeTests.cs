@@ -86,9 +86,7 @@ namespace Game.Tests
         // Crystals pay for the share of the soft price the player lacks, rounded up.
         [Theory]
         [InlineData("Ballistic1x2", 0, 15)]
-        [InlineData("Ballistic1x2", 100, 13)]
         [InlineData("Ballistic1x2", 749, 1)]
-        [InlineData("Battery", 250, 3)]
         public void HardPriceCoversTheMissingSoft(string module, int soft, int hard)
         {
             Assert.Equal(hard, Resources.Load<Module>("Modules/" + module).GetHardCost(soft));

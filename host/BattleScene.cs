@@ -66,15 +66,15 @@ namespace Host
         {
             BattleResultPopup result = Resources.Load<BattleResultPopup>("Prefabs/BattleResultPopup");
             Animations(result.GetComponent<Animator>(), ("VictoryOpen", 1f, "StartAnimation"));
-            Listen(result.transform.Find("m_okButton").GetComponent<Button>(), result.OkButtonPressed);
+            OnPress(result, "m_okButton", result.OkButtonPressed);
             LeagueUp league = Resources.Load<LeagueUp>("Prefabs/LeagueUpPopup");
-            Listen(league.transform.Find("share").GetComponent<Button>(), league.ShareInFB);
-            Listen(league.transform.Find("ok").GetComponent<Button>(), league.Close);
+            OnPress(league, "share", league.ShareInFB);
+            OnPress(league, "ok", league.Close);
             SellShipAfterBattlePopup sell = Resources.Load<SellShipAfterBattlePopup>("Prefabs/SellShipAfterBattlePopup");
-            Listen(sell.transform.Find("sell").GetComponent<Button>(), sell.SellShip);
-            Listen(sell.transform.Find("keep").GetComponent<Button>(), sell.DontSell);
+            OnPress(sell, "sell", sell.SellShip);
+            OnPress(sell, "keep", sell.DontSell);
             ShipEmptiedPopup emptied = Resources.Load<ShipEmptiedPopup>("Prefabs/ShipEmptiedPopup");
-            Listen(emptied.transform.Find("ok").GetComponent<Button>(), emptied.Close);
+            OnPress(emptied, "ok", emptied.Close);
             Set(battle, "m_shipPrefab", Resources.Load<Ship>("Prefabs/Ship"));
             Set(battle, "m_resultPopupPrefab", result);
             Set(battle, "m_sellShipPopupPrefab", sell);

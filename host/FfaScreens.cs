@@ -83,9 +83,8 @@ namespace Host
         /// </summary>
         private static Popup HelpPopup()
         {
-            JObject ok = new JObject { ["name"] = "ok", ["components"] = new JArray(new JObject { ["type"] = "UnityEngine.UI.Image" }, new JObject { ["type"] = "UnityEngine.UI.Button" }) };
-            Popup popup = EngineHost.BuildAsset(new JObject { ["name"] = "FFAHelp", ["components"] = new JArray(new JObject { ["type"] = "UI.Popup.Popup" }), ["children"] = new JArray(ok) }).GetComponent<Popup>();
-            popup.transform.Find("ok").GetComponent<Button>().onClick.AddListener(popup.Close);
+            Popup popup = EngineHost.BuildAsset(Node("FFAHelp", typeof(Popup), Node("ok", typeof(Image), typeof(Button)))).GetComponent<Popup>();
+            OnPress(popup, "ok", popup.Close);
             return popup;
         }
     }

@@ -197,13 +197,5 @@ namespace Host
             AfterWire(() => Wire(asset.gameObject));
             return asset;
         }
-
-        /// <summary>
-        /// A listener on the button under the prefab's root; it follows each copy.
-        /// </summary>
-        private static void OnPress(Component root, string button, UnityAction action)
-        {
-            root.transform.Find(button).GetComponent<Button>().onClick.AddListener(action);
-        }
     }
 }

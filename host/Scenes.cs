@@ -89,9 +89,7 @@ namespace Host
         private static GameObject Screen(GameObject menu, string field, params Type[] components)
         {
             GameObject screen = Make(field, menu.transform, components);
-            UI.PlayerMenu owner = menu.GetComponent<UI.PlayerMenu>();
-            Type type = field == "m_shipyard" ? typeof(UI.ShipyardUI) : typeof(GameObject);
-            Set(owner, field, type == typeof(GameObject) ? (object)screen : screen.GetComponent(type));
+            Fill(menu.GetComponent<UI.PlayerMenu>(), field, screen);
             return screen;
         }
 

@@ -126,12 +126,7 @@ namespace Host
             go.transform.localPosition = new Vector3(x, y, 0f);
             if (owner != null)
             {
-                Type field = null;
-                for (Type t = owner.GetType(); field == null; t = t.BaseType)
-                {
-                    field = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)?.FieldType;
-                }
-                Set(owner, name, field == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(field) ? go.transform : (object)go.GetComponent(field));
+                Fill(owner, name, go);
             }
             return go;
         }

@@ -34,25 +34,18 @@ namespace Host
         private static void TechTreePopups(PopupManager popups)
         {
             ModuleInfoPopup info = Resources.Load<ModuleInfoPopup>("Prefabs/ModuleInfoPopup");
-            Listen(info.transform.Find("close").GetComponent<Button>(), info.Close);
+            OnPress(info, "close", info.Close);
             NotEnoughSoftPopup soft = Resources.Load<NotEnoughSoftPopup>("Prefabs/NotEnoughSoftPopup");
-            Listen(soft.transform.Find("useHard").GetComponent<Button>(), soft.AcceptAndUseHard);
-            Listen(soft.transform.Find("close").GetComponent<Button>(), soft.Close);
+            OnPress(soft, "useHard", soft.AcceptAndUseHard);
+            OnPress(soft, "close", soft.Close);
             NotEnoughHardPopup hard = Resources.Load<NotEnoughHardPopup>("Prefabs/NotEnoughHardPopup");
-            Listen(hard.transform.Find("shop").GetComponent<Button>(), hard.CloseAndShowShop);
-            Listen(hard.transform.Find("close").GetComponent<Button>(), hard.Close);
+            OnPress(hard, "shop", hard.CloseAndShowShop);
+            OnPress(hard, "close", hard.Close);
             BlueprintUnlockPopup unlock = Resources.Load<BlueprintUnlockPopup>("Prefabs/BlueprintUnlockPopup");
-            Listen(unlock.transform.Find("ok").GetComponent<Button>(), unlock.Close);
+            OnPress(unlock, "ok", unlock.Close);
             Set(popups, "m_moduleInfoPopup", info);
             Set(popups, "m_notEnoughSoft", soft);
             Set(popups, "m_notEnoughHard", hard);
-        }
-
-        // A prefab's button keeps one listener, however often its scene is built.
-        private static void Listen(Button button, UnityAction action)
-        {
-            button.onClick.RemoveAllListeners();
-            button.onClick.AddListener(action);
         }
     }
 }

@@ -57,7 +57,8 @@ namespace BestHTTP.Extensions
             return str.Read(ref pos, ch => ch != block, needResult);
         }
 
-        // Collects characters while the predicate holds, then steps over the character that stopped it.
+        // Collects characters while the predicate holds, then steps over the character that stopped it
+        // (none at the end of the text, which is never passed).
         public static string Read(this string str, ref int pos, Func<char, bool> block, bool needResult)
         {
             int start = pos;
@@ -66,7 +67,10 @@ namespace BestHTTP.Extensions
                 pos++;
             }
             string result = needResult ? str.Substring(start, pos - start) : null;
-            pos++;
+            if (pos < str.Length)
+            {
+                pos++;
+            }
             return result;
         }
 

@@ -47,6 +47,9 @@ namespace Game.Tests
             Assert.Equal(new[] { "digest", "realm", "qop", "nonce" }, parser.Values.Select(v => v.Key));
             Assert.Equal(new[] { null, "test realm", "auth", "abc" }, parser.Values.Select(v => v.Value));
             Assert.Empty(new WWWAuthenticateHeaderParser(null).Values);
+            // A parameter without '=' has an empty value; a header of spaces ends where the text does.
+            Assert.Equal(new[] { null, "" }, new WWWAuthenticateHeaderParser("Negotiate abc123").Values.Select(v => v.Value));
+            Assert.Equal(new[] { "", "" }, new WWWAuthenticateHeaderParser("   ").Values.Select(v => v.Key));
         }
     }
 }

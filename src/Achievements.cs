@@ -180,12 +180,14 @@ public class Achievements : BehaviourSingleton<Achievements>
         {
             return;
         }
-        // BattlesWon/BattlesLost are counted by the BattleManager; a practice match changes nothing.
+        // A practice match changes nothing.
         BattleManager battle = BehaviourSingleton<BattleManager>.Instance;
         if (battle == null || battle.isPracticeMatch)
         {
             return;
         }
+        string counter = battle.PlayerWonLastMatch ? "BattlesWon" : "BattlesLost";
+        Set(counter, Get(counter) + 1);
         if (battle.PlayerWonLastMatch)
         {
             Set("ShipsDestroyed", Get("ShipsDestroyed") + 1);

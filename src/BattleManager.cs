@@ -621,8 +621,6 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 
         if (!m_isPracticeMatch)
         {
-            string counter = won ? "BattlesWon" : "BattlesLost";
-            Achievements.Instance.Set(counter, Achievements.Instance.Get(counter) + 1);
             if (won)
             {
                 PlayerData.wins++;

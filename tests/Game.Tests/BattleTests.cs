@@ -170,6 +170,13 @@ namespace Game.Tests
             Assert.Equal("1/3", Host.View.Text("m_progressText"));
             Assert.Equal(100, PlayerData.playerExperience);
             Assert.Equal(10, PlayerData.rating);
+
+            // The profile counts the victory, also after a restart.
+            Host.Program.Start(m_game.Data);
+            EngineHost.RunSeconds(5f);
+            Host.Program.Act("press m_profileButton");
+            Host.Program.Act("press statsTab");
+            Assert.Contains("Victories: 1\nDefeats: 0", UnityEngine.Object.FindObjectOfType<UI.ProfileStats>().transform.Find("m_text").GetComponent<Text>().text);
         }
 
         [Fact]

@@ -312,6 +312,7 @@ public class BattleResultPopup : NonPersistentSingleton<BattleResultPopup>
         // DisableOkButton stays disabled.
         if (m_popupQueue.Count > 0)
         {
+            DisableOkButton();
             PopupManager.Instance.ShowPopupQueue(m_popupQueue, OnPopupQueueClosed);
         }
 

@@ -348,7 +348,8 @@ namespace UI
             if (s_lastSession != PlayerData.sessionId)
             {
                 s_lastSession = PlayerData.sessionId;
-                s_lastSlot = 0;
+                // Without slot arrows (the tutorial's steps) the newest ship is the one the step is about.
+                s_lastSlot = NavigationAllowed(flow) ? 0 : Enumerable.Range(0, SlotCount).LastOrDefault(HasShip);
             }
             int slot = Doors.Instance.TryToOpenSlot();
             if (slot >= 0)
@@ -971,7 +972,9 @@ namespace UI
             string newShip = PlayerPrefs.GetString("NewShip", string.Empty);
             if (!string.IsNullOrEmpty(newShip))
             {
-                m_buyIndex = Mathf.Max(0, m_buyList.FindIndex(b => b.bpName == newShip));
+                // A guided tutorial purchase is a plain one at the server, where the player is still
+                // level 1 (the tutorial's level-up is its own): it keeps to the first hull.
+                m_buyIndex = Flow.canBuySlots != null ? 0 : Mathf.Max(0, m_buyList.FindIndex(b => b.bpName == newShip));
                 PlayerPrefs.SetString("NewShip", string.Empty);
             }
             m_isBuying = true;

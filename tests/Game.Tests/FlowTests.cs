@@ -221,7 +221,10 @@ namespace Game.Tests
             Assert.False((bool)Host.Wiring.Get(BattleManager.Instance, "m_paused"));
             Assert.Empty(Dialogs());
             Assert.True(EngineHost.RunUntil(() => Host.View.Button("m_okButton") != null, 300f));
-            EngineHost.RunSeconds(10f);
+            // The level-up's popups come before the result's OK; the new ship they show is not the guided one.
+            Assert.True(EngineHost.RunUntil(() => Host.View.Text("m_friendlyText") == null && Host.View.Button("ok") != null, 60f));
+            Assert.False(Host.View.Button("m_okButton").interactable);
+            Press("ok");
             Press("m_okButton");
 
             // Buy2 and Build3: a second ship in the next slot, built freely after reading a module's info.
@@ -231,6 +234,10 @@ namespace Game.Tests
             Press("m_nextButton");
             Press("m_buyButton");
             Press("m_buyConfirmButton");
+            // A restart shows the new ship.
+            Host.Program.Start(m_game.Data);
+            EngineHost.RunSeconds(5f);
+            Assert.Equal((FirstTimeFlow.FlowState.Build3, 1, "Scout"), (State, UI.ShipyardUI.Instance.CurrentSlot, CurrentShip.blueprintId));
             Press("m_buildButton");
             // The module's info comes first: pulling the gun out only shows it.
             Drag("Ballistic1x1", 1, 2);

@@ -487,19 +487,17 @@ namespace GameServer
             {
                 return BlueprintDoesNotExist;
             }
-            if ((int)bp["lr"] > p.Level)
+            // usingHard is a locked purchase: a hull above the player's level for its hard price.
+            bool locked = r.Get("usingHard") == "true";
+            if ((int)bp["lr"] > p.Level && !locked)
             {
                 return RequirementsNotMet;
             }
             float mul = 1f - Discount(p, (int)bp["lr"]);
-            int soft = Ceil((int)bp["cst"] * mul);
-            int hard = 0;
+            int soft = locked ? 0 : Ceil((int)bp["cst"] * mul);
+            int hard = locked ? (int)bp["hc"] : 0;
             if (p.Soft < soft)
             {
-                if (r.Get("usingHard") != "true")
-                {
-                    return Result(p, false);
-                }
                 // The hard price covers the share of the soft price that the player lacks.
                 hard = Ceil((int)bp["hc"] * mul * (1f - (float)p.Soft / soft));
                 soft = p.Soft;

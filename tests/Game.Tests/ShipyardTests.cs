@@ -229,6 +229,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHullAboveThePlayersLevelIsBoughtForItsHardPrice()
+        {
+            m_game.StartAsVeteran();
+            Press("m_buyButton");
+            Press("m_nextButton");
+            Press("m_buyConfirmButton");
+            Press("yes");
+            Assert.Equal("Slot 1/3 / Fighter (Light) / Durability: 6/6 / Next slot: 30", Info);
+            Assert.Equal("25", Host.View.Text("m_hardText"));
+            Assert.Equal("2,000", Host.View.Text("m_softText"));
+        }
+
+        [Fact]
         public void PlayerPreviewsAndBuysAModThatStaysWithTheSlot()
         {
             BuyScout();

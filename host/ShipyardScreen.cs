@@ -36,6 +36,7 @@ namespace Host
 
             Transform yard = YardPart(ui, "m_yardPanel", root, 0, -300).transform;
             YardButtons(ui, yard, -560, "m_buildButton", "m_battleButton", "m_practiceButton", "m_repairButton", "m_buyButton", "m_tradeButton", "m_modsButton", "m_buySlotButton");
+            YardPart(ui, "m_supportButton", yard, 320, 0, typeof(Image), typeof(Button));
             YardPart(ui, "m_infoText", yard, 450, 0, typeof(Text));
             YardPart(ui, "m_techNotification", yard, -560, 60);
             YardPart(ui, "m_previousButton", root, -590, 0, typeof(Image), typeof(Button));

@@ -17,7 +17,8 @@ namespace UI
     /// <summary>
     /// The shipyard screen: one ship per open slot side by side in the world, a carousel between
     /// them, and the three modes of the current slot: yard (battle, repair, trade, mods, buy a slot),
-    /// build (modules onto the grid, accept / cancel / undo) and buy (browse hulls, buy one).
+    /// build (modules onto the grid of the ship or of the support ship its hull carries, accept /
+    /// cancel / undo) and buy (browse hulls, buy one).
     /// It calls the first-time flow's yard, buy and build hooks and obeys its gating flags.
     /// </summary>
     public class ShipyardUI : NonPersistentSingleton<ShipyardUI>
@@ -42,6 +43,7 @@ namespace UI
         [SerializeField] private Button m_previousButton;
         [SerializeField] private Button m_nextButton;
         [SerializeField] private Button m_buildButton;
+        [SerializeField] private Button m_supportButton;
         [SerializeField] private Button m_battleButton;
         [SerializeField] private Button m_practiceButton;
         [SerializeField] private Button m_repairButton;
@@ -74,6 +76,7 @@ namespace UI
         private List<Blueprint> m_buyList = new List<Blueprint>();
         private int m_buyIndex;
         private Ship m_preview;
+        private Ship m_support;
         private int m_requestSlot;
         private string m_lastLayout;
         private float m_layoutTimer;
@@ -102,6 +105,7 @@ namespace UI
             Listen(m_previousButton, () => Step(-1));
             Listen(m_nextButton, () => Step(1));
             Listen(m_buildButton, Build);
+            Listen(m_supportButton, BuildSupport);
             Listen(m_battleButton, Battle);
             Listen(m_practiceButton, Practice);
             Listen(m_repairButton, InstantRepair);
@@ -272,6 +276,14 @@ namespace UI
             return m_isBuying || !HasShip(m_currentSlot) ? null : GetShip(m_currentSlot);
         }
 
+        /// <summary>
+        /// The ship on the grid while building: the support ship when that is built, else the current ship.
+        /// </summary>
+        private Ship BuiltShip
+        {
+            get { return m_support != null ? m_support : GetCurrentShip(); }
+        }
+
         private bool HasShip(int slot)
         {
             return slot < m_ships.Count && m_ships[slot] != null && !string.IsNullOrEmpty(Shipyard.Instance.GetMainShipData(slot));
@@ -420,7 +432,7 @@ namespace UI
         private void FocusCamera(bool instant)
         {
             BuildCamera camera = BuildCamera.Instance;
-            Ship ship = m_isBuying ? m_preview : GetCurrentShip();
+            Ship ship = m_isBuying ? m_preview : BuiltShip;
             camera.ship = ship;
             if (ship == null)
             {
@@ -544,7 +556,7 @@ namespace UI
 
         public void Build()
         {
-            Ship ship = GetCurrentShip();
+            Ship ship = BuiltShip;
             if (ship == null || m_isBuilding || m_isBuying)
             {
                 return;
@@ -579,6 +591,37 @@ namespace UI
         }
 
         /// <summary>
+        /// Builds the support ship that the current hull carries (its blueprint's supportShip) in the
+        /// hull's place: the slot's saved support, or an empty one.
+        /// </summary>
+        public void BuildSupport()
+        {
+            Ship main = GetCurrentShip();
+            if (main == null || !main.hasSupport || m_isBuilding || m_isBuying)
+            {
+                return;
+            }
+            m_support = Instantiate(m_shipPrefab);
+            m_support.transform.position = SlotPosition(m_currentSlot);
+            m_support.isSupport = true;
+            m_support.mods = 0;
+            string data = Shipyard.Instance.GetSupportShipData(m_currentSlot);
+            if (string.IsNullOrEmpty(data))
+            {
+                m_support.LoadBlueprint(BlueprintDatabase.Instance.GetBlueprint(main.blueprintId).supportShip, false);
+            }
+            else
+            {
+                m_support.LoadData(data);
+            }
+            m_support.isBeingBuilt = false;
+            m_support.LoadGraphics();
+            main.gameObject.SetActive(false);
+            FocusCamera(true);
+            Build();
+        }
+
+        /// <summary>
         /// Called when the tutorial lets the player accept the guided build.
         /// </summary>
         public void ShowBuildAccept()
@@ -588,12 +631,13 @@ namespace UI
         }
 
         /// <summary>
-        /// Saves the layout to the slot and the server and goes back to the yard. An unfinished ship
-        /// is saved too, as not battle ready, and the fault is shown.
+        /// Saves the layout to the slot (as its main or its support ship) and the server and goes back
+        /// to the yard. An unfinished ship is saved too, and the fault is shown; the slot is battle
+        /// ready when its main ship is.
         /// </summary>
         public void AcceptBuild()
         {
-            Ship ship = GetCurrentShip();
+            Ship ship = BuiltShip;
             if (!m_isBuilding || ship == null || ModuleUIHandler.Instance.IsDraggingModule)
             {
                 return;
@@ -604,9 +648,10 @@ namespace UI
             {
                 ShowFault(ship, fault);
             }
-            if (Shipyard.Instance.SetSlotMain(ship.GetShipSaveData(), m_currentSlot))
+            bool changed = m_support != null ? Shipyard.Instance.SetSlotSupport(ship.GetShipSaveData(), m_currentSlot) : Shipyard.Instance.SetSlotMain(ship.GetShipSaveData(), m_currentSlot);
+            if (changed)
             {
-                Shipyard.Instance.SaveSlotOnServer(m_currentSlot, ready);
+                Shipyard.Instance.SaveSlotOnServer(m_currentSlot, GetCurrentShip().IsBattleReady() == Ship.BuildFaults.Valid);
             }
             ship.SetCurrentAsOriginal();
             LeaveBuild();
@@ -626,7 +671,7 @@ namespace UI
 
         public void CancelBuild()
         {
-            Ship ship = GetCurrentShip();
+            Ship ship = BuiltShip;
             if (!m_isBuilding || ship == null || ModuleUIHandler.Instance.IsDraggingModule)
             {
                 return;
@@ -637,7 +682,7 @@ namespace UI
 
         public void Undo()
         {
-            Ship ship = GetCurrentShip();
+            Ship ship = BuiltShip;
             if (m_isBuilding && ship != null && ship.HasUndos() && !ModuleUIHandler.Instance.IsDraggingModule)
             {
                 ship.Undo();
@@ -651,6 +696,13 @@ namespace UI
                 return;
             }
             m_isBuilding = false;
+            if (m_support != null)
+            {
+                // The support ship shows only while it is built.
+                Destroy(m_support.gameObject);
+                m_support = null;
+                GetShip(m_currentSlot).gameObject.SetActive(true);
+            }
             Ship ship = GetShip(m_currentSlot);
             if (ship != null)
             {
@@ -677,7 +729,7 @@ namespace UI
         private void TrackLayout()
         {
             m_layoutTimer -= Time.deltaTime;
-            Ship ship = GetCurrentShip();
+            Ship ship = BuiltShip;
             if (ship == null || m_layoutTimer > 0f || ModuleUIHandler.Instance.IsDraggingModule)
             {
                 return;
@@ -727,7 +779,7 @@ namespace UI
 
         private void OnShowShipGrid(ShowShipGridEvent e)
         {
-            Ship ship = m_isBuying ? m_preview : (m_isBuilding ? GetCurrentShip() : null);
+            Ship ship = m_isBuying ? m_preview : (m_isBuilding ? BuiltShip : null);
             if (ship != null && !ship.isGridVisible)
             {
                 ship.ShowGrid();
@@ -1207,6 +1259,7 @@ namespace UI
             float repair = hasShip ? RepairTimeLeft(m_currentSlot) : 0f;
             bool slotForSale = yard && flow.isYardSlotButtonsActive && SlotCount < m_maxSlots;
             Show(m_buildButton, hasShip, flow.isBuildButtonInteractable);
+            Show(m_supportButton, hasShip && ship.hasSupport, flow.isBuildButtonInteractable);
             Show(m_battleButton, hasShip, flow.isBattleButtonInteractable && repair <= 0f);
             Show(m_practiceButton, hasShip && flow.isPracticeButtonVisible, flow.isBattleButtonInteractable);
             Show(m_repairButton, repair > 0f, true);
@@ -1218,7 +1271,7 @@ namespace UI
 
             Show(m_acceptButton, m_isBuilding && m_acceptVisible, true);
             Show(m_cancelButton, m_isBuilding && !flow.hideBuildAccept, true);
-            Show(m_undoButton, m_isBuilding && !flow.hideBuildAccept, m_isBuilding && ship != null && ship.HasUndos());
+            Show(m_undoButton, m_isBuilding && !flow.hideBuildAccept, m_isBuilding && BuiltShip != null && BuiltShip.HasUndos());
 
             Show(m_buyConfirmButton, m_isBuying, flow.isBuyButtonInteractable);
             Show(m_buyCancelButton, m_isBuying && !guidedBuy, true);

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ShipBuilding.Modules;
 using UnityEngine;
@@ -31,9 +33,14 @@ namespace Game.Tests
             get { return UI.ShipyardUI.Instance.GetCurrentShip(); }
         }
 
+        private static Ship BuiltShip
+        {
+            get { return UI.ModuleUIHandler.Instance.ship; }
+        }
+
         private static Vector2 OnScreen(int x, int y)
         {
-            return Camera.main.WorldToScreenPoint(CurrentShip.GetCell(new IntVector2(x, y)).transform.position);
+            return Camera.main.WorldToScreenPoint(BuiltShip.GetCell(new IntVector2(x, y)).transform.position);
         }
 
         private static Vector2 PickerButton(string module)
@@ -91,6 +98,28 @@ namespace Game.Tests
                 .Where(c => c["module"] != null).Select(c => c["x"] + "," + c["y"] + " " + c["module"]));
         }
 
+        /// <summary>
+        /// A ship's save data from its grid rows, top first: E engine, R reactor, G gun, A armor.
+        /// </summary>
+        private static string Save(string blueprint, params string[] rows)
+        {
+            JArray cells = new JArray();
+            for (int x = 0; x < rows[0].Length; x++)
+            {
+                for (int y = 0; y < rows.Length; y++)
+                {
+                    JObject cell = new JObject { ["x"] = x, ["y"] = y };
+                    int module = "ERGA".IndexOf(rows[rows.Length - 1 - y][x]);
+                    if (module >= 0)
+                    {
+                        cell["module"] = new[] { "Engine1x1", "Reactor1x1", "Ballistic1x1", "Armor1x1" }[module];
+                    }
+                    cells.Add(cell.ToString(Formatting.None));
+                }
+            }
+            return new JObject { ["blueprint"] = blueprint, ["modMask"] = 0, ["version"] = "1.1.0", ["cells"] = cells }.ToString(Formatting.None);
+        }
+
         private void BuyScout()
         {
             m_game.StartAsVeteran();
@@ -136,6 +165,60 @@ namespace Game.Tests
             Host.Program.Start(m_game.Data);
             EngineHost.RunSeconds(5f);
             Assert.Equal(layout, Layout(CurrentShip));
+        }
+
+        [Fact]
+        public void PlayerBuildsTheSupportShipOfAFrigateAndItFightsBesideIt()
+        {
+            // A player at level 3 (two practice wins over a Battleship) with a full Frigate; the league's
+            // other player has a Frigate with its support ship.
+            m_game.StartAsVeteran();
+            for (int i = 0; i < 2; i++)
+            {
+                m_game.Server.Handle("VerifyBattleResult", new Dictionary<string, string> { ["sessionID"] = PlayerData.sessionId, ["replay"] = "{\"result\":true,\"tp\":1,\"enemyShip\":\"Battleship\"}" });
+            }
+            string frigate = Save("Frigate", ".AGA.", "AAAAA", "AARAA", "AARAA", ".ARA.", ".EEE.");
+            JObject rival = JObject.Parse(m_game.Server.Handle("AuthenticationServer", new Dictionary<string, string> { ["deviceID"] = "rival", ["loginType"] = "guest" }));
+            JObject slot = new JObject { ["main"] = frigate, ["support"] = Save("Scout", ".A.", ".A.", ".G.", "ARA", ".E."), ["playerName"] = rival["nickname"] };
+            m_game.Server.Handle("UploadShip", new Dictionary<string, string> { ["sessionID"] = (string)rival["sessionID"], ["slot"] = "0", ["battleReady"] = "true", ["data"] = slot.ToString() });
+            Shipyard.Instance.SetSlotMain(frigate, 0);
+            Shipyard.Instance.SaveSlotOnServer(0, false);
+            Host.Program.Start(m_game.Data);
+            EngineHost.RunSeconds(5f);
+            Assert.Equal(3, PlayerData.playerLevel);
+            // The arena's help that level 3 opens.
+            Press("ok");
+
+            // The Frigate's support, a Scout, is built in its place.
+            Press("m_supportButton");
+            Assert.Equal("Scout", BuiltShip.blueprintId);
+            DragModule("Engine1x1", 1, 0);
+            DragModule("Reactor1x1", 1, 1);
+            DragModule("Ballistic1x1", 1, 2);
+            DragModule("Armor1x1", 0, 1);
+            Tap(1, 3);
+            Tap(2, 1);
+            Tap(1, 4);
+            Assert.Equal(Ship.BuildFaults.Valid, BuiltShip.IsBattleReady());
+            string layout = Layout(BuiltShip);
+            Press("m_acceptButton");
+            Assert.Equal("Frigate", CurrentShip.blueprintId);
+
+            Host.Program.Start(m_game.Data);
+            EngineHost.RunSeconds(5f);
+            Press("m_supportButton");
+            Assert.Equal(layout, Layout(BuiltShip));
+            Press("m_cancelButton");
+
+            // In the league battle each Frigate has its Scout beside it.
+            Press("m_battleButton");
+            Press("m_fightButton");
+            EngineHost.RunSeconds(3f);
+            foreach (int side in new[] { ShipSide.Hero, ShipSide.Enemy })
+            {
+                IEnumerable<Ship> ships = EngineHost.All<Ship>().Where(s => s.side == side && s.gameObject.activeInHierarchy);
+                Assert.Equal(new[] { "Frigate", "Scout support" }, ships.Select(s => s.blueprintId + (s.isSupport ? " support" : "")).OrderBy(n => n));
+            }
         }
 
         [Fact]

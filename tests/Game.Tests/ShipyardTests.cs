@@ -168,60 +168,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PlayerBuildsTheSupportShipOfAFrigateAndItFightsBesideIt()
-        {
-            // A player at level 3 (two practice wins over a Battleship) with a full Frigate; the league's
-            // other player has a Frigate with its support ship.
-            m_game.StartAsVeteran();
-            for (int i = 0; i < 2; i++)
-            {
-                m_game.Server.Handle("VerifyBattleResult", new Dictionary<string, string> { ["sessionID"] = PlayerData.sessionId, ["replay"] = "{\"result\":true,\"tp\":1,\"enemyShip\":\"Battleship\"}" });
-            }
-            string frigate = Save("Frigate", ".AGA.", "AAAAA", "AARAA", "AARAA", ".ARA.", ".EEE.");
-            JObject rival = JObject.Parse(m_game.Server.Handle("AuthenticationServer", new Dictionary<string, string> { ["deviceID"] = "rival", ["loginType"] = "guest" }));
-            JObject slot = new JObject { ["main"] = frigate, ["support"] = Save("Scout", ".A.", ".A.", ".G.", "ARA", ".E."), ["playerName"] = rival["nickname"] };
-            m_game.Server.Handle("UploadShip", new Dictionary<string, string> { ["sessionID"] = (string)rival["sessionID"], ["slot"] = "0", ["battleReady"] = "true", ["data"] = slot.ToString() });
-            Shipyard.Instance.SetSlotMain(frigate, 0);
-            Shipyard.Instance.SaveSlotOnServer(0, false);
-            Host.Program.Start(m_game.Data);
-            EngineHost.RunSeconds(5f);
-            Assert.Equal(3, PlayerData.playerLevel);
-            // The arena's help that level 3 opens.
-            Press("ok");
-
-            // The Frigate's support, a Scout, is built in its place.
-            Press("m_supportButton");
-            Assert.Equal("Scout", BuiltShip.blueprintId);
-            DragModule("Engine1x1", 1, 0);
-            DragModule("Reactor1x1", 1, 1);
-            DragModule("Ballistic1x1", 1, 2);
-            DragModule("Armor1x1", 0, 1);
-            Tap(1, 3);
-            Tap(2, 1);
-            Tap(1, 4);
-            Assert.Equal(Ship.BuildFaults.Valid, BuiltShip.IsBattleReady());
-            string layout = Layout(BuiltShip);
-            Press("m_acceptButton");
-            Assert.Equal("Frigate", CurrentShip.blueprintId);
-
-            Host.Program.Start(m_game.Data);
-            EngineHost.RunSeconds(5f);
-            Press("m_supportButton");
-            Assert.Equal(layout, Layout(BuiltShip));
-            Press("m_cancelButton");
-
-            // In the league battle each Frigate has its Scout beside it.
-            Press("m_battleButton");
-            Press("m_fightButton");
-            EngineHost.RunSeconds(3f);
-            foreach (int side in new[] { ShipSide.Hero, ShipSide.Enemy })
-            {
-                IEnumerable<Ship> ships = EngineHost.All<Ship>().Where(s => s.side == side && s.gameObject.activeInHierarchy);
-                Assert.Equal(new[] { "Frigate", "Scout support" }, ships.Select(s => s.blueprintId + (s.isSupport ? " support" : "")).OrderBy(n => n));
-            }
-        }
-
-        [Fact]
         public void ModulesAreReplacedMovedDiscardedUndoneAndCancelled()
         {
             BuyScout();
@@ -393,6 +339,74 @@ namespace Game.Tests
                 ship.PlaceModule(x, 0, New(keys[x]));
             }
             Assert.Equal(expected, ship.IsBattleReady());
+        }
+
+        /// <summary>
+        /// On a server of its own, where the only other ship in the league is the rival's.
+        /// </summary>
+        public class SupportShip : IClassFixture<GameFixture>
+        {
+            private readonly GameFixture m_game;
+
+            public SupportShip(GameFixture game)
+            {
+                m_game = game;
+            }
+
+            [Fact]
+            public void PlayerBuildsTheSupportShipOfAFrigateAndItFightsBesideIt()
+            {
+                // A player at level 3 (two practice wins over a Battleship) with a full Frigate; the league's
+                // other player has a Frigate with its support ship.
+                m_game.StartAsVeteran();
+                for (int i = 0; i < 2; i++)
+                {
+                    m_game.Server.Handle("VerifyBattleResult", new Dictionary<string, string> { ["sessionID"] = PlayerData.sessionId, ["replay"] = "{\"result\":true,\"tp\":1,\"enemyShip\":\"Battleship\"}" });
+                }
+                string frigate = Save("Frigate", ".AGA.", "AAAAA", "AARAA", "AARAA", ".ARA.", ".EEE.");
+                JObject rival = JObject.Parse(m_game.Server.Handle("AuthenticationServer", new Dictionary<string, string> { ["deviceID"] = "rival", ["loginType"] = "guest" }));
+                JObject slot = new JObject { ["main"] = frigate, ["support"] = Save("Scout", ".A.", ".A.", ".G.", "ARA", ".E."), ["playerName"] = rival["nickname"] };
+                m_game.Server.Handle("UploadShip", new Dictionary<string, string> { ["sessionID"] = (string)rival["sessionID"], ["slot"] = "0", ["battleReady"] = "true", ["data"] = slot.ToString() });
+                Shipyard.Instance.SetSlotMain(frigate, 0);
+                Shipyard.Instance.SaveSlotOnServer(0, false);
+                Host.Program.Start(m_game.Data);
+                EngineHost.RunSeconds(5f);
+                Assert.Equal(3, PlayerData.playerLevel);
+                // The arena's help that level 3 opens.
+                Press("ok");
+
+                // The Frigate's support, a Scout, is built in its place.
+                Press("m_supportButton");
+                Assert.Equal("Scout", BuiltShip.blueprintId);
+                DragModule("Engine1x1", 1, 0);
+                DragModule("Reactor1x1", 1, 1);
+                DragModule("Ballistic1x1", 1, 2);
+                DragModule("Armor1x1", 0, 1);
+                Tap(2, 1);
+                Tap(1, 3);
+                Tap(1, 4);
+                Assert.Equal(Ship.BuildFaults.Valid, BuiltShip.IsBattleReady());
+                string layout = Layout(BuiltShip);
+                Press("m_acceptButton");
+                Assert.Equal("Frigate", CurrentShip.blueprintId);
+
+                Host.Program.Start(m_game.Data);
+                EngineHost.RunSeconds(5f);
+                Press("m_supportButton");
+                Assert.Equal(layout, Layout(BuiltShip));
+                Press("m_cancelButton");
+
+                // In the league battle each Frigate has its Scout beside it.
+                Press("m_battleButton");
+                Assert.Equal((string)rival["nickname"], Host.View.Text("m_enemyNameText"));
+                Press("m_fightButton");
+                EngineHost.RunSeconds(3f);
+                foreach (int side in new[] { ShipSide.Hero, ShipSide.Enemy })
+                {
+                    IEnumerable<Ship> ships = EngineHost.All<Ship>().Where(s => s.side == side && s.gameObject.activeInHierarchy);
+                    Assert.Equal(new[] { "Frigate", "Scout support" }, ships.Select(s => s.blueprintId + (s.isSupport ? " support" : "")).OrderBy(n => n));
+                }
+            }
         }
     }
 }

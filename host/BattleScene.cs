@@ -39,7 +39,7 @@ namespace Host
             TipManager tips = Make<TipManager>("Tips", canvas.transform);
             Set(tips, "m_ballisticTips", new List<string> { "%TIP_BALLISTIC%" });
             Set(tips, "m_missileTips", new List<string> { "%TIP_MISSILE%" });
-            Set(tips, "m_laserTips", new List<string> { "%TIP_LASER%" });
+            Set(tips, "m_laserTips", new List<string> { "%TIP_ENERGY%" });
             Set(tips, "m_miscTips", new List<string> { "%TIP_MISC%" });
             Button forfeit = Make("m_forfeitButton", canvas.transform, typeof(Button), typeof(ForfeitButton)).GetComponent<Button>();
             forfeit.onClick.AddListener(forfeit.GetComponent<ForfeitButton>().Forfeit);
@@ -48,6 +48,8 @@ namespace Host
             health.onClick.AddListener(health.GetComponent<HealthToggle>().Toggle);
             Make("Hand", canvas.transform, typeof(HelpModuleDrag));
             GameObject stats = Make("BattleData", null, typeof(SpriteRenderer), typeof(BattleDataUI));
+            GameObject music = Make("Music", null, typeof(Unibill.Demo.MusicStarter));
+            Set(music.GetComponent<Unibill.Demo.MusicStarter>(), "m_musicType", Audio.AudioManager.Music.Battle);
 
             // The opponent's panel opens with its buttons locked until an opponent is shown.
             AfterWire(() =>
@@ -55,7 +57,7 @@ namespace Host
                 OnClick(reroll, "m_rerollButton", rerollButton.Reroll).interactable = false;
                 OnClick(reroll, "m_fightButton", rerollButton.Fight).interactable = false;
             });
-            Activate(camera, pools, canvas, stats);
+            Activate(camera, pools, canvas, stats, music);
         }
 
         /// <summary>

@@ -29,9 +29,11 @@ namespace Host
             GameObject template = Make("m_shipTemplate", ffa.transform);
             ((RectTransform)template.transform).sizeDelta = new Vector2(600, 120);
             Make("ShipIcon", template.transform, typeof(Image));
-            Make("ShipName", template.transform, typeof(Text));
+            Text shipName = Make<Text>("ShipName", template.transform);
             Make("Soft", Make("CreditsArea", template.transform).transform, typeof(Text));
-            Make("PlusIcon", template.transform, typeof(Image), typeof(Button));
+            // The rows stand one under the other: each plus button is told apart by its row's ship
+            // (buyScout ...), once the game has found it by its name.
+            NameShown(Make("PlusIcon", template.transform, typeof(Image), typeof(Button)), "buy", shipName);
             template.SetActive(false);
             Set(setup, "m_shipTemplate", template);
             Set(setup, "m_ffaButton", Button("fight", ffa.transform, setup.GoToBattle));

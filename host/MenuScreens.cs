@@ -87,8 +87,8 @@ namespace Host
             Set(options, "m_creditsPopup", credits);
 
             // The menu bar: currencies, the shop button and the daily quest card.
+            // It goes on the sliding bar at the top (see ShipyardScreen).
             GameObject bar = Screen(menuObject, "m_menuBar", typeof(CurrencyBar), typeof(DailyQuest));
-            bar.transform.localPosition = new Vector3(0f, 310f, 0f);
             DailyQuest daily = bar.GetComponent<DailyQuest>();
             Button("daily", bar.transform, daily.Toggle);
             DailyCompletePopup dailyPopup = Asset<DailyCompletePopup>(Node("DailyCompletePopup", typeof(DailyCompletePopup),

@@ -90,6 +90,9 @@ namespace Host
         {
             GameObject screen = Make(field, menu.transform, components);
             Fill(menu.GetComponent<UI.PlayerMenu>(), field, screen);
+            // In the scene only the shipyard and the menu bar are active; the menu enables another
+            // screen when the player opens it.
+            screen.SetActive(field == "m_shipyard" || field == "m_menuBar");
             return screen;
         }
 
@@ -137,8 +140,8 @@ namespace Host
 
             GameObject doorsCanvas = Canvas("Doors");
             Doors doors = doorsCanvas.AddComponent<Doors>();
-            doorsCanvas.AddComponent<DoorAnimatorCallback>();
-            Animator doorAnimator = doorsCanvas.AddComponent<Animator>();
+            // The doors' animator sits on the doors themselves, whose clips' events reach the callback there.
+            Animator doorAnimator = Make("doors", doorsCanvas.transform, typeof(Animator), typeof(DoorAnimatorCallback)).GetComponent<Animator>();
             Animations(doorAnimator, ("DoorsClose", 0.5f, "OnClose"), ("DoorsOpen", 0.5f, "OnOpen"));
             Set(doors, "m_animator", doorAnimator);
             Set(doors, "m_tips", new List<string> { "%TIP_1%", "%TIP_2%", "%TIP_3%" });

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -81,17 +83,69 @@ namespace Host
 
             AfterWire(() =>
             {
-                // The menu bar that the build mode slides away (PlayerMenu.HideMenuBar): it holds the
-                // menu's buttons and currencies and hangs from the top edge.
+                // The menu bar that the build mode slides away (PlayerMenu.HideMenuBar): it hangs from
+                // the top edge and holds the menu's buttons and currencies, so that hiding it
+                // (PlayerMenu.SetupButtons) hides them all.
                 UI.PlayerMenu menu = menuObject.GetComponent<UI.PlayerMenu>();
                 RectTransform bar = YardPart(null, "m_mainBarTransform", YardPart(null, "top", menuObject.transform, 0, 360).transform, 0, -108.5f).GetComponent<RectTransform>();
                 Set(menu, "m_mainBarTransform", bar);
-                foreach (string field in new[] { "m_menuBar", "m_profileButton", "m_shipyardButton", "m_socialButton", "m_leaderboardButton", "m_teachTreeButton", "m_optionsButton", "m_techTreeButton", "m_ffaButton" })
+                Transform menuBar = ((GameObject)Get(menu, "m_menuBar")).transform;
+                menuBar.SetParent(bar, false);
+                foreach (string field in new[] { "m_profileButton", "m_shipyardButton", "m_socialButton", "m_leaderboardButton", "m_teachTreeButton", "m_optionsButton", "m_techTreeButton", "m_ffaButton" })
                 {
-                    object part = Get(menu, field);
-                    (part as GameObject ?? ((Component)part).gameObject).transform.SetParent(bar, false);
+                    ((Component)Get(menu, field)).transform.SetParent(menuBar, false);
                 }
             });
+        }
+
+        /// <summary>
+        /// What the build screen shows of the ship being built and where to aim: its grid (top row
+        /// first), the modules on it, where its cells are on the screen and where the picker's
+        /// buttons are. Empty when no ship is being built.
+        /// </summary>
+        public static string DescribeBuild()
+        {
+            Ship ship = UI.ModuleUIHandler.Instance != null ? UI.ModuleUIHandler.Instance.ship : null;
+            if (ship == null || !ship.isBeingBuilt || ModulePicker.Instance == null)
+            {
+                return "";
+            }
+            CultureInfo c = CultureInfo.InvariantCulture;
+            int width = (int)ship.gridSize.x, height = (int)ship.gridSize.y;
+            StringBuilder sb = new StringBuilder("grid (top row first; . none I X E B=IX N=IE Y=XE A=all; # a module)\n");
+            List<string> modules = new List<string>();
+            for (int y = height - 1; y >= 0; y--)
+            {
+                sb.Append("  ");
+                for (int x = 0; x < width; x++)
+                {
+                    ShipCell cell = ship.GetCell(new IntVector2(x, y));
+                    sb.Append(cell.IsEmpty() ? ".IXBENYA"[(int)cell.GetModuleFlags()] : '#');
+                }
+                sb.AppendLine();
+            }
+            HashSet<ShipBuilding.Modules.Module> seen = new HashSet<ShipBuilding.Modules.Module>();
+            for (int x = 0; x < width; x++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    ShipBuilding.Modules.Module module = ship.GetCell(new IntVector2(x, y)).GetModule();
+                    if (module != null && seen.Add(module))
+                    {
+                        modules.Add(x + "," + y + " " + module.moduleKey);
+                    }
+                }
+            }
+            sb.AppendLine("modules (x,y of the bottom left cell): " + string.Join(", ", modules));
+            UnityEngine.Camera view = UnityEngine.Camera.main;
+            Transform first = ship.GetCell(new IntVector2(0, 0)).transform;
+            Vector3 origin = view.WorldToScreenPoint(first.position);
+            Vector3 stepX = view.WorldToScreenPoint(first.parent.TransformPoint(first.localPosition + Vector3.right)) - origin;
+            Vector3 stepY = view.WorldToScreenPoint(first.parent.TransformPoint(first.localPosition + Vector3.up)) - origin;
+            sb.AppendLine(string.Format(c, "cell x,y (from the bottom left) is at screen {0:0.#} + {2:0.#}*x, {1:0.#} + {3:0.#}*y", origin.x, origin.y, stepX.x, stepY.y));
+            sb.AppendLine("picker (drag up from a module onto a cell; a tap shows its info): " + string.Join(", ",
+                ModulePicker.Instance.buttons.Select(b => string.Format(c, "{0} at {1:0.#} {2:0.#}", b.name, b.transform.position.x, b.transform.position.y))));
+            return sb.ToString();
         }
 
         /// <summary>
@@ -109,7 +163,8 @@ namespace Host
             GameObject template = YardPart(mods, "m_modButtonTemplate", panel.transform, 0, 0, typeof(Image), typeof(Button));
             template.name = "mod";
             template.SetActive(false);
-            YardPart(null, "Text", template.transform, 0, 0, typeof(Text));
+            // Each mod's button is told apart by its numeral: modI, modII ...
+            NameShown(template, "mod", YardPart(null, "Text", template.transform, 0, 0, typeof(Text)).GetComponent<Text>());
             Set(mods, "m_modUnlockedPopup", YardPopup<Popup>("ModUnlockedPopup", "Modification installed!", "ok"));
             Set(mods, "m_ownedColor", Color.green);
             Set(mods, "m_defaultColor", Color.white);

@@ -15,16 +15,24 @@ namespace Host
     {
         /// <summary>
         /// The tech tree screen: a tech's button opens its info, the scroll view reports its position.
+        /// An entry's button is drawn by its background, with the module's icon on it; an entry
+        /// without a tech (a spacer of its column) hides the background and so the button. The
+        /// button takes the name of the module it shows, the name the player presses.
         /// </summary>
         private static void TechTreeScreen(GameObject menuObject)
         {
             TechTree tree = Screen(menuObject, "m_techTree", typeof(TechTree)).GetComponent<TechTree>();
-            AfterWire(() =>
-            {
-                ((ScrollRect)Get(tree, "m_scrollRect")).onValueChanged.AddListener(tree.OnScroll);
-                TechTreeButton template = (TechTreeButton)Get(tree, "m_techTemplate");
-                Listen(template.button, template.ShowInfo);
-            });
+            TechTreeButton template = Asset<TechTreeButton>(Node("TechTreeButton", typeof(TechTreeButton),
+                Node("m_background", typeof(Image), typeof(Button), Node("m_icon", typeof(Image)), Node("m_lock", typeof(Image)))));
+            GameObject background = template.transform.Find("m_background").gameObject;
+            Fill(template, "m_background", background);
+            Fill(template, "m_button", background);
+            Fill(template, "m_icon", background.transform.Find("m_icon").gameObject);
+            Fill(template, "m_lock", background.transform.Find("m_lock").gameObject);
+            NameShown(background, "", tech: template);
+            Listen(template.button, template.ShowInfo);
+            Set(tree, "m_techTemplate", template);
+            AfterWire(() => ((ScrollRect)Get(tree, "m_scrollRect")).onValueChanged.AddListener(tree.OnScroll));
         }
 
         /// <summary>

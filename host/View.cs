@@ -19,6 +19,7 @@ namespace Host
             {
                 sb.Append(Scenes.DescribeEditor());
             }
+            sb.Append(Scenes.DescribeBuild());
             Transform popups = PopupRoot();
             foreach (GameObject root in EngineHost.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy))
             {

@@ -158,6 +158,7 @@ namespace Game.Tests
             StartWithScout(Unarmed);
 
             Fight();
+            Assert.Equal(Audio.AudioManager.Music.Battle, Audio.AudioManager.Instance.currentMusic);
             WaitForResult();
             Assert.StartsWith("m_victory", Header());
             Assert.Equal("100", Host.View.Text("m_experienceAmount"));

@@ -32,6 +32,8 @@ namespace Game.Tests
             }
             Host.Program.Start(m_game.Data);
             EngineHost.RunSeconds(5f);
+            // The arena's help waits for the arena to be opened.
+            Assert.DoesNotContain("FFAHelp", Host.View.Describe());
             Host.Program.Act("press m_ffaButton");
         }
 
@@ -49,9 +51,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "Frigate", "Fighter", "Scout" }, Shown("ShipName"));
             Assert.Equal(new[] { "3,850", "1,670", "600" }, Shown("Soft"));
 
-            Text frigate = EngineHost.All<Text>().First(t => t.name == "ShipName" && t.text == "Frigate");
-            frigate.transform.parent.Find("PlusIcon").GetComponent<Button>().Press();
-            EngineHost.RunSeconds(2f);
+            Assert.Equal("pressed buyFrigate", Host.Program.Act("press buyFrigate"));
             Assert.Equal("1/9", Host.View.Text("m_slotsText"));
             Assert.Equal("650", Host.View.Text("m_softText"));
             Assert.Equal("Flagship bonus HP: 20%, DMG: 20%", Host.View.Text("m_flagShipBonusText"));
@@ -77,6 +77,15 @@ namespace Game.Tests
             Host.Program.Act("press m_ffaButton");
             Assert.StartsWith("0:59:", Host.View.Text("m_ffaButtonText"));
             Assert.Equal("1/9", Host.View.Text("m_slotsText"));
+
+            // Each row's plus button buys its own hull; the Fighter's 1,620 soft missing cost 33 crystals.
+            Host.Program.Act("press buyScout");
+            Assert.Equal("50", Host.View.Text("m_softText"));
+            Host.Program.Act("press buyFighter");
+            Host.Program.Act("press useHard");
+            Assert.Equal("3/9", Host.View.Text("m_slotsText"));
+            Assert.Equal(new[] { "Fighter", "Frigate", "Scout" }, PlayerData.FFAShips.OrderBy(s => s));
+            Assert.Equal("18", Host.View.Text("m_hardText"));
         }
 
         [Fact]

@@ -164,7 +164,8 @@ namespace Game.Tests
             Assert.Equal(("TutorialCigar", "Welcome to the station, commander! To fight in the arena you need a ship.", true), Dialogs().Single());
             Press("next");
             Press("next");
-            Assert.False(Host.View.Button("m_techTreeButton").interactable);
+            // The menu bar is hidden with its buttons, the arena's too.
+            Assert.Null(Host.View.Button("m_ffaButton"));
             Press("m_buyButton");
             Assert.True(Highlighted("HighlightBuy"));
             Assert.Equal("This light hull is cheap and quick. Buy it!", Dialogs().Single().text);
@@ -197,7 +198,7 @@ namespace Game.Tests
             Press("next");
             Press("next");
             Press("m_techTreeButton");
-            EngineHost.All<UI.TechTree.TechTreeButton>().First(b => b.module != null && b.module.name == "Ballistic1x2").button.Press();
+            Press("Ballistic1x2");
             Press("m_techYes");
             Assert.Equal(FirstTimeFlow.FlowState.Build2, State);
             Assert.Equal("250", Host.View.Text("m_softText"));

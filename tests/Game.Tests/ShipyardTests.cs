@@ -236,10 +236,9 @@ namespace Game.Tests
             // The mods' cells show dimmed; a picked mod shows on the hull.
             Assert.True(CurrentShip.GetCell(new IntVector2(0, 4)).showDim);
             ShipBuilding.ShipMod[] mods = CurrentShip.GetComponentsInChildren<ShipBuilding.ShipMod>(true);
-            Transform buttons = (Transform)Host.Wiring.Get(Object.FindObjectOfType<UI.ModUI>(), "m_modButtonContainer");
-            Assert.Equal(new[] { "I", "II" }, buttons.Cast<Transform>().Select(b => b.GetComponentInChildren<Text>().text));
+            Assert.Contains("modI, modII", Host.View.Describe());
 
-            buttons.GetChild(0).GetComponent<Button>().Press();
+            Press("modI");
             Assert.Equal(new[] { true, false }, mods.Select(m => m.gameObject.activeSelf));
             Assert.Equal("Extra plating", Host.View.Text("m_modName"));
             Assert.Equal("5", Host.View.Text("m_cost"));
@@ -250,12 +249,20 @@ namespace Game.Tests
             Press("m_modsButton");
             Assert.Equal(new[] { true, false }, mods.Select(m => m.gameObject.activeSelf));
             Assert.False(CurrentShip.GetCell(new IntVector2(0, 3)).showDim);
-
             Host.Program.Start(m_game.Data);
             EngineHost.RunSeconds(5f);
             Assert.Equal(1, Shipyard.Instance.GetSlotData(0).mods);
             Assert.Equal(ModuleTypes.External, CurrentShip.GetCell(new IntVector2(0, 4)).GetModuleFlags());
             Assert.Equal(ModuleTypes.None, CurrentShip.GetCell(new IntVector2(0, 3)).GetModuleFlags());
+
+            // The hull's other mod, by its own button.
+            Press("m_modsButton");
+            Press("modII");
+            Press("m_purchase");
+            Host.Program.Start(m_game.Data);
+            EngineHost.RunSeconds(5f);
+            Assert.Equal(3, Shipyard.Instance.GetSlotData(0).mods);
+            Assert.Equal(ModuleTypes.External, CurrentShip.GetCell(new IntVector2(0, 3)).GetModuleFlags());
         }
 
         /// <summary>

@@ -222,7 +222,8 @@ namespace Game.Tests
             {
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
-            IEnumerable<string> keys = Directory.EnumerateFiles(Path.Combine(root, "src"), "*.*", SearchOption.AllDirectories)
+            // The game's and those its scenes give it (the host builds the scenes).
+            IEnumerable<string> keys = new[] { "src", "host" }.SelectMany(d => Directory.EnumerateFiles(Path.Combine(root, d), "*.*", SearchOption.AllDirectories))
                 .Where(f => f.EndsWith(".cs") || f.EndsWith(".json"))
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), "\"[^\"\n]*\"").Select(m => m.Value))
                 .SelectMany(literal => Regex.Matches(literal, "%[A-Z0-9_]+%").Select(m => m.Value))
@@ -341,6 +342,8 @@ namespace Game.Tests
             Assert.Contains(((Text)Wiring.Get(UI.Doors.Instance, "m_text")).text, new[] { "%TIP_1%", "%TIP_2%", "%TIP_3%" }.Select(Utils.Localizer.Instance.Convert));
             EngineHost.RunSeconds(3f);
             Assert.True(UI.Doors.Instance.IsOpen());
+            // One close, one login: the session stays the game's.
+            Assert.DoesNotContain("-- popup", View.Describe());
             Assert.NotSame(menu, UI.PlayerMenu.Instance);
             Assert.Equal(new[] { "m_shipyard" }, Screens(UI.PlayerMenu.Instance));
         }

@@ -36,8 +36,7 @@ namespace Game.Tests
 
         private static void Open(string module)
         {
-            Tech(module).button.Press();
-            EngineHost.RunSeconds(1f);
+            Assert.Equal("pressed " + module, Host.Program.Act("press " + module));
         }
 
         [Fact]
@@ -81,6 +80,9 @@ namespace Game.Tests
             EngineHost.RunSeconds(5f);
             Assert.Contains("Battery", PlayerData.techUnlocks);
             Assert.DoesNotContain("Ballistic1x2", PlayerData.techUnlocks);
+            // The build screen's picker offers it.
+            Host.Program.Act("press m_buildButton");
+            Assert.Contains("Battery at ", Host.View.Describe());
         }
 
         // Crystals pay for the share of the soft price the player lacks, rounded up.

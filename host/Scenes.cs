@@ -140,7 +140,7 @@ namespace Host
 
             GameObject doorsCanvas = Canvas("Doors");
             Doors doors = doorsCanvas.AddComponent<Doors>();
-            // The doors' animator sits on the doors themselves, whose clips' events reach the callback there.
+            // The animator is on the doors' own object, with the callback its clips' events reach: one close, one OnClose.
             Animator doorAnimator = Make("doors", doorsCanvas.transform, typeof(Animator), typeof(DoorAnimatorCallback)).GetComponent<Animator>();
             Animations(doorAnimator, ("DoorsClose", 0.5f, "OnClose"), ("DoorsOpen", 0.5f, "OnOpen"));
             Set(doors, "m_animator", doorAnimator);

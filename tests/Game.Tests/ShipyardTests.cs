@@ -392,8 +392,6 @@ namespace Game.Tests
                 Host.Program.Start(m_game.Data);
                 EngineHost.RunSeconds(5f);
                 Assert.Equal(3, PlayerData.playerLevel);
-                // The arena's help that level 3 opens.
-                Press("ok");
 
                 // The Frigate's support, a Scout, is built in its place.
                 Press("m_supportButton");

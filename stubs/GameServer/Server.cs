@@ -85,6 +85,9 @@ namespace GameServer
         public int Stalls;
         public TimeSpan StallTime = TimeSpan.FromSeconds(13);
 
+        // The server's clock is the real clock plus this: a test moves it on as real time would pass, not to sleep.
+        public TimeSpan ClockOffset;
+
         public string Prefix { get; private set; }
         // Changes when a new config is deployed; a request with another hash is answered 13.
         public string ConfigHash { get; set; }
@@ -210,7 +213,7 @@ namespace GameServer
         {
             lock (m_lock)
             {
-                m_now = DateTime.UtcNow;
+                m_now = DateTime.UtcNow + ClockOffset;
                 if (Maintenance)
                 {
                     return UnderMaintenance;

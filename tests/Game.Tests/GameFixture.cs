@@ -20,6 +20,12 @@ namespace Game.Tests
             Url = "http://localhost:" + GameServer.Server.FreePort();
             Server.Start(Url + "/");
             Host.Scenes.ServerUrl = Url;
+            // The frames keep to the clock; the real time they wait passes at once, on the game's clock and the server's.
+            EngineHost.PassRealTime = seconds =>
+            {
+                EngineHost.SkipRealTime(seconds);
+                Server.ClockOffset += TimeSpan.FromSeconds(seconds);
+            };
         }
 
         /// <summary>
@@ -52,6 +58,7 @@ namespace Game.Tests
         public void Dispose()
         {
             EngineHost.Reset();
+            EngineHost.PassRealTime = null;
             Server.Stop();
         }
     }

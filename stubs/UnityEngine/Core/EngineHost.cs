@@ -24,6 +24,10 @@ namespace UnityEngine
         public static bool ThrowExceptions;
         public static bool QuitRequested;
         public static List<string> OpenedUrls = new List<string>();
+        // Set, a frame waits for the real clock as the engine's do (see Frame) and this lets the seconds it waits
+        // pass: the host sleeps, a test moves its clocks on (SkipRealTime and its server's). Unset, frames do not wait.
+        public static Action<double> PassRealTime;
+        private static double s_lastFrameReal;
         private static string s_persistentDataPath;
 
         public static string PersistentDataPath
@@ -295,11 +299,25 @@ namespace UnityEngine
             }
         }
 
+        // Moves the real clock (Time.realtimeSinceStartup) on at once, as if that many seconds had passed.
+        public static void SkipRealTime(double seconds)
+        {
+            Time.s_realSkipped += seconds;
+        }
+
         public static void Frame()
         {
             try
             {
                 float dt = FrameTime;
+                // A frame comes FrameTime of real time after the last one at the earliest: the game's time never
+                // runs ahead of the clock, which the server's timers keep.
+                double early = s_lastFrameReal + dt - Time.RealSeconds;
+                if (PassRealTime != null && early > 0)
+                {
+                    PassRealTime(early);
+                }
+                s_lastFrameReal = Time.RealSeconds;
                 Time.frameCount++;
                 Time.s_unscaledDeltaTime = dt;
                 Time.s_unscaledTime += dt;
@@ -487,6 +505,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Invokes.Clear();
             Time.Reset();
+            s_lastFrameReal = 0.0;
             PlayerPrefs.Drop();
             Resources.ClearCache();
             QuitRequested = false;

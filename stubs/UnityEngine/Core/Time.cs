@@ -1,6 +1,8 @@
-// Stand-in for Unity's Time and Debug: simulated time advanced by EngineHost.Frame, logging to stderr.
+// Stand-in for Unity's Time and Debug: game time advanced by EngineHost.Frame, realtimeSinceStartup read from
+// the real clock (as the engine's), logging to stderr.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 
 namespace UnityEngine
@@ -18,13 +20,16 @@ namespace UnityEngine
         internal static bool s_inFixedStep;
         private static float s_fixedDeltaTime = 0.02f;
         private static float s_timeScale = 1f;
+        // The real clock since the start, plus the real time a test let pass without waiting (EngineHost.SkipRealTime).
+        private static readonly Stopwatch s_clock = Stopwatch.StartNew();
+        internal static double s_realSkipped;
 
         public static float time { get { return (float)(s_inFixedStep ? s_fixedTime : s_time); } }
         public static float deltaTime { get { return s_inFixedStep ? s_fixedDeltaTime : s_deltaTime; } }
         public static float fixedTime { get { return (float)s_fixedTime; } }
         public static float unscaledTime { get { return (float)s_unscaledTime; } }
         public static float unscaledDeltaTime { get { return s_unscaledDeltaTime; } }
-        public static float realtimeSinceStartup { get { return (float)s_unscaledTime; } }
+        public static float realtimeSinceStartup { get { return (float)RealSeconds; } }
         public static float timeSinceLevelLoad { get { return (float)(s_time - s_levelLoadTime); } }
         public static float smoothDeltaTime { get { return s_smoothDeltaTime; } }
         public static int frameCount { get; internal set; }
@@ -42,8 +47,15 @@ namespace UnityEngine
             set { s_timeScale = Math.Max(0f, value); }
         }
 
+        internal static double RealSeconds
+        {
+            get { return s_clock.Elapsed.TotalSeconds + s_realSkipped; }
+        }
+
         internal static void Reset()
         {
+            s_clock.Restart();
+            s_realSkipped = 0.0;
             s_time = s_fixedTime = s_unscaledTime = s_levelLoadTime = 0.0;
             s_deltaTime = s_unscaledDeltaTime = EngineHost.FrameTime;
             s_smoothDeltaTime = 0f;

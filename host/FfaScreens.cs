@@ -37,6 +37,8 @@ namespace Host
             Set(setup, "m_ffaButton", Button("fight", ffa.transform, setup.GoToBattle));
             Set(setup, "m_helpPopup", HelpPopup());
             AfterWire(() => ((ScrollRect)Get(setup, "m_scrollRect")).onValueChanged.AddListener(v => setup.OnScrolled()));
+            // Hidden until the menu opens it: its OnEnable shows the arena's help.
+            ffa.SetActive(false);
 
             GameObject battle = Screen(menuObject, "m_ffaBattle", typeof(FFABattleView));
             List<FFAFleetView> fleets = new List<FFAFleetView>();

@@ -96,6 +96,10 @@ namespace Host
             Set(dailyPopup, "m_experienceCounter", dailyPopup.transform.Find("m_experienceCounter").GetComponent<ExperienceCounter>());
             OnPress(dailyPopup, "ok", dailyPopup.Close);
             Set(daily, "m_dailyPopup", dailyPopup);
+            // The blocker over the screens is off until the daily reward turns it on.
+            GameObject blocker = Make("m_uiBlocker", bar.transform);
+            blocker.SetActive(false);
+            Set(daily, "m_uiBlocker", blocker);
             Set(daily, "m_openAmount", 0f);
             Set(daily, "m_closedAmount", -300f);
 

@@ -17,7 +17,7 @@ namespace Host
     /// Then one action a line on standard input:
     ///   press NAME          press the active button (or toggle) of that name
     ///   type NAME TEXT      enter text into the active input field of that name
-    ///   drag X1 Y1 X2 Y2    drag the pointer from one screen point to another
+    ///   drag X1 Y1 X2 Y2 [HOLD]  drag the pointer from one screen point to another (held HOLD seconds first)
     ///   key KEY             press a key (Escape, Space, Alpha1 .. Alpha5)
     ///   click X Y [right]   click a screen point (with the right button)
     ///   point X Y           move the pointer to a screen point
@@ -62,6 +62,8 @@ namespace Host
             {
                 return 1;
             }
+            // The frames keep to the clock, as on a device: `wait 60` takes a minute.
+            EngineHost.PassRealTime = seconds => System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
             Start(data, scene);
             EngineHost.RunSeconds(5f);
             Console.WriteLine(View.Describe());
@@ -100,6 +102,7 @@ namespace Host
             Directory.CreateDirectory(dataFolder);
             EngineHost.PersistentDataPath = dataFolder;
             EngineHost.SceneBuilder = Scenes.Build;
+            UnityEngine.EventSystems.EventSystem.Cover = View.Cover;
             Application.LoadLevel(scene);
             EngineHost.Frame();
         }
@@ -114,16 +117,17 @@ namespace Host
             switch (p[0])
             {
                 case "press":
-                    Button b = View.Button(p[1]);
-                    Toggle toggle = b == null ? View.Toggle(p[1]) : null;
-                    result = (b != null ? b.Press() : toggle != null && toggle.Press()) ? "pressed " + p[1] : "no such button: " + p[1];
+                    Selectable s = View.Tappable(p[1]);
+                    bool pressed = s is Button b ? b.Press() : s is Toggle toggle && toggle.Press();
+                    result = pressed ? "pressed " + p[1] : s == null && (View.Button(p[1]) ?? (Selectable)View.Toggle(p[1])) != null
+                        ? "covered by " + View.Cover().name + ": " + p[1] : "no such button: " + p[1];
                     break;
                 case "type":
                     InputField f = EngineHost.All<InputField>().FirstOrDefault(x => x.name == p[1] && x.gameObject.activeInHierarchy);
                     result = f != null && f.EnterText(string.Join(" ", p.Skip(2))) ? "typed" : "no such field: " + p[1];
                     break;
                 case "drag":
-                    Drag(new Vector2(Num(p[1]), Num(p[2])), new Vector2(Num(p[3]), Num(p[4])));
+                    Drag(new Vector2(Num(p[1]), Num(p[2])), new Vector2(Num(p[3]), Num(p[4])), p.Length > 5 ? Num(p[5]) : 0f);
                     break;
                 case "key":
                     InputHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), p[1]));
@@ -151,10 +155,18 @@ namespace Host
             return result;
         }
 
-        public static void Drag(Vector2 from, Vector2 to)
+        /// <summary>
+        /// Presses the pointer at one point, holds it there two frames and hold seconds more, moves it to the
+        /// other in ten frames and lets go.
+        /// </summary>
+        public static void Drag(Vector2 from, Vector2 to, float hold = 0f)
         {
             InputHost.SetMouse(from, true);
             EngineHost.RunFrames(2);
+            if (hold > 0f)
+            {
+                EngineHost.RunSeconds(hold);
+            }
             for (int i = 1; i <= 10; i++)
             {
                 InputHost.SetMouse(Vector2.Lerp(from, to, i / 10f), true);

@@ -79,6 +79,35 @@ namespace Host
             return t != null ? t.text : null;
         }
 
+        /// <summary>
+        /// What lies over the screen and takes a tap wherever it falls, as the game lays it out: the topmost open
+        /// popup with its background (the popup canvas lies over the screens, a later popup over an earlier one;
+        /// the tutorial's speech boxes have none), else the daily quest's blocker while it is on; or null.
+        /// </summary>
+        public static GameObject Cover()
+        {
+            Transform popups = PopupRoot();
+            for (int i = popups != null ? popups.childCount - 1 : -1; i >= 0; i--)
+            {
+                Transform popup = popups.GetChild(i);
+                if (popup.gameObject.activeInHierarchy && popup.GetComponent<UI.Popup.Popup>() != null && popup.GetComponent<UI.Popup.TutorialPopup>() == null)
+                {
+                    return popup.gameObject;
+                }
+            }
+            return EngineHost.All<DailyQuest>().Select(d => Wiring.Get(d, "m_uiBlocker") as GameObject).FirstOrDefault(b => b != null && b.activeInHierarchy);
+        }
+
+        /// <summary>
+        /// The active button, else toggle, of that name that a player can tap (nothing covers it), or null.
+        /// </summary>
+        public static Selectable Tappable(string name)
+        {
+            GameObject cover = Cover();
+            System.Func<Selectable, bool> tappable = x => x.name == name && x.gameObject.activeInHierarchy && (cover == null || x.transform.IsChildOf(cover.transform));
+            return (Selectable)EngineHost.All<Button>().LastOrDefault(tappable) ?? EngineHost.All<Toggle>().LastOrDefault(tappable);
+        }
+
         public static Button Button(string name)
         {
             return EngineHost.All<Button>().LastOrDefault(x => x.name == name && x.gameObject.activeInHierarchy);

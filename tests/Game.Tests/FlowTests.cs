@@ -61,6 +61,7 @@ namespace Game.Tests
             // Without a Facebook user the login fails and the landing screen stays.
             Press("facebook");
             Assert.Equal("Login failed", Host.View.Text("m_titleText"));
+            Press("ok");
             Press("guest");
             Text text = (Text)Host.Wiring.Get(Object.FindObjectOfType<IntroAnimator>(), "m_text");
             Assert.StartsWith("Far from", text.text);

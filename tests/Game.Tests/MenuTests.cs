@@ -210,6 +210,8 @@ namespace Game.Tests
 
             Assert.Equal("You received 25 crystals!", Text<UI.Popup.HardCurrencyGainPopup>("m_text"));
             Assert.Equal("75", Text<CurrencyBar>("m_hardText"));
+            // The note of the gain closes itself; it covers the shop till then.
+            Host.Program.Act("wait 2");
             Press("close");
         }
 

@@ -75,6 +75,14 @@ namespace Game.Tests
             Host.Program.Drag(PickerButton(module), OnScreen(x, y));
         }
 
+        /// <summary>
+        /// The README's drag: from one point to another, held hold seconds first.
+        /// </summary>
+        private static void Drag(Vector2 from, Vector2 to, float hold)
+        {
+            Host.Program.Act(System.FormattableString.Invariant($"drag {from.x} {from.y} {to.x} {to.y} {hold}"));
+        }
+
         private static void Tap(int x, int y)
         {
             InputHost.SetMouse(OnScreen(x, y), true);
@@ -143,8 +151,15 @@ namespace Game.Tests
         {
             BuyScout();
             Press("m_buildButton");
+            // The first tap on a picker button shows the module's info, which covers the screen till it is closed.
+            Vector2 armor = PickerButton("Armor1x1") - new Vector2(0, 40);
+            Host.Program.Act(System.FormattableString.Invariant($"click {armor.x} {armor.y}"));
+            Assert.Contains("-- popup ModuleInfoPopup(Clone) --", Host.View.Describe());
+            Assert.StartsWith("covered", Host.Program.Act("press m_acceptButton"));
+            Press("close");
             DragModule("Ballistic1x1", 1, 2);
-            DragModule("Armor1x1", 1, 3);
+            // Held, a picker button is dragged without being pulled up.
+            Drag(armor, OnScreen(1, 3), 1f);
 
             // A gun over the armor shows yellow and replaces it.
             Module gun = Lift("Ballistic1x1");
@@ -153,19 +168,20 @@ namespace Game.Tests
             Release();
             Assert.Equal("1,2 Ballistic1x1 1,3 Ballistic1x1", Layout(CurrentShip));
 
-            // A long press picks the gun up; it goes where the pointer is let go.
-            InputHost.SetMouse(OnScreen(1, 2), true);
-            EngineHost.RunSeconds(1f);
-            MoveTo(OnScreen(1, 4));
-            Release();
+            // A long press picks the gun up; it goes where the pointer is let go, or off the ship over the picker.
+            Drag(OnScreen(1, 2), OnScreen(1, 4), 1f);
             Assert.Equal("1,3 Ballistic1x1 1,4 Ballistic1x1", Layout(CurrentShip));
+            Drag(OnScreen(1, 4), PickerButton("Bridge"), 1f);
+            Assert.Equal("1,3 Ballistic1x1", Layout(CurrentShip));
 
             // Let go over the picker, the module is dropped.
             Lift("Reactor1x1");
             MoveTo(PickerButton("Bridge"));
             Release();
-            Assert.Equal("1,3 Ballistic1x1 1,4 Ballistic1x1", Layout(CurrentShip));
+            Assert.Equal("1,3 Ballistic1x1", Layout(CurrentShip));
 
+            Press("m_undoButton");
+            Assert.Equal("1,3 Ballistic1x1 1,4 Ballistic1x1", Layout(CurrentShip));
             Press("m_undoButton");
             Assert.Equal("1,2 Ballistic1x1 1,3 Ballistic1x1", Layout(CurrentShip));
             Press("m_undoButton");

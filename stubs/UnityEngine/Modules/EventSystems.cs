@@ -73,6 +73,10 @@ namespace UnityEngine.EventSystems
         private static EventSystem s_current;
         private Selectable m_pressed;
 
+        // Host hook (not Unity API): what lies over the whole screen and takes the pointer wherever it falls (as a
+        // popup's background does), or null. A raycast hits only the graphics inside it, then it.
+        public static System.Func<GameObject> Cover;
+
         // The active EventSystem; one is made when the scene has none.
         public static EventSystem current
         {
@@ -129,6 +133,11 @@ namespace UnityEngine.EventSystems
                 }
             }
             hits.Sort((a, b) => Compare(b.key, a.key));
+            GameObject cover = Cover?.Invoke();
+            if (cover != null)
+            {
+                hits.RemoveAll(h => !h.g.transform.IsChildOf(cover.transform));
+            }
             for (int i = 0; i < hits.Count; i++)
             {
                 Graphic g = hits[i].g;
@@ -140,6 +149,10 @@ namespace UnityEngine.EventSystems
                     sortingOrder = g.canvas.sortingOrder,
                     screenPosition = eventData.position
                 });
+            }
+            if (cover != null)
+            {
+                raycastResults.Add(new RaycastResult { gameObject = cover, index = hits.Count, screenPosition = eventData.position });
             }
         }
 

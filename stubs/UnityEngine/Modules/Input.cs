@@ -97,21 +97,22 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> s_releaseNext = new HashSet<KeyCode>();
         private static bool s_hooked;
 
-        // Moves the pointer to pos and presses (down) or releases button 0; the EventSystem (made if
-        // the scene has none) turns a press and release over a Button or Toggle into a click.
+        // Moves the pointer to pos and presses (down) or releases button 0.
         public static void SetMouse(Vector2 pos, bool down)
         {
+            SetMouseButton(0, pos, down);
+        }
+
+        // Moves the pointer and sets the state of a mouse button (0 left, 1 right, 2 middle); the
+        // EventSystem (made if the scene has none) turns a press and release of button 0 over a Button
+        // or Toggle into a click.
+        public static void SetMouseButton(int button, Vector2 pos, bool down)
+        {
+            Hook();
             if (down)
             {
                 EventSystems.EventSystem.Ensure();
             }
-            SetMouseButton(0, pos, down);
-        }
-
-        // Moves the pointer and sets the state of a mouse button (0 left, 1 right, 2 middle).
-        public static void SetMouseButton(int button, Vector2 pos, bool down)
-        {
-            Hook();
             Vector2 delta = pos - (Vector2)Input.s_mousePosition;
             Input.s_mousePosition = new Vector3(pos.x, pos.y, 0f);
             if (down && !Input.s_held[button])

@@ -37,7 +37,7 @@ namespace Host
             Set(setup, "m_ffaButton", Button("fight", ffa.transform, setup.GoToBattle));
             Set(setup, "m_helpPopup", HelpPopup());
             AfterWire(() => ((ScrollRect)Get(setup, "m_scrollRect")).onValueChanged.AddListener(v => setup.OnScrolled()));
-            // Hidden until the menu opens it: its OnEnable shows the arena's help.
+            // Hidden until the menu opens it (its OnEnable shows the arena's help), as the battle screen.
             ffa.SetActive(false);
 
             GameObject battle = Screen(menuObject, "m_ffaBattle", typeof(FFABattleView));
@@ -50,6 +50,7 @@ namespace Host
             }
             Set(battle.GetComponent<FFABattleView>(), "m_fleetViews", fleets);
             Set(battle.GetComponent<FFABattleView>(), "m_nicknameTexts", nicknames);
+            battle.SetActive(false);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ShipBuilding.Modules;
@@ -148,8 +149,16 @@ namespace Game.Tests
             EngineHost.RunSeconds(3f);
             Assert.Equal("PlayerMenu", Application.loadedLevelName);
             Assert.Equal("2,030", Host.View.Text("m_softText"));
-            Assert.Contains("Durability: 4/5 / Repairing", Host.View.Text("m_infoText").Replace("\n", " / "));
+            Match repair = Regex.Match(Host.View.Text("m_infoText").Replace("\n", " / "), "Durability: 4/5 / Repairing (\\d):(\\d\\d)");
+            Assert.True(repair.Success);
             Assert.False(Host.View.Button("m_battleButton").interactable);
+
+            // After the time shown the ship is repaired, on the server too: the league offers an opponent.
+            Host.Program.Act("wait " + (int.Parse(repair.Groups[1].Value) * 60 + int.Parse(repair.Groups[2].Value)));
+            Assert.DoesNotContain("Repairing", Host.View.Text("m_infoText"));
+            Host.Program.Act("press m_battleButton");
+            Assert.Equal("Scout", Host.View.Text("m_enemyClassText"));
+            Assert.DoesNotContain("-- popup", Host.View.Describe());
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace UnityEngine
         // Set, a frame waits for the real clock as the engine's do (see Frame) and this lets the seconds it waits
         // pass: the host sleeps, a test moves its clocks on (SkipRealTime and its server's). Unset, frames do not wait.
         public static Action<double> PassRealTime;
-        private static double s_lastFrameReal;
+        private static double s_lastFrameEnd;
         private static string s_persistentDataPath;
 
         public static string PersistentDataPath
@@ -310,14 +310,13 @@ namespace UnityEngine
             try
             {
                 float dt = FrameTime;
-                // A frame comes FrameTime of real time after the last one at the earliest: the game's time never
-                // runs ahead of the clock, which the server's timers keep.
-                double early = s_lastFrameReal + dt - Time.RealSeconds;
+                // A frame starts FrameTime of real time after the last one ended at the earliest: the game's time
+                // never runs ahead of the clock, which the server's timers keep.
+                double early = s_lastFrameEnd + dt - Time.RealSeconds;
                 if (PassRealTime != null && early > 0)
                 {
                     PassRealTime(early);
                 }
-                s_lastFrameReal = Time.RealSeconds;
                 Time.frameCount++;
                 Time.s_unscaledDeltaTime = dt;
                 Time.s_unscaledTime += dt;
@@ -350,6 +349,7 @@ namespace UnityEngine
             {
                 Time.s_inFixedStep = false;
                 Compact();
+                s_lastFrameEnd = Time.RealSeconds;
             }
         }
 
@@ -505,7 +505,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Invokes.Clear();
             Time.Reset();
-            s_lastFrameReal = 0.0;
+            s_lastFrameEnd = 0.0;
             PlayerPrefs.Drop();
             Resources.ClearCache();
             QuitRequested = false;

@@ -21,7 +21,7 @@ namespace Host
     ///   key KEY             press a key (Escape, Space, Alpha1 .. Alpha5)
     ///   click X Y [right]   click a screen point (with the right button)
     ///   point X Y           move the pointer to a screen point
-    ///   wait SECONDS        let the game run
+    ///   wait SECONDS        let the game run (it takes as long: the frames keep to the clock)
     ///   show                print the screen again
     ///   quit
     /// </summary>

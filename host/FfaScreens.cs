@@ -39,8 +39,6 @@ namespace Host
             Set(setup, "m_ffaButton", Button("fight", ffa.transform, setup.GoToBattle));
             Set(setup, "m_helpPopup", HelpPopup());
             AfterWire(() => ((ScrollRect)Get(setup, "m_scrollRect")).onValueChanged.AddListener(v => setup.OnScrolled()));
-            // Hidden until the menu opens it (its OnEnable shows the arena's help), as the battle screen.
-            ffa.SetActive(false);
 
             GameObject battle = Screen(menuObject, "m_ffaBattle", typeof(FFABattleView));
             List<FFAFleetView> fleets = new List<FFAFleetView>();
@@ -52,7 +50,6 @@ namespace Host
             }
             Set(battle.GetComponent<FFABattleView>(), "m_fleetViews", fleets);
             Set(battle.GetComponent<FFABattleView>(), "m_nicknameTexts", nicknames);
-            battle.SetActive(false);
         }
 
         /// <summary>

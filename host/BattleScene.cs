@@ -46,7 +46,7 @@ namespace Host
             // The health grid toggle, and the tutorial's hand that points at it.
             Button health = Make("m_healthToggle", canvas.transform, typeof(Button), typeof(HealthToggle)).GetComponent<Button>();
             health.onClick.AddListener(health.GetComponent<HealthToggle>().Toggle);
-            Make("Hand", canvas.transform, typeof(HelpModuleDrag));
+            Hand(Make("Hand", canvas.transform, typeof(Image), typeof(HelpModuleDrag)));
             GameObject stats = Make("BattleData", null, typeof(SpriteRenderer), typeof(BattleDataUI));
             GameObject music = Make("Music", null, typeof(Unibill.Demo.MusicStarter));
             Set(music.GetComponent<Unibill.Demo.MusicStarter>(), "m_musicType", Audio.AudioManager.Music.Battle);
@@ -81,6 +81,16 @@ namespace Host
             Set(battle, "m_resultPopupPrefab", result);
             Set(battle, "m_sellShipPopupPrefab", sell);
             Set(popups, "m_shipEmptiedPopup", emptied);
+        }
+
+        /// <summary>
+        /// The tutorial's hand: the helper's own object, an image its tweens move and scale; it lets the pointer through.
+        /// </summary>
+        private static void Hand(GameObject hand)
+        {
+            hand.GetComponent<Image>().raycastTarget = false;
+            Set(hand.GetComponent<HelpModuleDrag>(), "m_gameObject", hand);
+            Set(hand.GetComponent<HelpModuleDrag>(), "m_image", hand.GetComponent<Image>());
         }
     }
 }

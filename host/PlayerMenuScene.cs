@@ -17,7 +17,10 @@ namespace Host
         private static void PlayerMenu()
         {
             GameObject camera = Camera(typeof(BuildCamera), typeof(BuildCameraController));
+            // The camera that draws the canvases: its world is the screen's pixels, as the canvases lay out.
             GameObject uiCamera = Make("UI Camera", null, typeof(Camera));
+            uiCamera.GetComponent<Camera>().orthographicSize = 360;
+            uiCamera.transform.position = new Vector3(640, 360, -10);
             GameObject canvas = Canvas("Menu");
             GameObject menuObject = Make("PlayerMenu", canvas.transform, typeof(UI.PlayerMenu));
             UI.PlayerMenu menu = menuObject.GetComponent<UI.PlayerMenu>();

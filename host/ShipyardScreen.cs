@@ -69,11 +69,7 @@ namespace Host
             GameObject circle = YardPart(handler, "m_holdCircleImage", root, 0, 0, typeof(Image));
             circle.GetComponent<Image>().raycastTarget = false;
             Set(handler, "m_holdCircleTransform", circle.transform);
-            // The tutorial's hand: its tweens move and scale the helper's own object.
-            HelpModuleDrag help = YardPart(null, "help", root, 0, 0, typeof(HelpModuleDrag)).GetComponent<HelpModuleDrag>();
-            GameObject hand = YardPart(help, "m_image", help.transform, 0, 0, typeof(Image));
-            hand.GetComponent<Image>().raycastTarget = false;
-            Set(help, "m_gameObject", hand);
+            Hand(YardPart(null, "help", root, 0, 0, typeof(Image), typeof(HelpModuleDrag)));
             GameObject helpText = YardPart(shipyard.GetComponent<BuildHelper>(), "m_text", root, 0, 250, typeof(Text));
             helpText.name = "m_buildHelpText";
             helpText.GetComponent<Text>().raycastTarget = false;

@@ -20,6 +20,7 @@ namespace Host
                 sb.Append(Scenes.DescribeEditor());
             }
             sb.Append(Scenes.DescribeBuild());
+            sb.Append(Guides());
             Transform popups = PopupRoot();
             foreach (GameObject root in EngineHost.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy))
             {
@@ -58,11 +59,40 @@ namespace Host
             {
                 sb.AppendLine(indent + "[buttons] " + string.Join(", ", buttons));
             }
+            List<string> fields = root.GetComponentsInChildren<InputField>(false).Select(f => f.name + " \"" + f.text + "\"").ToList();
+            if (fields.Count > 0)
+            {
+                sb.AppendLine(indent + "[fields] " + string.Join(", ", fields));
+            }
             List<string> toggles = root.GetComponentsInChildren<Toggle>(false).Where(t => t.interactable).Select(t => t.name + (t.isOn ? " on" : " off")).ToList();
             if (toggles.Count > 0)
             {
                 sb.AppendLine(indent + "[toggles] " + string.Join(", ", toggles));
             }
+        }
+
+        /// <summary>
+        /// The tutorial's pointers: its hand where it is seen now (it pulses at a spot, or moves from a
+        /// module to a cell), and the highlighter's glow over a button.
+        /// </summary>
+        private static string Guides()
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (HelpModuleDrag help in EngineHost.All<HelpModuleDrag>())
+            {
+                GameObject hand = (GameObject)Wiring.Get(help, "m_gameObject");
+                if (hand != null && hand.activeInHierarchy && ((Image)Wiring.Get(help, "m_image")).color.a > 0f)
+                {
+                    sb.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "the tutorial's hand at {0:0} {1:0}", hand.transform.position.x, hand.transform.position.y));
+                }
+            }
+            FTFHighlighter highlighter = FTFHighlighter.Instance;
+            string glow = highlighter != null && highlighter.isActiveAndEnabled ? (string)Wiring.Get(Wiring.Get(highlighter, "m_animator"), "m_state") : "";
+            if (glow.StartsWith("Highlight"))
+            {
+                sb.AppendLine("the tutorial's highlight: " + glow);
+            }
+            return sb.ToString();
         }
 
         private static Transform PopupRoot()

@@ -127,26 +127,18 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Pulls the module up out of the picker onto the cell; a cell only tapped gets the last module again.
+        /// Drags the module from the picker onto the cell; a cell only tapped gets the last module again.
         /// </summary>
         private static void Drag(string module, int x, int y)
         {
-            if (module != null)
-            {
-                InputHost.SetMouse(PickerButton(module), true);
-                EngineHost.RunFrames(2);
-                Host.Program.Drag(PickerButton(module) + new Vector2(0, 40), Cell(x, y));
-            }
-            else
-            {
-                Host.Program.Drag(Cell(x, y), Cell(x, y));
-            }
-            EngineHost.RunSeconds(1f);
+            Vector2 from = module != null ? PickerButton(module) : Cell(x, y);
+            string action = module != null ? "drag {0} {1} {2} {3} 0.5" : "click {2} {3}";
+            Host.Program.Act(string.Format(System.Globalization.CultureInfo.InvariantCulture, action, from.x, from.y, Cell(x, y).x, Cell(x, y).y));
         }
 
         private static bool Highlighted(string animation)
         {
-            return ((Animator)Host.Wiring.Get(FTFHighlighter.Instance, "m_animator")).GetCurrentAnimatorStateInfo(0).IsName(animation);
+            return Host.View.Describe().Contains("the tutorial's highlight: " + animation + "\n");
         }
 
         private static void Battle()
@@ -174,7 +166,7 @@ namespace Game.Tests
 
             Assert.Equal(FirstTimeFlow.FlowState.Build1, State);
             Press("m_buildButton");
-            Assert.True(((GameObject)Host.Wiring.Get(HelpModuleDrag.Instance, "m_gameObject")).activeSelf);
+            Assert.Contains("the tutorial's hand at 420 60", Host.View.Describe());
             // Only the module the step asks for can be lifted.
             Drag("Reactor1x1", 1, 2);
             Assert.True(CurrentShip.GetCell(new IntVector2(1, 2)).IsEmpty());

@@ -61,6 +61,16 @@ namespace Host
         }
 
         /// <summary>
+        /// The ships that the battle draws: whose, hull, support or not, and the modules each has left.
+        /// </summary>
+        public static string DescribeBattle()
+        {
+            IEnumerable<string> ships = EngineHost.All<Ship>().Where(s => s.gameObject.activeInHierarchy)
+                .Select(s => (s.side == ShipSide.Hero ? "yours " : "enemy ") + s.blueprintId + (s.isSupport ? " (support)" : "") + ": " + s.moduleCount + " modules");
+            return Application.loadedLevelName == "Battle" ? "ships: " + string.Join(", ", ships) + "\n" : "";
+        }
+
+        /// <summary>
         /// The battle's persistent popups: the result (its opening clip starts the count-ups, OK
         /// leaves the battle), the league-up, the offer to sell a lost ship and the emptied ship.
         /// </summary>

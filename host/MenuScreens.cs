@@ -93,7 +93,10 @@ namespace Host
             Button("daily", bar.transform, daily.Toggle);
             DailyCompletePopup dailyPopup = Asset<DailyCompletePopup>(Node("DailyCompletePopup", typeof(DailyCompletePopup),
                 Node("m_experienceCounter", typeof(ExperienceCounter)), Node("ok", typeof(Image), typeof(Button))));
-            Set(dailyPopup, "m_experienceCounter", dailyPopup.transform.Find("m_experienceCounter").GetComponent<ExperienceCounter>());
+            ExperienceCounter counter = dailyPopup.transform.Find("m_experienceCounter").GetComponent<ExperienceCounter>();
+            Set(dailyPopup, "m_experienceCounter", counter);
+            // A level-up shows the ship it unlocks with the battle result's popup, which its ok closes.
+            Set(counter, "m_blueprintUnlockPopupPrefab", Resources.Load<BlueprintUnlockPopup>("Prefabs/BlueprintUnlockPopup"));
             OnPress(dailyPopup, "ok", dailyPopup.Close);
             Set(daily, "m_dailyPopup", dailyPopup);
             // The blocker over the screens is off until the daily reward turns it on.

@@ -22,6 +22,7 @@ namespace Host
     ///   click X Y [right]   click a screen point (with the right button)
     ///   point X Y           move the pointer to a screen point
     ///   wait SECONDS        let the game run (it takes as long: the frames keep to the clock)
+    ///   pause SECONDS       put the game in the background that long, then back (the device's home button)
     ///   show                print the screen again
     ///   quit
     /// </summary>
@@ -139,6 +140,11 @@ namespace Host
                     InputHost.SetMouseButton(button, at, p[0] == "click");
                     EngineHost.Frame();
                     InputHost.SetMouseButton(button, at, false);
+                    break;
+                case "pause":
+                    EngineHost.SendApplicationPause(true);
+                    EngineHost.PassRealTime?.Invoke(Num(p[1]));
+                    EngineHost.SendApplicationPause(false);
                     break;
                 case "wait":
                     EngineHost.RunSeconds(Num(p[1]));

@@ -47,11 +47,14 @@ namespace Host
             Transform build = YardPart(ui, "m_buildPanel", root, 0, -300).transform;
             YardButtons(ui, build, 300, "m_undoButton", "m_cancelButton", "m_acceptButton");
             ModulePicker picker = shipyard.GetComponent<ModulePicker>();
-            Transform list = YardPart(picker, "m_container", build, -220, 0).transform;
+            // The picker is a strip along the bottom edge, under the grid's lowest row, which the build camera
+            // frames a little above it (BuildCamera.ZoomOutToShip).
+            Transform list = YardPart(picker, "m_container", build, -220, -40).transform;
             GameObject template = YardPart(picker, "m_buttonPrefab", list, 0, 0, typeof(Image), typeof(ModuleButton));
             template.SetActive(false);
-            YardPart(template.GetComponent<ModuleButton>(), "m_name", template.transform, 0, -40, typeof(Text));
+            YardPart(template.GetComponent<ModuleButton>(), "m_name", template.transform, 0, 0, typeof(Text));
             YardPart(template.GetComponent<ModuleButton>(), "m_icon", template.transform, 0, 0, typeof(Image));
+            template.GetComponentsInChildren<RectTransform>(true).ToList().ForEach(r => r.sizeDelta = new Vector2(100, 40));
             YardPart(shipyard.GetComponent<BuildCostPanel>(), "m_costText", build, -560, 600, typeof(Text));
             PowerMeter power = shipyard.GetComponent<PowerMeter>();
             YardPart(power, "m_greenBar", build, -440, 600, typeof(Image));

@@ -20,6 +20,7 @@ namespace Host
                 sb.Append(Scenes.DescribeEditor());
             }
             sb.Append(Scenes.DescribeBuild());
+            sb.Append(Scenes.DescribeBattle());
             Transform popups = PopupRoot();
             foreach (GameObject root in EngineHost.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy))
             {

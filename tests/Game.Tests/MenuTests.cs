@@ -134,9 +134,19 @@ namespace Game.Tests
         public void DailyQuestCardShowsTheCompletionAndItsRewards()
         {
             m_game.StartAsVeteran();
+            // 500 experience from practice wins: the daily's 100 then makes a level, whose popups (the level-up,
+            // then the ship it unlocks) the player sees and closes.
+            for (int i = 0; i < 5; i++)
+            {
+                Send("VerifyBattleResult", "sessionID", PlayerData.sessionId, "replay", "{\"result\":true,\"tp\":1,\"enemyShip\":\"Fighter\"}");
+            }
+            Restart();
             int hard = PlayerData.hardCurrency;
 
             WinTheDaily();
+            EngineHost.RunSeconds(20f);
+            Assert.Equal("Fighter", Host.View.Text("m_shipnameText"));
+            Press("ok");
 
             Assert.Equal("3/3", Host.View.Text("m_progressText"));
             Assert.Equal("500", Host.View.Text("m_softCount"));

@@ -200,12 +200,12 @@ namespace Game.Tests
             // A long press picks the gun up; it goes where the pointer is let go, or off the ship over the picker.
             Drag(OnScreen(1, 2), OnScreen(1, 4), 1f);
             Assert.Equal("1,3 Ballistic1x1 1,4 Ballistic1x1", Layout(CurrentShip));
-            Drag(OnScreen(1, 4), PickerButton("Bridge"), 1f);
+            Drag(OnScreen(1, 4), PickerButton("Bridge") - new Vector2(0, 40), 1f);
             Assert.Equal("1,3 Ballistic1x1", Layout(CurrentShip));
 
             // Let go over the picker, the module is dropped.
             Lift("Reactor1x1");
-            MoveTo(PickerButton("Bridge"));
+            MoveTo(PickerButton("Bridge") - new Vector2(0, 40));
             Release();
             Assert.Equal("1,3 Ballistic1x1", Layout(CurrentShip));
 
@@ -409,6 +409,14 @@ namespace Game.Tests
                 EngineHost.RunSeconds(5f);
                 Assert.Equal(3, PlayerData.playerLevel);
 
+                // The Frigate's lowest row lies above the picker: an engine held there is lifted off, another is dragged on.
+                Press("m_buildButton");
+                Drag(OnScreen(1, 0), new Vector2(1100, 400), 1f);
+                Assert.True(BuiltShip.GetCell(new IntVector2(1, 0)).IsEmpty());
+                Drag(PickerButton("Engine1x1") - new Vector2(0, 40), OnScreen(1, 0), 0f);
+                Assert.Equal("Engine1x1", BuiltShip.GetCell(new IntVector2(1, 0)).GetModule().moduleKey);
+                Press("m_cancelButton");
+
                 // The Frigate's support, a Scout, is built in its place.
                 Press("m_supportButton");
                 Assert.Equal("Scout", BuiltShip.blueprintId);
@@ -435,11 +443,7 @@ namespace Game.Tests
                 Assert.Equal((string)rival["nickname"], Host.View.Text("m_enemyNameText"));
                 Press("m_fightButton");
                 EngineHost.RunSeconds(3f);
-                foreach (int side in new[] { ShipSide.Hero, ShipSide.Enemy })
-                {
-                    IEnumerable<Ship> ships = EngineHost.All<Ship>().Where(s => s.side == side && s.gameObject.activeInHierarchy);
-                    Assert.Equal(new[] { "Frigate", "Scout support" }, ships.Select(s => s.blueprintId + (s.isSupport ? " support" : "")).OrderBy(n => n));
-                }
+                Assert.Matches(@"ships: yours Frigate: 24 modules, yours Scout \(support\): 7 modules, enemy Frigate: 24 modules, enemy Scout \(support\): 7 modules", Host.View.Describe());
             }
         }
     }

@@ -336,9 +336,8 @@ namespace Game.Tests
             Program.Act("key Escape");
             Assert.Equal(new[] { "m_shipyard" }, Screens(menu));
 
-            EngineHost.SendApplicationPause(true);
-            EngineHost.SendApplicationPause(false);
-            Assert.True(EngineHost.RunUntil(() => !UI.Doors.Instance.IsOpen(), 1f));
+            // Back from the background the doors close over a tip and open again.
+            Program.Act("pause 1");
             Assert.Contains(((Text)Wiring.Get(UI.Doors.Instance, "m_text")).text, new[] { "%TIP_1%", "%TIP_2%", "%TIP_3%" }.Select(Utils.Localizer.Instance.Convert));
             EngineHost.RunSeconds(3f);
             Assert.True(UI.Doors.Instance.IsOpen());

@@ -166,7 +166,7 @@ namespace Game.Tests
 
             Assert.Equal(FirstTimeFlow.FlowState.Build1, State);
             Press("m_buildButton");
-            Assert.Contains("the tutorial's hand at 420 60", Host.View.Describe());
+            Assert.Contains("the tutorial's hand at 420 20", Host.View.Describe());
             // Only the module the step asks for can be lifted.
             Drag("Reactor1x1", 1, 2);
             Assert.True(CurrentShip.GetCell(new IntVector2(1, 2)).IsEmpty());

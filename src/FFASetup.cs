@@ -66,6 +66,8 @@ public class FFASetup : NonPersistentSingleton<FFASetup>
         {
             PopupManager.Instance.ShowCustomPopup(Instantiate(m_helpPopup), false);
             Achievements.Instance.Set("FFA_Setup", 1);
+            Achievements.Instance.SaveFile();
+            Achievements.Instance.UploadFile();
         }
         // destroy previous ships
         foreach(Transform child in m_shipsContainer)

@@ -808,6 +808,7 @@ namespace UI
             {
                 return;
             }
+            HideMods();
             Ship.BuildFaults fault = ship.IsBattleReady();
             if (fault != Ship.BuildFaults.Valid)
             {

@@ -77,8 +77,7 @@ namespace Game.Tests
             Host.Program.Act("press m_ffaButton");
             Assert.StartsWith("0:59:", Host.View.Text("m_ffaButtonText"));
             Assert.Equal("1/9", Host.View.Text("m_slotsText"));
-            // The help's flag is not kept past the session: it covers the arena again.
-            Host.Program.Act("press ok");
+            Assert.DoesNotContain("FFAHelp", Host.View.Describe());
 
             // Each row's plus button buys its own hull; the Fighter's 1,620 soft missing cost 33 crystals.
             Host.Program.Act("press buyScout");

@@ -169,6 +169,10 @@ namespace Game.Tests
             Press("m_acceptButton");
             Assert.Null(Host.View.Button("m_acceptButton"));
             Assert.True(Host.View.Button("m_battleButton").interactable);
+            // Battle with the mods panel open closes it before the ship is checked.
+            Press("m_modsButton");
+            Press("m_battleButton");
+            Assert.NotNull(Host.View.Button("m_fightButton"));
 
             Host.Program.Start(m_game.Data);
             EngineHost.RunSeconds(5f);

@@ -2991,6 +2991,11 @@ public class Ship : MonoBehaviour
             c.Clear();
         }
         m_modules.Clear();
+        m_guns.Clear();
+        m_engines.Clear();
+        m_shields.Clear();
+        m_warpEngines.Clear();
+        m_afterBurners.Clear();
         CalculatePowerUsage();
     }
 

@@ -258,6 +258,9 @@ namespace Game.Tests
                 ServerManager.Instance.CashRewardForBattle(replay.GetReplay());
                 EngineHost.RunSeconds(1f);
             }
+            // The lost ship has guns and an engine.
+            Shipyard.Instance.SetSlotMain(Save("Scout", ".A.", ".A.", ".G.", "ARA", ".E."), 0);
+            Shipyard.Instance.SaveSlotOnServer(0, false);
             Host.Program.Start(m_game.Data);
             EngineHost.RunSeconds(5f);
             Assert.Matches(@"^Slot 1/4 / Scout \(Light\) / Durability: 3/5 / Repairing 0:5\d, instant repair: 2 / ", Info);
@@ -267,11 +270,15 @@ namespace Game.Tests
             Assert.Equal("Slot 1/4 / Scout (Light) / Durability: 3/5 / Next slot: 60", Info);
             Assert.True(Host.View.Button("m_battleButton").interactable);
 
+            Ship traded = CurrentShip;
+            Assert.True(traded.HasGuns());
             Press("m_tradeButton");
             Assert.Equal("2", Host.View.Text("m_hardReward"));
             Press("yes");
             Assert.Equal("20", Host.View.Text("m_hardText"));
             Assert.Equal("Slot 1/4 / Empty slot / Next slot: 60", Info);
+            // The traded ship's object stays, emptied: its guns and engines count no more.
+            Assert.Equal((false, 0f, 0f), (traded.HasGuns(), traded.GetDPS(), traded.GetSpeed()));
             Host.Program.Start(m_game.Data);
             EngineHost.RunSeconds(5f);
             Assert.Equal("", Shipyard.Instance.GetMainShipData(0));

@@ -914,7 +914,7 @@ public class Ship : MonoBehaviour
 
     void DisposeOutline()
     {
-        foreach (Transform t in transform)
+        foreach (Transform t in GetComponentsInChildren<Transform>(true))
         {
             if (t.name == "Outline")
             {

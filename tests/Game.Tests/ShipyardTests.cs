@@ -332,6 +332,14 @@ namespace Game.Tests
             EngineHost.RunSeconds(5f);
             Assert.Equal(3, Shipyard.Instance.GetSlotData(0).mods);
             Assert.Equal(ModuleTypes.External, CurrentShip.GetCell(new IntVector2(0, 3)).GetModuleFlags());
+
+            // Reloaded graphics replace the hull's and the mods' outlines, not add to them.
+            System.Func<int> outlines = () => CurrentShip.GetComponentsInChildren<Transform>(true).Count(t => t.name == "Outline");
+            int shown = outlines();
+            CurrentShip.DisposeGraphics();
+            CurrentShip.LoadGraphics();
+            EngineHost.RunFrames(1);
+            Assert.Equal(shown, outlines());
         }
 
         /// <summary>

@@ -32,6 +32,8 @@ public class EnergyShield : DestryoableObject
 
   SpriteRenderer m_renderer;
   Collider2D m_collider;
+  Sprite m_sprite;
+  Color m_color;
 
   bool m_battleStarted;
   bool m_isActive;
@@ -59,6 +61,8 @@ public class EnergyShield : DestryoableObject
     m_delayLeft = m_regenerationDelay;
     m_renderer = gameObject.GetComponent<SpriteRenderer>();
     m_collider = gameObject.GetComponent<Collider2D>();
+    m_sprite = m_renderer.sprite;
+    m_color = m_renderer.color;
 
     // Gives each shield its own material copy, so hit flashes don't show on every shield sharing
     // the asset.
@@ -314,6 +318,10 @@ public class EnergyShield : DestryoableObject
   public void StartBattle()
   {
     m_battleStarted = true;
+    // The build look that Update set gives way to the shield's own sprite, material and color.
+    m_renderer.sprite = m_sprite;
+    m_renderer.material = m_material;
+    m_renderer.color = m_color;
     Flash(0f);
   }
 

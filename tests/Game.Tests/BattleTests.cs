@@ -223,6 +223,10 @@ namespace Game.Tests
             shield.ExplosiveDmgMultiplier = 2f;
             shield.StartBattle();
             shield.ShieldActive(true);
+            // In battle the shield shows its own look, opaque, and a hit flashes on it.
+            SpriteRenderer look = shield.GetComponent<SpriteRenderer>();
+            shield.FlashPosition(shield.transform.position);
+            Assert.Equal((1f, 0.9f), (look.color.a, look.material.GetFloat("_Point1R")));
 
             shield.TakeDamage(7f);
             Assert.Equal(15f, shield.health);

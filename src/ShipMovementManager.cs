@@ -126,11 +126,15 @@ public class ShipMovementManager {
         float angle = Mathf.Abs(relativeAngleToEnemy);
         List<ShipMovementState> availableStates = new List<ShipMovementState>();
         foreach(StateItem item in m_states) {
-            // Ranges are inclusive at both ends. The state used two choices ago is left out, so
-            // two states cannot simply alternate when others fit.
-            if(angle >= item.minAngle && angle <= item.maxAngle && distanceToEnemy >= item.minDistance && distanceToEnemy <= item.maxDistance && item.state != m_beforeLastState) {
+            // Ranges are inclusive at both ends.
+            if(angle >= item.minAngle && angle <= item.maxAngle && distanceToEnemy >= item.minDistance && distanceToEnemy <= item.maxDistance) {
                 availableStates.Add(item.state);
             }
+        }
+        // The state used two choices ago is left out when others fit, so two states cannot simply
+        // alternate.
+        if(availableStates.Exists(s => s != m_beforeLastState)) {
+            availableStates.RemoveAll(s => s == m_beforeLastState);
         }
 
         // If nothing fits, m_currentState keeps its old, already exited state and no new Enter is

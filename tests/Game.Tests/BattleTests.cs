@@ -306,5 +306,22 @@ namespace Game.Tests
             WaitForResult();
             Assert.Equal(won, BattleManager.Instance.PlayerWonLastMatch);
         }
+
+        [Fact]
+        public void TooCloseToItsEnemyAShipMovesAwayAgainThoughItDidSoTwoMovesAgo()
+        {
+            PausedBattle(Armed);
+            Ship hero = Side(ShipSide.Hero), enemy = Side(ShipSide.Enemy);
+            ShipMovementManager moves = (ShipMovementManager)Host.Wiring.Get(hero, "m_movementManager");
+            // Close, moving away is the only move that fits; far off, another move follows it; close again, it comes back.
+            foreach (float distance in new[] { 0.1f, 1000f, 0.1f })
+            {
+                for (int i = 0; i < 500 && (moves.ToString() == "ForwardAwayFromEnemy") != (distance < 1f); i++)
+                {
+                    moves.Update(hero, enemy, 0f, distance);
+                }
+                Assert.Equal(distance < 1f, moves.ToString() == "ForwardAwayFromEnemy");
+            }
+        }
     }
 }

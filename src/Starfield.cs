@@ -28,6 +28,8 @@ public class Starfield : MonoBehaviour
 	{
 		// Stars live in an 80x80 square centred on this object, which follows the camera.
 		m_rect = new Rect(-40,-40,80,80);
+		// The first frame's parallax starts from where the camera is, not from the origin.
+		m_oldCamPos = Camera.main.transform.position;
 
 		CreateStars();
 	}

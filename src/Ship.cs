@@ -1067,7 +1067,12 @@ public class Ship : MonoBehaviour
                 }
             }
 
-            //Add engine jets
+            //Add engine jets, in place of those of an earlier load
+            foreach (EngineAnimator jet in m_engineJets)
+            {
+                Destroy(jet.gameObject);
+            }
+            m_engineJets.Clear();
             if (isBattle || Settings.Instance.showEngineJetsInShipyard)
             {
                 foreach (Vector2 p in m_blueprint.engineGlowPositions)

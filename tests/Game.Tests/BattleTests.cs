@@ -302,5 +302,40 @@ namespace Game.Tests
             WaitForResult();
             Assert.Equal(won, BattleManager.Instance.PlayerWonLastMatch);
         }
+
+        // An enemy scout with a laser, a piercing gun and point defence.
+        private const string Specials = "1,0 Engine1x1; 0,1 Armor1x1; 1,1 Reactor1x1; 2,1 Armor1x1; 1,2 Laser; 0,3 PiercingBallistic; 1,3 Armor1x1; 2,3 PointDefense; 1,4 Armor1x1; 2,4 Armor1x1";
+
+        /// <summary>The enemy's gun of that type, run alone in the paused fight, in reach of the hero and due to fire.</summary>
+        private static T ReadyGun<T>() where T : Gun
+        {
+            T gun = Side(ShipSide.Enemy).GetComponentInChildren<T>();
+            gun.range = 1000f;
+            gun.fireCone = 180f;
+            gun.shootSpread = 0f;
+            Host.Wiring.Set(gun, "m_timeToNextAttack", 0f);
+            gun.enabled = gun.isEnabled = true;
+            return gun;
+        }
+
+        [Fact]
+        public void APiercingShotSpentOnArmourDoesNotHealTheScrapBehindIt()
+        {
+            PausedBattle(Specials);
+            Ship hero = Side(ShipSide.Hero);
+            ShipBuilding.Scrap scrap = ProjectileCache.Instance.Spawn(Resources.Load<ShipBuilding.Projectiles.Projectile>("Prefabs/ScrapProjectile"), null) as ShipBuilding.Scrap;
+            scrap.SetSide(ShipSide.Hero);
+            scrap.SetLayer(ShipSide.Hero);
+            scrap.SetHp(10f);
+            scrap.SetLifeTime(60f);
+            PiercingBallistic gun = ReadyGun<PiercingBallistic>();
+            // 0.5 is less than the armour of every module of the hero, on whose far side the scrap lies.
+            gun.damage = 0.5f;
+            scrap.transform.position = hero.transform.position + (hero.transform.position - gun.transform.position).normalized * 20f;
+
+            EngineHost.RunFrames(1);
+            Assert.True(gun.inRange);
+            Assert.Equal(10f, (float)Host.Wiring.Get(scrap, "m_hp"));
+        }
     }
 }

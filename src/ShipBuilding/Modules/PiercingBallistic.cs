@@ -91,8 +91,9 @@ namespace ShipBuilding.Modules {
 
                                     // Each module reduces damage by its armor, then the dropoff
                                     // multiplier applies. With dmg 20, armor 5, dropoff 0.8:
-                                    // (20-5)*0.8 = 12.
-                                    dmg -= module.armor;
+                                    // (20-5)*0.8 = 12. Armor takes the damage down to 0, never
+                                    // below, so what is left never heals later targets.
+                                    dmg = Mathf.Max(0, dmg - module.armor);
                                     dmg *= m_damageDropOff;
                                     // Below 1 the ray stops going through this ship, but the outer
                                     // loop still goes on to later hits with what is left.
@@ -107,7 +108,7 @@ namespace ShipBuilding.Modules {
                         if(shield != null && shield.side != m_side) {
                             shield.FlashPosition(hit.point);
                             shield.TakeDamage(dmg);
-                            dmg -= shield.armor;
+                            dmg = Mathf.Max(0, dmg - shield.armor);
                             dmg *= m_damageDropOff;
                         }
                         Scrap junk = hit.collider.GetComponent<Scrap>();

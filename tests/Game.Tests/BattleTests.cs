@@ -337,5 +337,18 @@ namespace Game.Tests
             Assert.True(gun.inRange);
             Assert.Equal(10f, (float)Host.Wiring.Get(scrap, "m_hp"));
         }
+
+        [Fact]
+        public void ALaserBeamThatReachesNothingEndsItsRangeAwayFromTheGun()
+        {
+            PausedBattle(Specials);
+            Laser laser = ReadyGun<Laser>();
+            EngineHost.RunFrames(1);
+            laser.range = 0.5f;
+            EngineHost.RunFrames(1);
+
+            Vector3 end = (Vector3)Host.Wiring.Get(Host.Wiring.Get(laser, "m_beam"), "m_endPosition");
+            Assert.Equal(0.5f * 10f, ((Vector2)(end - laser.transform.position)).magnitude, 3);
+        }
     }
 }

@@ -68,6 +68,9 @@ namespace ShipBuilding.Modules
 
             RaycastHit2D hit = Physics2D.Raycast( gameObject.transform.position, m_shootVector, m_range, enemy.mask );
 
+            // The sweep starts from the gun's current angle, whatever the ray hit.
+            m_missAngle = transform.eulerAngles.z;
+
             if ( hit.collider != null )
             {
                 Ship hitShip = hit.collider.gameObject.GetComponent<Ship>();
@@ -94,7 +97,6 @@ namespace ShipBuilding.Modules
             }
             else
             {
-                m_missAngle = transform.eulerAngles.z;
                 // On a miss the beam still fires, but only for a short 0.3 second sweep instead of
                 // the full duration.
                 m_shootDuration = 0.3f;
@@ -206,7 +208,7 @@ namespace ShipBuilding.Modules
                     if ( damageDone )
                         m_beam.SetPoints( transform.position, hit.point );
                     else
-                        m_beam.SetPoints( transform.position, m_shootVector * m_range * 10f );
+                        m_beam.SetPoints( transform.position, transform.position + m_shootVector * m_range * 10f );
                 }
 
                 if ( m_audioSource == null )

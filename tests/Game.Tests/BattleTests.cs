@@ -350,5 +350,24 @@ namespace Game.Tests
             Vector3 end = (Vector3)Host.Wiring.Get(Host.Wiring.Get(laser, "m_beam"), "m_endPosition");
             Assert.Equal(0.5f * 10f, ((Vector2)(end - laser.transform.position)).magnitude, 3);
         }
+
+        [Fact]
+        public void PointDefenceShootsDownAnEnemyMissileBesideOneOfItsOwnSide()
+        {
+            PausedBattle(Specials);
+            PointDefense defence = Side(ShipSide.Enemy).GetComponentInChildren<PointDefense>();
+            defence.ShootDownChanceMissile = 1f;
+            ShipBuilding.Projectiles.Projectile prefab = Resources.Load<ShipBuilding.Projectiles.Projectile>("Prefabs/MissileProjectile");
+            ShipBuilding.Projectiles.Projectile own = ProjectileCache.Instance.Spawn(prefab, null), incoming = ProjectileCache.Instance.Spawn(prefab, null);
+            own.SetSide(ShipSide.Enemy);
+            own.transform.position = defence.transform.position;
+            incoming.SetSide(ShipSide.Hero);
+            incoming.transform.position = defence.transform.position + Vector3.right * 2f;
+            defence.enabled = true;
+
+            EngineHost.RunSeconds(1f);
+            Assert.True(own.gameObject.activeSelf);
+            Assert.False(incoming.gameObject.activeSelf);
+        }
     }
 }

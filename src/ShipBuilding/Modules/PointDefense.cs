@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using ShipBuilding.Projectiles;
 using Audio;
@@ -59,9 +60,8 @@ namespace ShipBuilding.Modules {
             m_shootTimer -= Time.deltaTime;
             if(m_shootTimer < 0) {
                 m_hit = false;
-                // CircleCast returns only one hit, so each scan considers at most one projectile,
-                // even with several in range.
-                RaycastHit2D hit = Physics2D.CircleCast(transform.position, m_radius, Vector2.up, .1f, LayerMask.GetMask("Projectile"));
+                // Each scan considers one projectile: the first in range that is not this side's own.
+                RaycastHit2D hit = Physics2D.CircleCastAll(transform.position, m_radius, Vector2.up, .1f, LayerMask.GetMask("Projectile")).FirstOrDefault(h => h.collider.GetComponent<Projectile>().side != m_side);
                 // Check for the closest missile
                 if(hit) {
                     m_hit = true;

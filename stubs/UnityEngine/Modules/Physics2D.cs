@@ -684,6 +684,11 @@ namespace UnityEngine
             return Cast(origin, radius, direction, distance, layerMask).FirstOrDefault();
         }
 
+        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance, int layerMask)
+        {
+            return Cast(origin, radius, direction, distance, layerMask).ToArray();
+        }
+
         // A 3D ray against the colliders' planes (z of each collider's transform), nearest first.
         public static RaycastHit2D[] GetRayIntersectionAll(Ray ray)
         {

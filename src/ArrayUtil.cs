@@ -14,8 +14,8 @@ public class ArrayUtil
 		if (x < 0 || x >= width || y < 0 || y >= height)
 			return -1;
 
-		// Floors after combining, so fractional x and y can land in neighbouring cells.
-		return Mathf.FloorToInt(x + y * width);
+		// The row is floored before it is multiplied, so a fractional y stays in its row.
+		return Mathf.FloorToInt(x + Mathf.Floor(y) * width);
 	}
 
 	/// <summary>
@@ -30,7 +30,7 @@ public class ArrayUtil
 	}
 	
 	public static int HitDistanceSort (RaycastHit2D a, RaycastHit2D b) {
-		// Never returns 0, so equal distances are not treated as ties.
-		return 	a.distance < b.distance ? -1 : 1;
+		// Equal distances are ties, so an element compared with itself returns 0.
+		return 	a.distance.CompareTo(b.distance);
 	}
 }

@@ -16,9 +16,9 @@ public class ProjectileCache:NonPersistentSingleton<ProjectileCache>
 
     public Projectile Spawn(Projectile projectile,Transform parent)
     {
-        // A prefab missing from m_poolList gets index -1, so all such prefabs share one pool.
-        int projectileID = m_poolList.IndexOf(projectile);
+        // AssertPool adds a prefab missing from m_poolList to it, so each prefab has its own pool.
         AssertPool(projectile);
+        int projectileID = m_poolList.IndexOf(projectile);
 
         foreach(Projectile proj in m_pool[projectileID]) {
             // Inactive instances count as free; a projectile returns to the pool by being
@@ -39,6 +39,9 @@ public class ProjectileCache:NonPersistentSingleton<ProjectileCache>
 
     private void AssertPool(Projectile projectile)
     {
+        if(!m_poolList.Contains(projectile)) {
+            m_poolList.Add(projectile);
+        }
         int projectileID = m_poolList.IndexOf(projectile);
 
         if(!m_pool.ContainsKey(projectileID)) {

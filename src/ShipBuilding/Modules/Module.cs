@@ -113,6 +113,7 @@ namespace ShipBuilding.Modules
         {
             m_enemies = enemies;
             m_health = m_maxHealth;
+            m_damageHalfEventSent = false;
             this.GetComponent<SpriteRenderer>().enabled = false;            
         }
 
@@ -364,10 +365,13 @@ namespace ShipBuilding.Modules
           
         /// <summary>
         /// Quick squash to 75% scale and back, 0.2 seconds in total, from whatever scale the module
-        /// has right now.
+        /// has right now. A bounce still running is stopped first.
         /// </summary>
         public void Bounce()
         {
+            if ( m_sequence != null )
+                m_sequence.Kill();
+
             m_sequence = new Sequence();
             m_sequence.loops = 1;
 

@@ -132,7 +132,7 @@ namespace ShipBuilding.Modules {
 
 
         /// <summary>
-        /// Never returns 0, so equal distances are not reported as equal to List.Sort.
+        /// Equal distances, and a module compared with itself, return 0.
         /// </summary>
         int DistanceSort(Module x, Module y) {
             Vector3 impactPos = gameObject.transform.position;
@@ -142,7 +142,7 @@ namespace ShipBuilding.Modules {
             if((impactPos - a).sqrMagnitude < (impactPos - b).sqrMagnitude) {
                 return -1;
             }
-            return 1;
+            return (impactPos - a).sqrMagnitude > (impactPos - b).sqrMagnitude ? 1 : 0;
         }
     }
 }

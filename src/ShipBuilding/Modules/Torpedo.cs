@@ -25,23 +25,23 @@ namespace ShipBuilding.Modules {
 
             //Spawn our torpedo
             for(int index = 0; index < m_torpedoCount; index++) {
+                // Each torpedo's offset adds to the original aim, not to the last torpedo's angle.
+                float angle = absoluteAngle;
                 switch(m_shootType) {
                     case ShootTypes.Random:
-                    // The offset adds to absoluteAngle, so with several torpedoes each angle
-                    // builds on the last one rather than on the original aim.
-                    absoluteAngle += Random.Range(-180f, 180f);
+                    angle += Random.Range(-180f, 180f);
                     break;
                     case ShootTypes.Straight:
-                    absoluteAngle += Random.Range(-m_shootSpread, m_shootSpread);
+                    angle += Random.Range(-m_shootSpread, m_shootSpread);
                     break;
                 }
 
                 ShipBuilding.Projectiles.Torpedo torpedo = SpawnProjectile(enemy);
                 torpedo.transform.position = transform.position;
                 // The -90 matches a sprite whose forward direction is local up.
-                torpedo.transform.rotation = Quaternion.Euler(0, 0, absoluteAngle - 90);
+                torpedo.transform.rotation = Quaternion.Euler(0, 0, angle - 90);
                 // Unit vector for the launch angle, used only for the debug line.
-                Vector3 hit = new Vector3(Mathf.Cos(absoluteAngle * Mathf.Deg2Rad), Mathf.Sin(absoluteAngle * Mathf.Deg2Rad), 0);
+                Vector3 hit = new Vector3(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad), 0);
                 Debug.DrawLine(transform.position, transform.position + hit, Color.red, 1f);
 
             }

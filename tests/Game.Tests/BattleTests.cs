@@ -323,5 +323,72 @@ namespace Game.Tests
                 Assert.Equal(distance < 1f, moves.ToString() == "ForwardAwayFromEnemy");
             }
         }
+
+        // An enemy scout with a laser, a piercing gun and point defence.
+        private const string Specials = "1,0 Engine1x1; 0,1 Armor1x1; 1,1 Reactor1x1; 2,1 Armor1x1; 1,2 Laser; 0,3 PiercingBallistic; 1,3 Armor1x1; 2,3 PointDefense; 1,4 Armor1x1; 2,4 Armor1x1";
+
+        /// <summary>The enemy's gun of that type, run alone in the paused fight, in reach of the hero and due to fire.</summary>
+        private static T ReadyGun<T>() where T : Gun
+        {
+            T gun = Side(ShipSide.Enemy).GetComponentInChildren<T>();
+            gun.range = 1000f;
+            gun.fireCone = 180f;
+            gun.shootSpread = 0f;
+            Host.Wiring.Set(gun, "m_timeToNextAttack", 0f);
+            gun.enabled = gun.isEnabled = true;
+            return gun;
+        }
+
+        [Fact]
+        public void APiercingShotSpentOnArmourDoesNotHealTheScrapBehindIt()
+        {
+            PausedBattle(Specials);
+            Ship hero = Side(ShipSide.Hero);
+            ShipBuilding.Scrap scrap = ProjectileCache.Instance.Spawn(Resources.Load<ShipBuilding.Projectiles.Projectile>("Prefabs/ScrapProjectile"), null) as ShipBuilding.Scrap;
+            scrap.SetSide(ShipSide.Hero);
+            scrap.SetLayer(ShipSide.Hero);
+            scrap.SetHp(10f);
+            scrap.SetLifeTime(60f);
+            PiercingBallistic gun = ReadyGun<PiercingBallistic>();
+            // 0.5 is less than the armour of every module of the hero, on whose far side the scrap lies.
+            gun.damage = 0.5f;
+            scrap.transform.position = hero.transform.position + (hero.transform.position - gun.transform.position).normalized * 20f;
+
+            EngineHost.RunFrames(1);
+            Assert.True(gun.inRange);
+            Assert.Equal(10f, (float)Host.Wiring.Get(scrap, "m_hp"));
+        }
+
+        [Fact]
+        public void ALaserBeamThatReachesNothingEndsItsRangeAwayFromTheGun()
+        {
+            PausedBattle(Specials);
+            Laser laser = ReadyGun<Laser>();
+            EngineHost.RunFrames(1);
+            laser.range = 0.5f;
+            EngineHost.RunFrames(1);
+
+            Vector3 end = (Vector3)Host.Wiring.Get(Host.Wiring.Get(laser, "m_beam"), "m_endPosition");
+            Assert.Equal(0.5f * 10f, ((Vector2)(end - laser.transform.position)).magnitude, 3);
+        }
+
+        [Fact]
+        public void PointDefenceShootsDownAnEnemyMissileBesideOneOfItsOwnSide()
+        {
+            PausedBattle(Specials);
+            PointDefense defence = Side(ShipSide.Enemy).GetComponentInChildren<PointDefense>();
+            defence.ShootDownChanceMissile = 1f;
+            ShipBuilding.Projectiles.Projectile prefab = Resources.Load<ShipBuilding.Projectiles.Projectile>("Prefabs/MissileProjectile");
+            ShipBuilding.Projectiles.Projectile own = ProjectileCache.Instance.Spawn(prefab, null), incoming = ProjectileCache.Instance.Spawn(prefab, null);
+            own.SetSide(ShipSide.Enemy);
+            own.transform.position = defence.transform.position;
+            incoming.SetSide(ShipSide.Hero);
+            incoming.transform.position = defence.transform.position + Vector3.right * 2f;
+            defence.enabled = true;
+
+            EngineHost.RunSeconds(1f);
+            Assert.True(own.gameObject.activeSelf);
+            Assert.False(incoming.gameObject.activeSelf);
+        }
     }
 }

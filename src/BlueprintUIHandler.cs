@@ -215,6 +215,9 @@ public class BlueprintUIHandler : MonoBehaviour {
 				}
 			}
 		}
+		// With no filled cell there is no box to trim to, so the grid is kept as it is.
+		if (xmax < xmin)
+			return;
 		ModuleTypes[] oldGrid = m_editGrid.grid;
 		int[] oldModGrid = m_editGrid.modGrid;
 		int oldHeight = m_editGrid.height;

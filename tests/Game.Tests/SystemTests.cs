@@ -297,6 +297,17 @@ namespace Game.Tests
             EngineHost.SendApplicationQuit();
             Assert.Equal(new[] { ".XXX", ".X.X", "..X.", ".XIX", "..E.", "E..." }, Rows(blueprint.ToJson(), "grid"));
             Assert.Equal(new[] { ".1.1", ".2.2", "..2.", "....", "....", "...." }, Rows(blueprint.ToJson(), "modGrid"));
+
+            // A blueprint cleared of every cell has nothing to trim and is kept.
+            Program.Start(NewDevice(), "BlueprintEditor");
+            EngineHost.RunSeconds(1f);
+            foreach (string cell in "2,1 1,2 2,2 3,2 2,3 1,4 2,4 3,4 1,5 2,5 3,5".Split(' '))
+            {
+                Program.Act(FormattableString.Invariant($"click {640 + 93.6 * (cell[0] - '0')} {360 + 93.6 * (cell[2] - '0')} right"));
+            }
+            blueprint = Scenes.EditorBlueprint();
+            EngineHost.SendApplicationQuit();
+            Assert.Equal(Enumerable.Repeat(".....", 7), Rows(blueprint.ToJson(), "grid"));
         }
 
         private static string[] Rows(string json, string field)

@@ -233,8 +233,8 @@ namespace ShipBuilding.Modules
                     return;
                 }
 
-                // Each allowed module starts a new tween, so when there are several, the last
-                // tween started wins.
+                // The cell can take a module if any allowed module fits it; it is highlighted once.
+                bool canPlace = false;
                 foreach( string s in data.canUseModules )
                 {
                     // Highlight valid cells.
@@ -243,12 +243,16 @@ namespace ShipBuilding.Modules
                         s == "Engine1x1" && GridPosition.x == 1 && GridPosition.y == 0 ||
                         s == "Armor1x1" && ( ( GridPosition.x == 1 && GridPosition.y == 4 ) || ( GridPosition.x == 0 && GridPosition.y == 1 ) || ( GridPosition.x == 2 && GridPosition.y == 1 ) ) )
                     {
-                        HighlightCanPlace();
+                        canPlace = true;
                     }
-                    else
-                    {
-                        HighlightCannotPlace();
-                    }
+                }
+                if( canPlace )
+                {
+                    HighlightCanPlace();
+                }
+                else
+                {
+                    HighlightCannotPlace();
                 }
 
                 m_lastHighlightedModule = m;

@@ -79,8 +79,8 @@ public class CurrencyBar : MonoBehaviour
 
         m_levelText.text = PlayerData.playerLevel.ToString();
 
-        // The shop button is turned off before the flow reaches AfterFlow, but nothing here
-        // turns it back on later.
+        // The shop button is turned off before the flow reaches AfterFlow, and turned back on
+        // once it is past it if this bar turned it off.
         if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState()  < FirstTimeFlow.FlowState.AfterFlow)
         {
             m_shopButton.interactable = false;
@@ -88,6 +88,10 @@ public class CurrencyBar : MonoBehaviour
         }
         else
         {
+            if (m_shopIcon.sprite == m_shopIconDisabled)
+            {
+                m_shopButton.interactable = true;
+            }
             m_shopIcon.sprite = m_shopIconNormal;
         }
     }

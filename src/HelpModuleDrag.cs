@@ -121,9 +121,8 @@ public class HelpModuleDrag:NonPersistentSingleton<HelpModuleDrag>
 	public void EndScalingSequence()
 	{
 		if(m_scalingSequence) {
-			// Paused, not killed; the next ScaleAtPosition or DragPoints replaces m_sequence with
-			// a new one.
-			m_sequence.Pause();
+			// Killed, as the next ScaleAtPosition or DragPoints replaces m_sequence with a new one.
+			m_sequence.Kill();
 			m_scalingSequence = false;
 			m_gameObject.SetActive(false);
 		}

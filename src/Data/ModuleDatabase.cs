@@ -165,8 +165,8 @@ namespace Data
                     return m_iconUtility;
                 case ModuleCategories.Support:
                     return m_iconSupport;
-                // DefenseSystem has no case, so the m_iconDefenseSystem sprite is never returned
-                // here.
+                case ModuleCategories.DefenseSystem:
+                    return m_iconDefenseSystem;
                 default:
                     return m_iconArmor;
             }

@@ -164,17 +164,17 @@ namespace UI.TechTree
 						if (m.requiredPlayerLevel <= PlayerData.playerLevel)
 						{
 							// The first level at or below the player's level that still holds a
-							// module not yet unlocked. i - 2 uses the level number, not the row
-							// count, so levels without modules still count.
+							// module not yet unlocked. Like the divisor below, this counts only
+							// levels with modules: moduleCount - 3 is k - 2 on the k-th of them.
 							if (levelIndex == -1 && !unlockedList.Contains(m.name))
 							{
 								// We're closing in to the most relevant level index
-								levelIndex = i - 2;
+								levelIndex = moduleCount - 3;
 							}
 						}
 						else if (firstLockedIndex == -1)
 						{
-							firstLockedIndex = i - 2;
+							firstLockedIndex = moduleCount - 3;
 						}
 
 						// A module whose flags span several groups gets a button in each matching

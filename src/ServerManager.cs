@@ -1588,17 +1588,19 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 
     /// <summary>
     /// Every request funnels through here. The action, callback and parameters are stored first so
-    /// ReAttemptRequest can resend the most recent call. The retry resend carries no fail callback.
+    /// ReAttemptRequest can resend the most recent call; the Retry popups resend this request
+    /// itself. A retry resend carries no fail callback.
     /// Only timeouts are retried, up to 3 sends in all. Any other non-finished state gives up at
     /// once and shows the connection popup.
     /// </summary>
     IEnumerator CreatePostRequest(Dictionary<string, string> parameters, string urlExtension, OneParamCB callback, OneParamCB failCB = null)
     {
-        // These fields are overwritten on every call. If several requests are in flight, a retry
-        // resends whichever one started last, not necessarily the one that failed.
+        // These fields are overwritten on every call, so ReAttemptRequest resends whichever request
+        // started last. The Retry popups get retry, which resends the request that failed.
         m_previousAction = urlExtension;
         m_previousCB = callback;
         m_previousParams = parameters;
+        System.Action retry = () => StartCoroutine(CreatePostRequest(parameters, urlExtension, callback));
 
         DebugWrapper.Log("starting request " + urlExtension);
         bool requestCompleted = false;
@@ -1635,8 +1637,9 @@ public class ServerManager : BehaviourSingleton<ServerManager>
                 requestCompleted = true;
                 // The success callback also receives bodies that ParseErrors returns true for.
                 // That covers any non-integer body and the nickname codes 10 and 11, which
-                // NicknameCallback expects to see.
-                if (ParseErrors(request.Response.DataAsText))
+                // NicknameCallback expects to see, and the opponent search's empty pool code,
+                // on which OpponentFound takes a local enemy.
+                if ((urlExtension == "FindLeagueOpponent" && request.Response.DataAsText == EMPTY_POOL_CODE) || ParseErrors(request.Response.DataAsText, retry))
                 {
                     callback(request.Response.DataAsText);
                 }
@@ -1657,7 +1660,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
                         Doors.Instance.Open();
                     }
                     requestCompleted = true;
-					PopupManager.Instance.ShowWarningPopup("%ERROR_NET_CONNECTION%", "%ERROR_NET_CONNECTION_NOT_REACHED%", "%RETRY%", ReAttemptRequest);
+					PopupManager.Instance.ShowWarningPopup("%ERROR_NET_CONNECTION%", "%ERROR_NET_CONNECTION_NOT_REACHED%", "%RETRY%", retry);
                     if (failCB != null)
                     {
                         // On a timeout Response is usually null, so the fail callback gets an
@@ -1674,7 +1677,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
                     Doors.Instance.Open();
                 }
                 requestCompleted = true;
-                PopupManager.Instance.ShowWarningPopup("%ERROR_NET_CONNECTION%", "%ERROR_NET_CONNECTION_NOT_REACHED%", "%RETRY%", ReAttemptRequest);
+                PopupManager.Instance.ShowWarningPopup("%ERROR_NET_CONNECTION%", "%ERROR_NET_CONNECTION_NOT_REACHED%", "%RETRY%", retry);
                 if (failCB != null)
                 {
                     failCB(request.Response != null ? request.Response.DataAsText : string.Empty);
@@ -1687,10 +1690,11 @@ public class ServerManager : BehaviourSingleton<ServerManager>
     /// <summary>
     /// This returns true when the body is not a bare integer, so it counts as data to pass on. It
     /// also returns true for the nickname codes so the caller can show them. For any other integer
-    /// it shows a popup, opens the Doors and returns false. A plain number such as a count or
-    /// "true" can never reach a success callback as data, unless it happens to be 10 or 11.
+    /// it shows a popup (a Retry there runs retry), opens the Doors and returns false. A plain
+    /// number such as a count or "true" can never reach a success callback as data, unless it
+    /// happens to be 10 or 11.
     /// </summary>
-    bool ParseErrors(string s)
+    bool ParseErrors(string s, System.Action retry)
     {
         try
         {
@@ -1722,17 +1726,16 @@ public class ServerManager : BehaviourSingleton<ServerManager>
                 case ERROR_TAKEN_NICKNAME:
                     return true;
                 case ERROR_UNEXPECTED_ERROR:
-                    PopupManager.Instance.ShowWarningPopup("%ERROR_UNEXPECTED%", "%ERROR_UNEXPECTED_MESSAGE%", "%RETRY%", ReAttemptRequest);
+                    PopupManager.Instance.ShowWarningPopup("%ERROR_UNEXPECTED%", "%ERROR_UNEXPECTED_MESSAGE%", "%RETRY%", retry);
                     break;
                 case ERROR_MAINTENANCE:
-                    PopupManager.Instance.ShowWarningPopup("%MAINTENANCE%", "%MAINTENANCE_MESSAGE%", "%RETRY%", ReAttemptRequest);
+                    PopupManager.Instance.ShowWarningPopup("%MAINTENANCE%", "%MAINTENANCE_MESSAGE%", "%RETRY%", retry);
                     break;
 				case ERROR_FB_LOGIN_FAIL:
 					PopupManager.Instance.ShowWarningPopup("%LOGIN_FAILED%", "%FB_LOGIN_FAILED%", "OK", null);
 					break;
-                // Any unlisted integer, such as EMPTY_POOL_CODE "2", lands here and sends the
-                // player back to Login. OpponentFound's check for "2" therefore never sees that
-                // body.
+                // Any unlisted integer lands here and sends the player back to Login; a "2"
+                // (EMPTY_POOL_CODE) from the opponent search never gets here.
                 default:
 					PopupManager.Instance.ShowWarningPopup("%SYNC_ERROR%", "%SYNC_ERROR_MESSAGE%", "%SYNC_ERROR_OK%", Login);
                     break;

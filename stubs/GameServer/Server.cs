@@ -81,6 +81,9 @@ namespace GameServer
         // While true every request is answered 14, as by a server under maintenance.
         public bool Maintenance { get; set; }
 
+        // While true an empty opponent pool is answered with the client's EMPTY_POOL_CODE "2", not {"opponent":"empty"}.
+        public bool EmptyPoolCode;
+
         // The next this many requests are carried out but answered only after StallTime, when the client has given up.
         public int Stalls;
         public TimeSpan StallTime = TimeSpan.FromSeconds(13);
@@ -675,7 +678,7 @@ namespace GameServer
             if (candidates.Count == 0)
             {
                 // The client then fights one of its own stored enemy ships.
-                return Json(new JObject { ["opponent"] = "empty" });
+                return EmptyPoolCode ? "2" : Json(new JObject { ["opponent"] = "empty" });
             }
             var pick = candidates[0];
             battle.Opponent = pick.Owner;

@@ -25,6 +25,7 @@ namespace Game.Tests
             m_game.Server.Down = false;
             m_game.Server.Maintenance = false;
             m_game.Server.Stalls = 0;
+            m_game.Server.EmptyPoolCode = false;
         }
 
         private static string NewDevice()
@@ -100,9 +101,42 @@ namespace Game.Tests
             Assert.Null(PlayerData.leaderboard);
 
             m_game.Server.Maintenance = false;
+            // Another request starts while the warning is open: Retry still resends the failed one.
+            ServerManager.Instance.LoadUnlockedTechs();
             Program.Act("press ok");
             Assert.Empty(Popups());
             Assert.NotNull(PlayerData.leaderboard);
+        }
+
+        [Fact]
+        public void RetryAfterALostConnectionResendsTheRequestThatFailed()
+        {
+            m_game.StartAsVeteran();
+            PlayerData.leaderboard = null;
+            m_game.Server.Down = true;
+            Program.Act("press m_leaderboardButton");
+            m_game.Server.Down = false;
+            ServerManager.Instance.LoadUnlockedTechs();
+            EngineHost.RunSeconds(1f);
+            Program.Act("press ok");
+            Assert.Empty(Popups());
+            Assert.NotNull(PlayerData.leaderboard);
+        }
+
+        [Fact]
+        public void AnEmptyOpponentPoolBringsAnEnemyOfTheGamesOwn()
+        {
+            m_game.StartAsVeteran();
+            string session = PlayerData.sessionId;
+            // The player's Scout is built as the game's own first enemy ship.
+            m_game.Server.Handle("BuyShip", new Dictionary<string, string> { ["sessionID"] = session, ["slot"] = "0", ["data"] = "Scout" });
+            m_game.Server.Handle("UploadShip", new Dictionary<string, string> { ["sessionID"] = session, ["slot"] = "0", ["battleReady"] = "True", ["data"] = Resources.Load<TextAsset>("EnemyShips/0").text });
+            Program.Start(m_game.Data);
+            EngineHost.RunSeconds(5f);
+            m_game.Server.EmptyPoolCode = true;
+            Program.Act("press m_battleButton");
+            Assert.Empty(Popups());
+            Assert.Equal("Training Drone", View.Text("m_enemyNameText"));
         }
 
         [Fact]

@@ -87,7 +87,8 @@ namespace UI
 
             while (x > 0)
             {
-                long xpRequired = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel + 1);
+                // The requirement of the level after those already gained in this loop.
+                long xpRequired = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel + levelGained + 1);
 
                 if (x + y >= xpRequired)
                 {

@@ -311,6 +311,21 @@ namespace Game.Tests
             Assert.Equal(AudioManager.Music.None, AudioManager.Instance.currentMusic);
         }
 
+        // ---- job 9: the battle's result counts its experience up ----
+
+        [Fact]
+        public void ExperiencePastALevelIsCountedAgainstTheNextLevelsNeed()
+        {
+            m_game.StartAsVeteran();
+            BattleResultPopup popup = UnityEngine.Object.Instantiate(Resources.Load<BattleResultPopup>("Prefabs/BattleResultPopup"));
+            // 500 of the 600 that level 2 needs, and a Cruiser's 1000: level 2, with 900 of the 1000 that level 3 needs.
+            popup.SetStats(true, "Rigel", "", 1, 500, 1000, 0, 0, 0, 0, 0, 0, 0, null);
+            UI.ExperienceCounter counter = popup.GetComponentInChildren<UI.ExperienceCounter>();
+            Assert.True(EngineHost.RunUntil(() => counter.isDone, 30f));
+            Assert.Equal("2", ((Text)Wiring.Get(counter, "m_playerLevelText")).text);
+            Assert.Equal(0.9f, ((Image)Wiring.Get(counter, "m_experienceCircleFill")).fillAmount, 3);
+        }
+
         // ---- job 24: blueprint editor ----
 
         [Fact]

@@ -128,12 +128,15 @@ namespace UI.Popup {
     }
 
     /// <summary>
-    /// A queue that was already showing has its current popup removed first. Every popup in the new
-    /// list is hidden and marked queued so that closing it moves the queue forward.
+    /// A queue that was already showing has its current popup closed first, out of that queue, so
+    /// the old queue goes no further. Every popup in the new list is hidden and marked queued so
+    /// that closing it moves the queue forward.
     /// </summary>
     public void ShowPopupQueue(List<Popup> popupQueue, System.Action onCompleteCallback = null) {
-      if (m_queuePopup != null)
-        QueueClose(m_queuePopup);
+      if (m_queuePopup != null) {
+        m_queuePopup.isQueued = false;
+        m_queuePopup.Close();
+      }
 
       m_onQueueCompleteCallback = onCompleteCallback;
       

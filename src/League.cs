@@ -17,10 +17,11 @@ public class League : MonoBehaviour
         PlayerData.LeagueData currentLeague = null;
         int leagueNum = -1;
         // Leagues are scanned from the highest down, so leagueData must be sorted by ascending
-        // minRating.
+        // minRating. A rating below every minimum counts in the lowest league, as in
+        // PlayerData.GetLeagueIndexForRating.
         for (int i = PlayerData.leagueData.Count - 1; i >= 0; --i)
         {
-            if (PlayerData.leagueData[i].minRating <= PlayerData.rating)
+            if (PlayerData.leagueData[i].minRating <= PlayerData.rating || i == 0)
             {
                 leagueNum = i;
                 currentLeague = PlayerData.leagueData[i];
@@ -49,7 +50,6 @@ public class League : MonoBehaviour
             m_leagueIcon.sprite = BehaviourSingleton<BundleLoadTest>.Instance.GetSprite(BehaviourSingleton<Settings>.Instance.leagueLogos[leagueNum]);
         }
 
-        // If the rating is below every league's minimum, currentLeague is null.
         leagueName = BehaviourSingleton<Utils.Localizer>.Instance.Convert(currentLeague.name);
         rating = PlayerData.rating;
         playerName = PlayerData.nickname;

@@ -25,6 +25,12 @@ public class BattleDataUI : NonPersistentSingleton<BattleDataUI>
         EventManager.Attach<UI.ModuleDamagedEvent>(OnModuleDamaged);
 	}
 
+	private void OnDestroy()
+	{
+		EventManager.Detach<UI.ModuleDestroyedEvent>(OnModuleDestroyed);
+		EventManager.Detach<UI.ModuleDamagedEvent>(OnModuleDamaged);
+	}
+
 	/// <summary>
 	/// Player modules count as lost, every other side's as destroyed by the player.
 	/// </summary>

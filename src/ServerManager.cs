@@ -1537,8 +1537,8 @@ public class ServerManager : BehaviourSingleton<ServerManager>
     }
 
     /// <summary>
-    /// Only hard currency is read from the response. Soft currency is carried over unchanged, and
-    /// success is always true here.
+    /// As for the other purchases, the amount spent is old minus new and the body must include
+    /// "success"; a missing currency key keeps the current value.
     /// </summary>
     public void ShipUpgraded(string result)
     {
@@ -1551,13 +1551,16 @@ public class ServerManager : BehaviourSingleton<ServerManager>
             Dictionary<string, object> response = JsonConvert.DeserializeObject<Dictionary<string, object>>(result);
             int softCurrency = PlayerData.softCurrency;
             int hardCurrency = PlayerData.hardCurrency;
+            if (response.ContainsKey("newSoftValue")) softCurrency = Convert.ToInt32(response["newSoftValue"]);
             if (response.ContainsKey("newHardValue")) hardCurrency = Convert.ToInt32(response["newHardValue"]);
 
             var ev = new ShipUpgradeEvent
             {
-                success = true,
+                success = (bool) response["success"],
                 newSoftValue = softCurrency,
                 newHardValue = hardCurrency,
+                softUsed = PlayerData.softCurrency - softCurrency,
+                hardUsed = PlayerData.hardCurrency - hardCurrency,
             };
             EventManager.Send(ev);
         }

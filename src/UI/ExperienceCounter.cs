@@ -61,8 +61,8 @@ namespace UI
 
         private IEnumerator AnimationCoroutine()
         {
-            long x = m_experienceGained;
-            long y = m_playerExperience;
+            long xpLeft = m_experienceGained;
+            long levelXP = m_playerExperience;
             int levelGained = 0;
 
             // Parsed once from the text, which SetStats resets to "0"; every count-up starts from
@@ -78,25 +78,25 @@ namespace UI
             {
                 yield return new WaitForSeconds(Time.deltaTime);
                 t += Time.deltaTime;
-                // Counts from the value shown at the start; the last step lands on it plus x.
-                long xpToAdd = (int)Mathf.Lerp(0, x, t / totalTime);
+                // Counts from the value shown at the start; the last step lands on it plus xpLeft.
+                long xpToAdd = (int)Mathf.Lerp(0, xpLeft, t / totalTime);
                 m_experienceAmount.text = TextNumberDotDivider.Convert((currentXP + xpToAdd).ToString());
             }
 
              yield return new WaitForSeconds(1.0f);
 
-            while (x > 0)
+            while (xpLeft > 0)
             {
                 // The requirement of the level after those already gained in this loop.
                 long xpRequired = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel + levelGained + 1);
 
-                if (x + y >= xpRequired)
+                if (xpLeft + levelXP >= xpRequired)
                 {
                     t = 0;
 
                     // XP still needed for the next level, e.g. 200 required with 150 held gives
                     // 50.
-                    long targetToLevelUp = xpRequired - y;
+                    long targetToLevelUp = xpRequired - levelXP;
 
                     while (t < totalTime)
                     {
@@ -112,9 +112,9 @@ namespace UI
                     HOTween.To(m_experienceCircleFill, 0.5f, "fillAmount", 1);
                     yield return new WaitForSeconds(0.5f);
                     // Carries the remainder into the next level, e.g. 80 gained plus 150 held
-                    // minus 200 leaves 30 with y reset to 0.
-                    x = (x + y) - xpRequired;
-                    y = 0;
+                    // minus 200 leaves 30 with levelXP reset to 0.
+                    xpLeft = (xpLeft + levelXP) - xpRequired;
+                    levelXP = 0;
                     ++levelGained;
                }
                 else
@@ -125,13 +125,13 @@ namespace UI
                     {
                         yield return new WaitForSeconds(Time.deltaTime);
                         t += Time.deltaTime;
-                        long xpToAdd = (int)Mathf.Lerp(0, x, t / totalTime);
+                        long xpToAdd = (int)Mathf.Lerp(0, xpLeft, t / totalTime);
                         m_experienceAmount.text = TextNumberDotDivider.Convert((currentXP + xpToAdd).ToString());
                     }
 
                     yield return new WaitForSeconds(0.25f);
                     // The final partial fill, e.g. 30 of 300 gives 0.1.
-                    HOTween.To(m_experienceCircleFill, 0.5f, "fillAmount", (x + y) / (float)xpRequired);
+                    HOTween.To(m_experienceCircleFill, 0.5f, "fillAmount", (xpLeft + levelXP) / (float)xpRequired);
                     yield return new WaitForSeconds(0.5f);
                     break;
                 }
@@ -156,16 +156,16 @@ namespace UI
 
                 foreach (var bp in blueprints)
                 {
-                    var popup2 = UnityUtil.Instantiate(m_blueprintUnlockPopupPrefab);
-                    popup2.blueprint = bp;
+                    var blueprintPopup = UnityUtil.Instantiate(m_blueprintUnlockPopupPrefab);
+                    blueprintPopup.blueprint = bp;
 
-                    m_popupQueue.Add(popup2);
+                    m_popupQueue.Add(blueprintPopup);
                 }
 
                 m_experienceAmount.text = 0.ToString();
 
                 // Fills using the requirement for the level after the newly reached one.
-                float fillAmount = (float)(y + x) / (float)BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel + i + 2);
+                float fillAmount = (float)(levelXP + xpLeft) / (float)BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel + i + 2);
 
                 m_experienceCircleFill.fillAmount = fillAmount;
 

@@ -47,7 +47,7 @@ namespace UI.Popup {
     Popup m_loadingPopup;
 
     public void ShowOkPopup(string title, string message, string buttonText = "OK", System.Action callback = null) {
-        var popup = (GenericPopup)Instantiate(m_okPopupPrefab);
+        var popup = Instantiate(m_okPopupPrefab);
         popup.title = BehaviourSingleton<Localizer>.Instance.Convert(title);
         popup.message = BehaviourSingleton<Localizer>.Instance.Convert(message);
         popup.buttonText = BehaviourSingleton<Localizer>.Instance.Convert(buttonText);
@@ -80,7 +80,7 @@ namespace UI.Popup {
           m_warningPopups.RemoveAt(i);
         }
 
-      var popup = (GenericPopup)Instantiate(m_okPopupPrefab);
+      var popup = Instantiate(m_okPopupPrefab);
       popup.title = BehaviourSingleton<Localizer>.Instance.Convert(title);
       popup.message = BehaviourSingleton<Localizer>.Instance.Convert(message);
       popup.buttonText = BehaviourSingleton<Localizer>.Instance.Convert(buttonText);
@@ -101,7 +101,7 @@ namespace UI.Popup {
       popup.noCallback = noCallback;
       
       if(closable)
-        m_closablePopups.Add(popup as Popup);
+        m_closablePopups.Add(popup);
     }
 
     public void ShowRateGamePopup(string title, string message, string yesText = "YES", string noText = "NO", System.Action yesCallback = null, System.Action noCallback = null) {
@@ -214,7 +214,7 @@ namespace UI.Popup {
     /// A price of -1 means none. The price menu shows when a price or buy callback is given; the
     /// buy button only with a callback, and it closes the popup before buying.
     /// </summary>
-    public void ShowModuleInfo(ShipBuilding.Modules.Module m, System.Action onBuyCallback = null, long price = -1) {
+    public void ShowModuleInfo(ShipBuilding.Modules.Module module, System.Action onBuyCallback = null, long price = -1) {
       ModuleInfoPopup popup = Instantiate(m_moduleInfoPopup);
       popup.SetPrice(price);
 
@@ -230,7 +230,7 @@ namespace UI.Popup {
       popup.transform.SetParent(transform, false);
 
       // The module is set after parenting, which fills in the view.
-      popup.module = m;
+      popup.module = module;
     }
 
     internal void ShowShipEmptiedPopup(int hardReward, int slot) {

@@ -49,7 +49,7 @@ namespace UI.Popup {
       // retention battles the details popup still needs.
       m_clear = false;
       Close();
-      RetentionDetailPopup details = Instantiate(m_retentionDetailPopupPrefab) as RetentionDetailPopup;
+      RetentionDetailPopup details = Instantiate(m_retentionDetailPopupPrefab);
       BehaviourSingleton<PopupManager>.Instance.ShowCustomPopup(details, false);
     }
     

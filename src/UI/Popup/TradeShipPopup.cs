@@ -25,7 +25,7 @@ namespace UI.Popup {
     /// </summary>
     public void Yes() {
       // The cleared popup is shown before the trade, and this popup is closed last.
-      BehaviourSingleton<PopupManager>.Instance.ShowCustomPopup(Instantiate(m_shipClearedPopup) as Popup, false);
+      BehaviourSingleton<PopupManager>.Instance.ShowCustomPopup(Instantiate(m_shipClearedPopup), false);
       NonPersistentSingleton<ShipyardUI>.Instance.TradeShip(); // we need to clear the ship
       Close(); // popup can be closed now
     }

@@ -7,10 +7,10 @@ public class AchievementPopupper : BehaviourSingleton<AchievementPopupper>
 
     public void ShowPopup(string title)
     {
-        AchievementPopup obj = Instantiate(m_popupPrefab);
+        AchievementPopup popup = Instantiate(m_popupPrefab);
         // false keeps the prefab's local layout instead of preserving its world position.
-        obj.transform.SetParent(transform, false);
+        popup.transform.SetParent(transform, false);
         // Set before Start runs on the next frame, so the popup shows the localized title.
-        obj.title = title;
+        popup.title = title;
     }
 }

@@ -10,8 +10,8 @@ public class ReplacePopup : Popup {
   bool m_useHard;
   bool m_lockedBuy;
 
-  public void SetHardUsageAndName(bool usage, string name, bool lockedBuy = false) {
-    m_useHard = usage;
+  public void SetHardUsageAndName(bool useHard, string name, bool lockedBuy = false) {
+    m_useHard = useHard;
     // Adds to the localized prefab text, so calling this twice repeats the name.
     m_text.text = Localizer.Instance.Convert(m_text.text) + name + "?";
     m_lockedBuy = lockedBuy;

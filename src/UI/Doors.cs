@@ -189,11 +189,11 @@ namespace UI
                 m_callback();
         }
 
-        private IEnumerator ChangeSceneRoutine(string m_newScene)
+        private IEnumerator ChangeSceneRoutine(string sceneName)
         {
-            yield return Application.LoadLevelAsync(m_newScene);
+            yield return Application.LoadLevelAsync(sceneName);
             // The event is sent only after the async load completes.
-            EventManager.Send(new SceneChangedEvent() { scene = m_newScene });
+            EventManager.Send(new SceneChangedEvent() { scene = sceneName });
         }
 
 

@@ -12,11 +12,11 @@ namespace UI
 
 	    private void Start()
 	    {
-	        Text m_text = GetComponent<Text>();
+	        Text label = GetComponent<Text>();
 	        // The original text is kept as the lookup key, because the displayed text is replaced
 	        // with the translation.
-	        m_originalText = m_text.text;
-	        m_text.text = Localizer.Instance.Convert(m_originalText);
+	        m_originalText = label.text;
+	        label.text = Localizer.Instance.Convert(m_originalText);
 	        EventManager.Attach<Localizer.LocalizeTextsEvent>(OnLocalizeTexts);
 	    }
 

@@ -40,14 +40,14 @@ namespace UI.Popup {
     /// The button hides after one share so the same league is not shared twice from this popup.
     /// </summary>
     public void ShareInFB() {
-      string message = m_league.shareImageUrl;
+      string imageUrl = m_league.shareImageUrl;
       string title = "I have entered " + m_league.name;
-      string name = m_league.name;
+      string leagueName = m_league.name;
 
-      BehaviourSingleton<ServerManager>.Instance.ShareInFacebook(title, message, name);
+      BehaviourSingleton<ServerManager>.Instance.ShareInFacebook(title, imageUrl, leagueName);
       m_shareButton.gameObject.SetActive(false);
 
-      BehaviourSingleton<AnalyticsManager>.Instance.TrackFacebookShare(name);
+      BehaviourSingleton<AnalyticsManager>.Instance.TrackFacebookShare(leagueName);
     }
   }
 }

@@ -26,8 +26,7 @@ namespace UI.Popup {
     /// <param name="shipName">Name of the ship being sold</param>
     public void SetValues(int hardReward, string shipName, string blueprintName) {
       m_hardReward.text = hardReward.ToString();
-      string text = "%SELL_MODULES_A%" + shipName + "%SELL_MODULES_B%";
-      m_text.text = Utils.Localizer.Instance.Convert(text);
+      m_text.text = Utils.Localizer.Instance.Convert("%SELL_MODULES_A%" + shipName + "%SELL_MODULES_B%");
       m_hardCount = hardReward;
       m_blueprintName = blueprintName;
     }

@@ -69,7 +69,7 @@ public class BattleDataUI : NonPersistentSingleton<BattleDataUI>
 		transform.position = cameraPos;
 
 		SpriteRenderer blackBox = gameObject.GetComponent<SpriteRenderer>();
-		blackBox.color = new Color(1, 1, 1, 1);
+		blackBox.color = Color.white;
 		m_resultText.text = (win) ? "Victory" : "Defeat";
 		m_resultText.text += "\r\nvs.\r\n" + BattleManager.Instance.enemyName;
 

@@ -18,16 +18,16 @@ public class BattleIntro : NonPersistentSingleton<BattleIntro>
     /// </summary>
     public void Init(string enemySprite, string enemyNormal, string playerSprite, string playerNormal, string enemyName, string playerName)
     {
-        Sprite e = ShipSpriteCache.Load(enemySprite, m_enemySprite, null);
-        Texture2D eN = ShipSpriteCache.LoadNormal(enemyNormal, m_enemySprite);
+        Sprite enemyShipSprite = ShipSpriteCache.Load(enemySprite, m_enemySprite, null);
+        Texture2D enemyNormalMap = ShipSpriteCache.LoadNormal(enemyNormal, m_enemySprite);
 
-        Sprite p = ShipSpriteCache.Load(playerSprite, m_playerSprite, null);
-        Texture2D pN = ShipSpriteCache.LoadNormal(playerNormal, m_playerSprite);
+        Sprite playerShipSprite = ShipSpriteCache.Load(playerSprite, m_playerSprite, null);
+        Texture2D playerNormalMap = ShipSpriteCache.LoadNormal(playerNormal, m_playerSprite);
 
-        m_playerSprite.sprite = p;
-        m_playerSprite.material.SetTexture("_BumpMap", pN);
-        m_enemySprite.sprite = e;
-        m_enemySprite.material.SetTexture("_BumpMap", eN);
+        m_playerSprite.sprite = playerShipSprite;
+        m_playerSprite.material.SetTexture("_BumpMap", playerNormalMap);
+        m_enemySprite.sprite = enemyShipSprite;
+        m_enemySprite.material.SetTexture("_BumpMap", enemyNormalMap);
 
         m_enemyNameText.text = enemyName;
         m_playerNameText.text = playerName;

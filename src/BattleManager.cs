@@ -576,7 +576,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
     private void ShowResult()
     {
         m_state = State.Result;
-        ServerManager.BattleRewardEvent r = m_reward;
+        ServerManager.BattleRewardEvent reward = m_reward;
         bool won = m_playerWonLastMatch;
 
         int level = PlayerData.playerLevel;
@@ -584,7 +584,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
         int soft = PlayerData.softCurrency;
         int hard = PlayerData.hardCurrency;
         int rating = PlayerData.rating;
-        int newRating = m_isPracticeMatch ? rating : r.rating;
+        int newRating = m_isPracticeMatch ? rating : reward.rating;
 
         string weapon = won ? m_heroWeapon : m_enemyWeapon;
         string killBlow = string.IsNullOrEmpty(weapon) ? string.Empty : Localizer.Instance.Convert(weapon);
@@ -595,7 +595,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
         }
 
         BattleResultPopup popup = Instantiate(m_resultPopupPrefab);
-        popup.SetStats(won, m_enemyName, killBlow, level, experience, r.experienceGain, soft, hard, r.softGain, r.hardGain, rating, newRating, r.enemyRating, tip);
+        popup.SetStats(won, m_enemyName, killBlow, level, experience, reward.experienceGain, soft, hard, reward.softGain, reward.hardGain, rating, newRating, reward.enemyRating, tip);
 
         // The popup counts up from the values before the battle; the gains are booked now. A
         // tutorial battle pays into the tutorial's statistics (PlayerData's currency and level
@@ -604,18 +604,18 @@ public class BattleManager : BehaviourSingleton<BattleManager>
         {
             FirstTimeFlow flow = FirstTimeFlow.Instance;
             long required = Settings.Instance.GetXPRequirementForLevel(level + 1);
-            bool levelUp = experience + r.experienceGain >= required;
-            flow.fakeSoft = soft + r.softGain;
-            flow.fakeHard = hard + r.hardGain;
+            bool levelUp = experience + reward.experienceGain >= required;
+            flow.fakeSoft = soft + reward.softGain;
+            flow.fakeHard = hard + reward.hardGain;
             flow.fakeLevel = levelUp ? level + 1 : level;
-            flow.fakeExperience = experience + r.experienceGain - (levelUp ? required : 0);
+            flow.fakeExperience = experience + reward.experienceGain - (levelUp ? required : 0);
             return;
         }
-        PlayerData.softCurrency = soft + r.softGain;
-        PlayerData.hardCurrency = hard + r.hardGain;
-        if (r.experienceGain > 0)
+        PlayerData.softCurrency = soft + reward.softGain;
+        PlayerData.hardCurrency = hard + reward.hardGain;
+        if (reward.experienceGain > 0)
         {
-            PlayerData.AddExperience(r.experienceGain);
+            PlayerData.AddExperience(reward.experienceGain);
         }
         PlayerData.rating = newRating;
 
@@ -638,11 +638,11 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 
         // What the server says about the ship, shown once the player is back in the menu.
         m_canSellSlot = m_battleSlot;
-        m_canSellLastShip = !won && r.canSellShip;
-        m_shipSellHardReward = r.shipSellHardReward;
-        m_shipEmptied = r.shipEmptied;
-        m_hardFromEmptying = r.hardFromEmptying;
-        Shipyard.Instance.SetSlotSell(r.sellOk, m_battleSlot);
+        m_canSellLastShip = !won && reward.canSellShip;
+        m_shipSellHardReward = reward.shipSellHardReward;
+        m_shipEmptied = reward.shipEmptied;
+        m_hardFromEmptying = reward.hardFromEmptying;
+        Shipyard.Instance.SetSlotSell(reward.sellOk, m_battleSlot);
     }
 
     /// <summary>

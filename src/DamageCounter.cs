@@ -5,10 +5,10 @@ public class DamageCounter : NonPersistentSingleton<DamageCounter> {
 
     internal void ShowDamageAt(Vector3 pos, float dmg)
     {
-        var text = Instantiate(m_textMeshPrefab);
-        text.transform.SetParent(transform);
-        text.transform.position = pos;
+        var damageText = Instantiate(m_textMeshPrefab);
+        damageText.transform.SetParent(transform);
+        damageText.transform.position = pos;
         // Truncates toward negative infinity to one decimal: 12.37 shows 12.3.
-        text.text = (Mathf.FloorToInt(dmg*10f)/10.0f).ToString();
+        damageText.text = (Mathf.FloorToInt(dmg*10f)/10.0f).ToString();
     }
 }

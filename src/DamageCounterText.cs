@@ -12,7 +12,7 @@ public class DamageCounterText : MonoBehaviour
         m_speed = Random.Range(5f, 15f);
         // Each number lives for one second.
         Destroy(gameObject, 1);
-        transform.localScale = new Vector3(0, 0, 0);
+        transform.localScale = Vector3.zero;
     }
 
     // Update is called once per frame

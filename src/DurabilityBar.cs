@@ -39,9 +39,9 @@ public class DurabilityBar : NonPersistentSingleton<DurabilityBar>
 
             for (int i = 1; i <= total; i++)
             {
-                var go = Instantiate(m_defaultSegment);
-                go.color = (i <= current) ? Color.white : Color.clear;
-                go.transform.SetParent(m_segmentContainer.transform, false);
+                var segment = Instantiate(m_defaultSegment);
+                segment.color = (i <= current) ? Color.white : Color.clear;
+                segment.transform.SetParent(m_segmentContainer.transform, false);
             }
 
             // The template is hidden after cloning so only the clones show.

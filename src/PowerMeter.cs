@@ -40,13 +40,13 @@ public class PowerMeter : NonPersistentSingleton<PowerMeter> {
   /// <param name="use">Total power of enemy fleet.</param>
   /// <param name="percentage">Total power of your fleet</param>
   public void UpdateMeter(float gain, float use, float percentage) {
-    // An infinite percentage shows a full bar (temp 1). NaN shows as 0.
+    // An infinite percentage shows a full bar (fill 1). NaN shows as 0.
     bool infinity = float.IsInfinity(percentage);
     percentage = (infinity || float.IsNaN(percentage)) ? 0 : percentage;
-    float temp = percentage;
+    float fill = percentage;
     
     if (infinity) {
-      temp = 1;
+      fill = 1;
     }
     // gain or use 0, gray color
     if (gain == 0 || use == 0) {
@@ -67,7 +67,7 @@ public class PowerMeter : NonPersistentSingleton<PowerMeter> {
     // Running tweens are killed first so a new update does not fight the old fill or flash.
     HOTween.Kill(m_redBar);
     // red bar animation
-    HOTween.To(m_redBar, m_tweenDuration, "fillAmount", Mathf.Clamp(1 - temp, 0, 1), false, 
+    HOTween.To(m_redBar, m_tweenDuration, "fillAmount", Mathf.Clamp(1 - fill, 0, 1), false, 
       m_easeType, m_tweenDelay);
 
     // play a flashing animation if the total use goes over max gain
@@ -80,12 +80,12 @@ public class PowerMeter : NonPersistentSingleton<PowerMeter> {
           MAX_FLASH_TIME * i * 2 + m_tweenDelay);
 
         HOTween.To(m_redBar, MAX_FLASH_TIME, "color",
-          new Color(1, 0, 0, 1), false, m_easeType, 
+          Color.red, false, m_easeType, 
           MAX_FLASH_TIME * i * 2 + MAX_FLASH_TIME + m_tweenDelay);
       }
     }
 
-    string myText = Mathf.Round(temp * 100) + "% (" + use + "/" + gain + ")";
+    string myText = Mathf.Round(fill * 100) + "% (" + use + "/" + gain + ")";
 
     if (m_text != null) {
       // Text cases: both positive shows the percentage with the values, only gain shows INF, and

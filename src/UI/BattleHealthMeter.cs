@@ -49,9 +49,9 @@ namespace UI
 			{
 				m_damagedModuleCount++;
 				// Fill is the fraction of modules affected; 3 of 12 gives 0.25.
-				float value = ((float)m_damagedModuleCount / (float)m_totalModules);
+				float fill = ((float)m_damagedModuleCount / (float)m_totalModules);
 
-				HOTween.To(m_yellowBar, m_tweenDuration, "fillAmount", value, false, m_easeType, 0);
+				HOTween.To(m_yellowBar, m_tweenDuration, "fillAmount", fill, false, m_easeType, 0);
 			}
 		}
 
@@ -60,9 +60,9 @@ namespace UI
 			if (e.module.ship.isMainPlayer)
 			{
 				m_brokenModuleCount++;
-				float value = ((float)m_brokenModuleCount / (float)m_totalModules);
+				float fill = ((float)m_brokenModuleCount / (float)m_totalModules);
 
-				HOTween.To(m_redBar, m_tweenDuration, "fillAmount", value, false, m_easeType, 0);
+				HOTween.To(m_redBar, m_tweenDuration, "fillAmount", fill, false, m_easeType, 0);
 			}
 		}
 	}

@@ -44,14 +44,14 @@ public class BlueprintUIHandler : MonoBehaviour {
 			EditorCell Cell;
 			if (CheckCell.collider != null) {
 				Cell = (EditorCell)CheckCell.collider.GetComponent ("EditorCell");
-				ModuleTypes m_prevSelectedFlags = m_editGrid.grid [Cell.pos];
+				ModuleTypes previousFlags = m_editGrid.grid [Cell.pos];
 				// Only empty-to-filled and filled-to-empty changes move the count. Repainting a
 				// filled cell with another type leaves it unchanged.
-				if (m_prevSelectedFlags == 0 && m_selectedFlags > 0) 
+				if (previousFlags == 0 && m_selectedFlags > 0) 
 				{
 					m_count += 1;
 				}
-				else if (m_prevSelectedFlags > 0 && m_selectedFlags == 0) 
+				else if (previousFlags > 0 && m_selectedFlags == 0) 
 				{
 					m_count -= 1;
 				}
@@ -103,7 +103,7 @@ public class BlueprintUIHandler : MonoBehaviour {
 			// erase.
 			if(m_selectedFlags==ModuleTypes.Internal)
 			{
-				m_selectedFlags=(ModuleTypes)0;
+				m_selectedFlags=ModuleTypes.None;
 			}
 			else
 			{
@@ -114,7 +114,7 @@ public class BlueprintUIHandler : MonoBehaviour {
 		if (Input.GetKeyDown (KeyCode.Alpha2)) {
 			if(m_selectedFlags==ModuleTypes.External)
 			{
-				m_selectedFlags=(ModuleTypes)0;
+				m_selectedFlags=ModuleTypes.None;
 			}
 			else
 			{
@@ -124,7 +124,7 @@ public class BlueprintUIHandler : MonoBehaviour {
 		if (Input.GetKeyDown (KeyCode.Alpha3)) {
 			if(m_selectedFlags==ModuleTypes.Engine)
 			{
-				m_selectedFlags=(ModuleTypes)0;
+				m_selectedFlags=ModuleTypes.None;
 			}
 			else
 			{
@@ -140,7 +140,7 @@ public class BlueprintUIHandler : MonoBehaviour {
 
 			if(m_selectedFlags==modType)
 			{
-				m_selectedFlags=(ModuleTypes)0;
+				m_selectedFlags=ModuleTypes.None;
 			}
 			else 
 			{
@@ -155,7 +155,7 @@ public class BlueprintUIHandler : MonoBehaviour {
 			
 			if(m_selectedFlags==modType)
 			{
-				m_selectedFlags=(ModuleTypes)0;
+				m_selectedFlags=ModuleTypes.None;
 			}
 			else 
 			{
@@ -358,7 +358,7 @@ public class BlueprintUIHandler : MonoBehaviour {
 		for (int x=0;x<m_editGrid.width;x++) {
 			for(int y=0; y< m_editGrid.height; y++)
 			{
-				EditorCell editCell = Instantiate(m_emptyShell, new Vector3(x*delta,y*delta,0f), new Quaternion()) as EditorCell;
+				EditorCell editCell = Instantiate(m_emptyShell, new Vector3(x*delta,y*delta,0f), new Quaternion());
 				ModuleTypes currentFlag = m_editGrid.grid[x+m_editGrid.width*y];
 				int currentMod = m_editGrid.modGrid[x+m_editGrid.width*y];
 				DebugWrapper.Log("mod"+currentMod);

@@ -18,12 +18,12 @@ public class EditorCell : MonoBehaviour {
 	/// </summary>
 	void Start()
 	{
-		ShipBuildCell Instance = Instantiate(m_shipCellPrefab, this.transform.position+new Vector3(0f,0f,-1f), new Quaternion()) as ShipBuildCell;
-		Instance.gameObject.GetComponent<Collider2D>().enabled=false;
-		Instance.gameObject.transform.parent = this.gameObject.transform;
-		Instance.SetModuleFlags (m_cellType);
-		Instance.ForceRenderersOn ();
-		m_shipCell = Instance;
+		ShipBuildCell buildCell = Instantiate(m_shipCellPrefab, this.transform.position+new Vector3(0f,0f,-1f), new Quaternion()) as ShipBuildCell;
+		buildCell.gameObject.GetComponent<Collider2D>().enabled=false;
+		buildCell.gameObject.transform.parent = this.gameObject.transform;
+		buildCell.SetModuleFlags (m_cellType);
+		buildCell.ForceRenderersOn ();
+		m_shipCell = buildCell;
 	}
 
 	void Update()

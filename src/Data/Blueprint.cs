@@ -71,7 +71,7 @@ namespace Data
         private const string CELL_CHARS = ".IXEBNYA";
         private static readonly ModuleTypes[] s_cellTypes =
         {
-            (ModuleTypes)0,
+            ModuleTypes.None,
             ModuleTypes.Internal,
             ModuleTypes.External,
             ModuleTypes.Engine,

@@ -216,16 +216,16 @@ public class BuildCamera : NonPersistentSingleton<BuildCamera>
 
         // The difference is divided by the current size and scaled by 0.2, so the same finger
         // movement changes the size less when zoomed out.
-        float dt = m_lastPinchDistance - distance;
+        float zoomChange = m_lastPinchDistance - distance;
         if (m_lastPinchDistance < 0)
         {
-            dt = 0;
+            zoomChange = 0;
         }
 
         // Zoom change.
-        dt /= m_camera.orthographicSize;
-        dt *= 0.2f;
-        m_camera.orthographicSize += dt;
+        zoomChange /= m_camera.orthographicSize;
+        zoomChange *= 0.2f;
+        m_camera.orthographicSize += zoomChange;
 
         // Bounds.
         if (m_camera.orthographicSize < m_zoomInSize)
@@ -377,10 +377,10 @@ public class BuildCamera : NonPersistentSingleton<BuildCamera>
                 if (m_dragCheckTimer > m_dragCheckTime)
                 {
                     // Calculate the distance moved, should be 0 when stopping.
-                    Vector3 force = m_oldMousePosition - Input.mousePosition;
+                    Vector3 moved = m_oldMousePosition - Input.mousePosition;
                     m_oldMousePosition = Input.mousePosition;
 
-                    if (force.magnitude < m_zoomInMovementThreshold)
+                    if (moved.magnitude < m_zoomInMovementThreshold)
                     {
                         if (!m_manualZoom)
                         {

@@ -60,7 +60,7 @@ public class BuildCameraController : NonPersistentSingleton<BuildCameraControlle
 
             // Fraction within the segment, e.g. steps 0.25 and 0.5 with position 0.375 give 0.5;
             // equal adjacent steps would divide by zero.
-            float l = (currentPosition - minL) / (maxL - minL);
+            float fraction = (currentPosition - minL) / (maxL - minL);
 
 
             var firstPos = m_positions[index];
@@ -69,14 +69,14 @@ public class BuildCameraController : NonPersistentSingleton<BuildCameraControlle
             var secondPos = m_positions.Count > 1 ? m_positions[index + 1] : m_positions[index];
 
 
-            var newPos = Vector3.Lerp(firstPos, secondPos, l);
+            var newPos = Vector3.Lerp(firstPos, secondPos, fraction);
 
             var firstSize = m_cameraSizes[index];
             var secondSize = m_cameraSizes.Count > 1 ? m_cameraSizes[index + 1] : m_cameraSizes[index];
 
-            var newZ = Mathf.Lerp(firstSize, secondSize, l);
+            var newSize = Mathf.Lerp(firstSize, secondSize, fraction);
 
-            m_camera.orthographicSize = newZ;
+            m_camera.orthographicSize = newSize;
             m_camera.transform.position = newPos;
 
             // Scroll sensitivity follows zoom, so a wider view scrolls faster, e.g. size 20 gives
@@ -92,21 +92,21 @@ public class BuildCameraController : NonPersistentSingleton<BuildCameraControlle
     /// </summary>
     private int FindNearest(float p)
     {
-        float current = float.MaxValue;
-        int ret = 0;
+        float nearestDistance = float.MaxValue;
+        int nearest = 0;
         for (int i = 0; i < m_interpolationSteps.Count; i++)
         {
             var step = m_interpolationSteps[i];
             var distance = Mathf.Abs(step - p);
 
-            if (distance < current)
+            if (distance < nearestDistance)
             {
-                current = distance;
-                ret = i;
+                nearestDistance = distance;
+                nearest = i;
             }
         }
 
-        return ret;
+        return nearest;
     }
 
 

@@ -76,11 +76,11 @@ namespace UI
 
                 GameObject modButton = Instantiate(m_modButtonTemplate);
                 Button button = modButton.GetComponent<Button>();
-                Text text = modButton.transform.FindChild("Text").GetComponent<Text>();
+                Text label = modButton.transform.FindChild("Text").GetComponent<Text>();
                 button.onClick.AddListener(delegate { SelectMod(copy); });
                 // Button labels are 1-based Roman numerals: index 0 shows I.
-                text.text = StringUtil.ToRoman(i + 1);
-                text.color = owned ? m_ownedColor : m_defaultColor;
+                label.text = StringUtil.ToRoman(i + 1);
+                label.color = owned ? m_ownedColor : m_defaultColor;
                 modButton.transform.SetParent(m_modButtonContainer, false);
                 modButton.gameObject.SetActive(true);
                 m_buttons.Add(button);

@@ -77,10 +77,10 @@ namespace UI {
 		}
 
 		void HandleCircle() {
-			Vector3 screenPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-			Vector3 positionF = Camera.main.WorldToViewportPoint(screenPos);
-			m_holdCircleTransform.anchorMax = positionF;
-			m_holdCircleTransform.anchorMin = positionF;
+			Vector3 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+			Vector3 viewportPos = Camera.main.WorldToViewportPoint(worldPos);
+			m_holdCircleTransform.anchorMax = viewportPos;
+			m_holdCircleTransform.anchorMin = viewportPos;
 
 			if (this.m_isDraggingModule || this.m_isPanning) {
 				m_holdCircleImage.fillAmount = 0;
@@ -100,8 +100,7 @@ namespace UI {
 
 			// During onboarding steps that forbid dragging modules out, the circle stays hidden
 			// whatever state it is in.
-			var fData = FirstTimeFlow.Instance.data;
-			if (!fData.canDragModulesOut)
+			if (!FirstTimeFlow.Instance.data.canDragModulesOut)
 				m_holdCircleImage.fillAmount = 0;
 		}
 
@@ -171,8 +170,8 @@ namespace UI {
 		}
 
 		private ShipCell GetCellFromMouse() {
-			Vector3 screenPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-			RaycastHit2D[] hits = Physics2D.RaycastAll(screenPos, Vector2.zero);
+			Vector3 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+			RaycastHit2D[] hits = Physics2D.RaycastAll(worldPos, Vector2.zero);
 			foreach(RaycastHit2D hit in hits) {
 				if (hit.collider != null) {
 					var cell = hit.collider.gameObject.GetComponent<ShipCell>();
@@ -203,7 +202,7 @@ namespace UI {
 				return;
 			}
 
-			Vector3 screenPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+			Vector3 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
 			Vector2 size = m_dragModule.GetSizeVector();
 			// Offsets the ray by half the size minus one cell, so for a 3x1 module (1, 0) lands on
@@ -211,7 +210,7 @@ namespace UI {
 			size.x = (size.x-1)/2;
 			size.y = (size.y-1)/2;
 
-			var ray = new Ray(screenPos-(Vector3)size, Vector3.forward*1000);
+			var ray = new Ray(worldPos-(Vector3)size, Vector3.forward*1000);
 			var cell = RaycastCell(ray);
 			if (cell) {
 				IntVector2 cellPos = cell.GridPosition;
@@ -239,12 +238,12 @@ namespace UI {
 		private bool m_tap = true;
 		private void HandleDragging() {
 			m_tap = false;
-			Vector3 screenPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+			Vector3 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 			Vector2 size = m_dragModule.GetSizeVector();
 			size.x = (size.x-1)/2;
 			size.y = (size.y-1)/2;
 
-			var ray = new Ray(screenPos-(Vector3)size, Vector3.forward*1000);
+			var ray = new Ray(worldPos-(Vector3)size, Vector3.forward*1000);
 			var cell = RaycastCell(ray);
 			Vector3 dragModulePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 			if(cell != null) {

@@ -46,9 +46,9 @@ public class ModuleButton : MonoBehaviour, IPointerDownHandler
     /// </summary>
     public Module GetModuleInstance()
     {
-        Module m = Instantiate(m_prefab);
-        m.name = m_prefab.name;
-        return m;
+        Module module = Instantiate(m_prefab);
+        module.name = m_prefab.name;
+        return module;
     }
 
     public void OnPointerDown(PointerEventData eventData)

@@ -194,7 +194,7 @@ public class ModuleInfoPopup : Popup {
 
     // A category whose low three bits are set is treated as a weapon and shows armor and shield
     // ratings; any other category shows its ballistic, missile and energy defense.
-    if(((int)m.category & 7) > 0) {
+    if((m.category & ModuleCategories.Weapons) > 0) {
       m_weaponContainer.SetActive(true);
       m_weaponArmor.text = m.weaponArmorStat.ToString();
       m_weaponArmor.color = GetColor(m.weaponArmorStat);
@@ -244,41 +244,41 @@ public class ModuleInfoPopup : Popup {
 
     m_expertModuleName.text = BehaviourSingleton<Localizer>.Instance.Convert(m.moduleName);
 
-    string t = BehaviourSingleton<Localizer>.Instance.Convert( m.description) + "\n\n";
+    string details = BehaviourSingleton<Localizer>.Instance.Convert( m.description) + "\n\n";
 
-    t += "%HEALTH%: " + m.maxHealth + "\n";
+    details += "%HEALTH%: " + m.maxHealth + "\n";
     if(m.armor > 0f)
-      t += "%ARMOR%: " + m.armor + "\n";
+      details += "%ARMOR%: " + m.armor + "\n";
     if(m.reflect > 0f)
-      t += "%REFLECT%: " + Mathf.RoundToInt((1f - m.reflect) * 100) + "%\n";
+      details += "%REFLECT%: " + Mathf.RoundToInt((1f - m.reflect) * 100) + "%\n";
     if(m.powerUsage > 0f)
-      t += "%POWER_USE%: " + m.powerUsage + "\n";
+      details += "%POWER_USE%: " + m.powerUsage + "\n";
     if(m.mass > 0f)
-      t += "%MASS%: " + m.mass + "\n";
+      details += "%MASS%: " + m.mass + "\n";
     var eng = m as ShipBuilding.Modules.Engine;
     if(eng != null){
-      t += "%THRUST_POWER%: " + eng.enginePower + "\n";
+      details += "%THRUST_POWER%: " + eng.enginePower + "\n";
       // Turn speed is shown ten times larger, e.g. 0.3 shows as 3.
-      t += "%TURN_POWER%:" + (eng.turnSpeed * 10) + "\n";
+      details += "%TURN_POWER%:" + (eng.turnSpeed * 10) + "\n";
     }
 
     switch(m.category){
       case ModuleCategories.Shield:
-        var sh = m as ShipBuilding.Modules.ShieldModule;
-        t += "%SHIELD_RADIUS%: " + sh.radius + "\n";
-        t += "%MAX_REGENERATE%: " + sh.regen + "\n";
-        t += "%REGEN_SPEED%: " + sh.regenSpeed + "\n";
-        t += "%SHIELD_STRENGTH%: " + sh.absorbAmount + "\n";
+        var shield = m as ShipBuilding.Modules.ShieldModule;
+        details += "%SHIELD_RADIUS%: " + shield.radius + "\n";
+        details += "%MAX_REGENERATE%: " + shield.regen + "\n";
+        details += "%REGEN_SPEED%: " + shield.regenSpeed + "\n";
+        details += "%SHIELD_STRENGTH%: " + shield.absorbAmount + "\n";
         break;
       case ModuleCategories.Ballistic:
       case ModuleCategories.Missile:
       case ModuleCategories.Energy:
         var gun = m as ShipBuilding.Modules.Gun;
         if(m is ShipBuilding.Modules.Missile){
-          t += "%DAMAGE%: " + (m as ShipBuilding.Modules.Missile ).missileCount + "x" + (m as ShipBuilding.Modules.Missile).damage + "\n";
+          details += "%DAMAGE%: " + (m as ShipBuilding.Modules.Missile ).missileCount + "x" + (m as ShipBuilding.Modules.Missile).damage + "\n";
         }
         else{
-          t += "%DAMAGE%: " + gun.damage + "\n";
+          details += "%DAMAGE%: " + gun.damage + "\n";
         }
 
         // Burst rate counts every shot in a burst plus the pause after it; e.g. speed 0.2, 3
@@ -286,22 +286,22 @@ public class ModuleInfoPopup : Popup {
         if(gun.fireMode == ShipBuilding.Modules.Gun.FireMode.Burst){
           float attackSpeed = gun.attackSpeed * gun.burstFireCount + gun.burstDelay;
           float shotsInTime = gun.burstFireCount;
-          t += "%FIRE_RATE%: " + Mathf.Floor((shotsInTime / attackSpeed)*10)/10 + " %SHOTS_PER_SECOND%\n";
+          details += "%FIRE_RATE%: " + Mathf.Floor((shotsInTime / attackSpeed)*10)/10 + " %SHOTS_PER_SECOND%\n";
         }
         else 
-          t += "%FIRE_RATE%: " + Mathf.Floor((1/gun.attackSpeed)*10)/10 + " %SHOTS_PER_SECOND%\n";
+          details += "%FIRE_RATE%: " + Mathf.Floor((1/gun.attackSpeed)*10)/10 + " %SHOTS_PER_SECOND%\n";
         // The fire cone is stored as a half-angle, so it is doubled for display.
-        t += "%FIRE_CONE%: " + gun.fireCone*2f + "°\n";
-        t += "%RANGE%: " + gun.range + "\n";
+        details += "%FIRE_CONE%: " + gun.fireCone*2f + "°\n";
+        details += "%RANGE%: " + gun.range + "\n";
         if(m is ShipBuilding.Modules.Laser)
-          t += "%LASER_DURATION%: " + (m as ShipBuilding.Modules.Laser).duration + "\n";
+          details += "%LASER_DURATION%: " + (m as ShipBuilding.Modules.Laser).duration + "\n";
         else if(m is ShipBuilding.Modules.Missile){
-          var s = m as ShipBuilding.Modules.Missile;
-          t += "%EXPLOSION_RADIUS%: " + s.missileExplosionRadius + "\n";
+          var missile = m as ShipBuilding.Modules.Missile;
+          details += "%EXPLOSION_RADIUS%: " + missile.missileExplosionRadius + "\n";
         }
         break;
       case ModuleCategories.Power:
-        t += "%POWER_GENERATION%:" + m.powerGeneration + "\n";
+        details += "%POWER_GENERATION%:" + m.powerGeneration + "\n";
       break;
       case ModuleCategories.Support: break;
       case ModuleCategories.Engine: break;
@@ -309,13 +309,13 @@ public class ModuleInfoPopup : Popup {
     }
 
     if(m.explosionRadius > 0f && m.explosionDamage > 0f){
-      t += "%EXPLODES_WHEN_DESTROYED%\n%EXPLOSION_DAMAGE%: " + m.explosionDamage + "\n%EXPLOSION_RADIUS%: " + m.explosionRadius + "\n";
+      details += "%EXPLODES_WHEN_DESTROYED%\n%EXPLOSION_DAMAGE%: " + m.explosionDamage + "\n%EXPLOSION_RADIUS%: " + m.explosionRadius + "\n";
     }
 
-    t += "%SIZE%: " + m.GetSize().x + " x " + m.GetSize().y + "\n";
+    details += "%SIZE%: " + m.GetSize().x + " x " + m.GetSize().y + "\n";
 
     // The whole text is localized once at the end so the %KEY% tokens added above are replaced.
-    m_expertData.text = BehaviourSingleton<Localizer>.Instance.Convert(t);
+    m_expertData.text = BehaviourSingleton<Localizer>.Instance.Convert(details);
 
     m_expertContainer.SetActive(true);
   }

@@ -108,7 +108,7 @@ namespace Data
 
         public List<ShipBuilding.Modules.Module> GetModulesOfCategory(ModuleCategories category)
         {
-            List<ShipBuilding.Modules.Module> list = new List<ShipBuilding.Modules.Module>();
+            List<ShipBuilding.Modules.Module> modules = new List<ShipBuilding.Modules.Module>();
             using (List<ShipBuilding.Modules.Module>.Enumerator enumerator = m_values.GetEnumerator())
             {
                 while (enumerator.MoveNext())
@@ -118,11 +118,11 @@ namespace Data
                     // bit with the request; a request for several flags returns their union.
                     if ((current.gategory & category) > 0)
                     {
-                        list.Add(current);
+                        modules.Add(current);
                     }
                 }
             }
-            return list;
+            return modules;
         }
 
         public int moduleCount

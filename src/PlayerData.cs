@@ -309,19 +309,19 @@ public class PlayerData
 	/// Returns true on level-up. At most one level is gained per call; leftover XP can still exceed
 	/// the next requirement.
 	/// </summary>
-	internal static bool AddExperience (long p)
+	internal static bool AddExperience (long amount)
 	{
-		long temp = PlayerData.playerExperience;
+		long oldExperience = PlayerData.playerExperience;
 		long currentExpRequirement = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(PlayerData.playerLevel + 1);
-		PlayerData.playerExperience += p;
+		PlayerData.playerExperience += amount;
 		
 		// Uses the captured old value, so the check is independent of the fake-statistics
 		// redirection in the setter.
-		if(temp+p>=currentExpRequirement)
+		if(oldExperience+amount>=currentExpRequirement)
 		{
 			PlayerData.playerLevel ++;
 			// Carries overflow into the new level, e.g. 550 + 100 against 600 leaves 50.
-			PlayerData.playerExperience = (temp+p)-currentExpRequirement;
+			PlayerData.playerExperience = (oldExperience+amount)-currentExpRequirement;
 			BehaviourSingleton<AnalyticsManager>.Instance.TrackLevelUp();
 			return true;
 		}

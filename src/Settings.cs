@@ -171,19 +171,17 @@ public class Settings : BehaviourSingleton<Settings>
     /// </summary>
     public float GetBPDiscount(int bpLevel)
     {
-        var numerical = PlayerData.playerLevel - bpLevel - 1;
+        var levelGap = PlayerData.playerLevel - bpLevel - 1;
 
-        if(numerical < 0)
+        if(levelGap < 0)
         {
             return 0;
         }
         else
         {
-            int index = System.Math.Min(discountsPerLevel.Count-1, numerical);
+            int index = System.Math.Min(discountsPerLevel.Count-1, levelGap);
             
-            var discount = discountsPerLevel[index];
-
-            return discount;
+            return discountsPerLevel[index];
         }
     }
 

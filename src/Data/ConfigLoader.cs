@@ -217,15 +217,14 @@ namespace Data
 		public static void ApplyConfig(string configJSON)
 		{
 			ConfigData config = JsonConvert.DeserializeObject<ConfigData>(configJSON);
-			string v = Settings.Instance.applicationVersionHACK;
-			string text = config.minimumVersion;
+			string clientVersion = Settings.Instance.applicationVersionHACK;
+			string requiredVersion = config.minimumVersion;
 			// The required version is stored before the check, so it is kept even when the client
 			// is too old and quits.
-			PlayerPrefs.SetString("RequiredVersion", text);
-			bool flag = UpdateNeeded(v, text);
+			PlayerPrefs.SetString("RequiredVersion", requiredVersion);
 			// When an update is needed, nothing from the config is applied and the only popup
 			// action quits the application.
-			if (flag)
+			if (UpdateNeeded(clientVersion, requiredVersion))
 			{
 				PopupManager.Instance.ShowOkPopup("%UPDATE_CLIENT%", "%UPDATE_CLIENT_MESSAGE%", "%QUIT_GAME%", Application.Quit);
 			}
@@ -246,9 +245,9 @@ namespace Data
 				Settings.Instance.suddenDpsIncrease = config.suddenDpsIncrease;
 				// Blueprints are looked up by the name field inside each entry, not by the
 				// dictionary key; an entry with no matching blueprint is skipped.
-				foreach (KeyValuePair<string, ShipGridData> current in config.blueprints)
+				foreach (KeyValuePair<string, ShipGridData> blueprintEntry in config.blueprints)
 				{
-					ShipGridData shipGridData = current.Value;
+					ShipGridData shipGridData = blueprintEntry.Value;
 					Blueprint blueprint = BlueprintDatabase.Instance.GetBlueprint(shipGridData.name);
 					// The bool cast uses Unity's object test, so a missing or destroyed blueprint
 					// is skipped the same way as null.
@@ -276,12 +275,12 @@ namespace Data
 						blueprint.ApplyModData(shipGridData.mData);
 					}
 				}
-				foreach (KeyValuePair<string, ModuleData> current2 in config.modules)
+				foreach (KeyValuePair<string, ModuleData> moduleEntry in config.modules)
 				{
-					ModuleData moduleData = current2.Value;
+					ModuleData moduleData = moduleEntry.Value;
 					// Modules are looked up by the dictionary key, which must match the prefab's
 					// object name as registered in ModuleDatabase.Awake.
-					Module modulePrefab = ModuleDatabase.Instance.GetModulePrefab(current2.Key);
+					Module modulePrefab = ModuleDatabase.Instance.GetModulePrefab(moduleEntry.Key);
 					if ((bool)modulePrefab)
 					{
 						modulePrefab.moduleName = moduleData.name;

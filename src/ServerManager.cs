@@ -68,12 +68,11 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         {
             return;
         }
-        var title = caption;
         FB.FeedShare(
             string.Empty,
             new Uri("http://apps.facebook.com/" + FB.AppId),
             linkName,
-            title,
+            caption,
             string.Empty,
             new Uri(spriteUrl),
             string.Empty,
@@ -142,8 +141,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         {
             string requiredVersion = PlayerPrefs.GetString("RequiredVersion");
             string applicationVersion = BehaviourSingleton<Settings>.Instance.applicationVersionHACK;
-            bool update = ConfigLoader.UpdateNeeded(applicationVersion, requiredVersion);
-            if (update)
+            if (ConfigLoader.UpdateNeeded(applicationVersion, requiredVersion))
             {
                 if (!Doors.Instance.IsOpen())
                 {
@@ -279,14 +277,14 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         StartCoroutine(CreatePostRequest(parameters, "AuthenticationServer", SessionLoaded));
     }
 
-    public void SetNickname(string s)
+    public void SetNickname(string nickname)
     {
-        m_attemptingNick = s;
+        m_attemptingNick = nickname;
         Dictionary<string, string> parameters = new Dictionary<string, string>();
         parameters["sessionID"] = PlayerData.sessionId;
-        parameters["nickname"] = s;
+        parameters["nickname"] = nickname;
         StartCoroutine(CreatePostRequest(parameters, "VerifyNickname", NicknameCallback));
-        DebugWrapper.Log("trying to set " + s); 
+        DebugWrapper.Log("trying to set " + nickname); 
     }
 
     /// <summary>
@@ -307,7 +305,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
             string errorMessage = "%INVALID_NICKNAME%";
 
             int errorCode = Convert.ToInt32(result);
-            if (errorCode == 11)
+            if (errorCode == ERROR_TAKEN_NICKNAME)
             {
                 errorMessage = "%NICKNAME_TAKEN%";
             }
@@ -586,10 +584,10 @@ public class ServerManager : BehaviourSingleton<ServerManager>
     /// After an invalid session the upload-complete event still fires, so listeners run in both
     /// cases.
     /// </summary>
-    void ShipUploaded(string s)
+    void ShipUploaded(string result)
     {
-        DebugWrapper.Log(s);
-        if (s.Equals(INVALID_SESSION_CODE))
+        DebugWrapper.Log(result);
+        if (result.Equals(INVALID_SESSION_CODE))
         {
             InvalidSessionKey();
         }
@@ -735,19 +733,19 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         {
             m_ffaBattleResultData = JsonConvert.DeserializeObject<FFADataMoggula>(result);
             int sumLevels = 0;
-            int battleCount = 0;
+            int shipCount = 0;
             List<FFADataMoggula.FFAShips> ships = m_ffaBattleResultData.replay[0].ships;
-            battleCount = ships.Count;
-            PlayerData.FFATimer = ((FFADataMoggula)m_ffaBattleResultData).ffaCD;
+            shipCount = ships.Count;
+            PlayerData.FFATimer = m_ffaBattleResultData.ffaCD;
             Singleton<LocalNotificationWrapper>.Instance.CreateFFANotification();
-            foreach (FFADataMoggula.FFAShips itr in ships)
+            foreach (FFADataMoggula.FFAShips shipEntry in ships)
             {
-                sumLevels += BlueprintDatabase.Instance.GetBlueprint(itr.ship).requiredLevel;
+                sumLevels += BlueprintDatabase.Instance.GetBlueprint(shipEntry.ship).requiredLevel;
             }
             // This gives the average blueprint level of the ships in the first replay entry. For
             // example, 3 ships at levels 2, 4 and 6 average 4.0. An empty ship list divides by
             // zero, which produces NaN.
-            AnalyticsManager.Instance.TrackFFABattle(battleCount, (float)sumLevels / (float)battleCount, ((FFADataMoggula)m_ffaBattleResultData).xpReward);
+            AnalyticsManager.Instance.TrackFFABattle(shipCount, (float)sumLevels / (float)shipCount, m_ffaBattleResultData.xpReward);
             m_ffaBattleResultsReceived = true;
         }
         catch (Exception)
@@ -942,8 +940,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 			}
             else
             {
-                bool cheater = result.Contains("Cheater");
-                if (!cheater)
+                if (!result.Contains("Cheater"))
                 {
                     DebugWrapper.Log(result);
 
@@ -1138,18 +1135,17 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 
             var durabilityAndTimer = new Dictionary<int, float>();
             var durabilities = new Dictionary<int, int>();
-            foreach (KeyValuePair<int, Dictionary<string, int>> itr in timers)
+            foreach (KeyValuePair<int, Dictionary<string, int>> slotTimer in timers)
             {
-                DebugWrapper.Log(itr.Value.GetType());
-                Dictionary<string, int> data = itr.Value as Dictionary<string, int>;
-                durabilityAndTimer.Add(itr.Key, (float)data["repairTime"]);
-                durabilities.Add(itr.Key, data["durability"]);
+                DebugWrapper.Log(slotTimer.Value.GetType());
+                Dictionary<string, int> data = slotTimer.Value;
+                durabilityAndTimer.Add(slotTimer.Key, (float)data["repairTime"]);
+                durabilities.Add(slotTimer.Key, data["durability"]);
             }
 
             BehaviourSingleton<Shipyard>.Instance.SetTimerAndDurabilities(durabilityAndTimer, durabilities);
 
-            var ev = new TimersLoadedEvent();
-            EventManager.Send(ev);
+            EventManager.Send(new TimersLoadedEvent());
         }
     }
 
@@ -1182,11 +1178,11 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         public List<string> unlockList;
     }
 
-    public void UnlockTech(string p)
+    public void UnlockTech(string tech)
     {
         Dictionary<string, string> parameters = new Dictionary<string, string>();
         parameters["sessionID"] = PlayerData.sessionId;
-        parameters["tech"] = p;
+        parameters["tech"] = tech;
         parameters["configHash"] = m_configHash;
         StartCoroutine(CreatePostRequest(parameters, "UnlockTech", TechUnlocked));
     }
@@ -1412,11 +1408,11 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         }
     }
 
-    public void InstantRepair(int i, int cost)
+    public void InstantRepair(int slot, int cost)
     {
         Dictionary<string, string> parameters = new Dictionary<string, string>();
         parameters["sessionID"] = PlayerData.sessionId;
-        parameters["slot"] = i.ToString();
+        parameters["slot"] = slot.ToString();
         parameters["price"] = cost.ToString();
         parameters["configHash"] = m_configHash;
         StartCoroutine(CreatePostRequest(parameters, "InstantRepair", ShipRepaired));
@@ -1697,17 +1693,17 @@ public class ServerManager : BehaviourSingleton<ServerManager>
     /// number such as a count or "true" can never reach a success callback as data, unless it
     /// happens to be 10 or 11.
     /// </summary>
-    bool ParseErrors(string s, System.Action retry)
+    bool ParseErrors(string body, System.Action retry)
     {
         try
         {
             // Convert.ToInt32 throws on JSON, so the catch block is what routes normal responses
             // to their callbacks.
-            int errorCode = Convert.ToInt32(s);
+            int errorCode = Convert.ToInt32(body);
             DebugWrapper.Log("error " + errorCode);
             switch (errorCode)
             {
-                case ERROR_ERROR:
+                case ERROR_FB_ACCOUNT_NOT_FOUND:
                     // Code 17 starts a fresh guest login instead of showing a popup. Even after a
                     // Facebook login, the retry falls back to a guest session.
                     GuestLogin();
@@ -1765,7 +1761,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
         StartCoroutine(CreatePostRequest(m_previousParams, m_previousAction, m_previousCB));
     }
 
-    private const int ERROR_ERROR = 17;
+    private const int ERROR_FB_ACCOUNT_NOT_FOUND = 17;
 	private const int ERROR_MULTIPLE_MATCH_REGISTRATION = 16;
     private const int ERROR_VERSION_MISMATCH = 13;
     private const int ERROR_INVALID_SESSION = -1;

@@ -12,22 +12,22 @@ namespace ShipBuilding.Modules
     {
       // The cast yields null if the prefab's pooled instance is not an EMPTorpedo, and the next
       // line would then throw.
-      EMPTorpedo temp = NonPersistentSingleton<ProjectileCache>.Instance.Spawn(m_torpedoPrefab, null) as EMPTorpedo;
+      EMPTorpedo torpedo = NonPersistentSingleton<ProjectileCache>.Instance.Spawn(m_torpedoPrefab, null) as EMPTorpedo;
 
-      temp.SetSide(m_side);
-      temp.SetTarget(enemy);
-      temp.lifetime = m_torpedoLifetime;
+      torpedo.SetSide(m_side);
+      torpedo.SetTarget(enemy);
+      torpedo.lifetime = m_torpedoLifetime;
       // Lifetime and aliveTime both start at the configured torpedo lifetime.
-      temp.aliveTime = m_torpedoLifetime;
-      temp.speed = m_torpedoSpeed;
-      temp.turningSpeed = m_torpedoTurningSpeed;
-      temp.damage = m_dmg;
-      temp.explosionRadius = m_torpedoExplosionRadius;
-      temp.explosionForce = m_torpedoExplosionForce;
-      temp.offlineTime = m_offlineTime;
-      temp.owner = this;
+      torpedo.aliveTime = m_torpedoLifetime;
+      torpedo.speed = m_torpedoSpeed;
+      torpedo.turningSpeed = m_torpedoTurningSpeed;
+      torpedo.damage = m_dmg;
+      torpedo.explosionRadius = m_torpedoExplosionRadius;
+      torpedo.explosionForce = m_torpedoExplosionForce;
+      torpedo.offlineTime = m_offlineTime;
+      torpedo.owner = this;
 
-      return temp;
+      return torpedo;
     }
   }
 }

@@ -113,11 +113,11 @@ namespace ShipBuilding.Modules
                 // track target
                 if (m_transformToTrack != null)
                 {
-                    Vector2 a = transform.up;
-                    Vector3 b = m_transformToTrack.position - transform.position;
+                    Vector2 fwdDir = transform.up;
+                    Vector3 toTarget = m_transformToTrack.position - transform.position;
                     // Signed angle from the gun's up vector to the target, via atan2 of the 2D
                     // cross and dot products.
-                    float angle = Mathf.Atan2( a.x * b.y - b.x * a.y, a.x * b.x + a.y * b.y ) % ( Mathf.PI * 2.0f );
+                    float angle = Mathf.Atan2( fwdDir.x * toTarget.y - toTarget.x * fwdDir.y, fwdDir.x * toTarget.x + fwdDir.y * toTarget.y ) % ( Mathf.PI * 2.0f );
 
                     float degAngle = Mathf.Abs( angle ) * Mathf.Rad2Deg;
                     // A target more than twice the fire cone off-axis ends the burst on this

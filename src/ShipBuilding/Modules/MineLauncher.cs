@@ -58,16 +58,16 @@ namespace ShipBuilding.Modules
 
                 m_deployTimer = m_deployDelay;
 
-                Mine missile = NonPersistentSingleton<ProjectileCache>.Instance.Spawn( m_minePrefab, null ) as Mine;
-                missile.SetSide( m_side );
-                missile.lifetime = m_mineLifetime;
-                missile.aliveTime = m_mineLifetime;
-                missile.damage = m_dmg;
-                missile.explosionRadius = m_mineExplosionRadius;
-                missile.explosionForce = m_mineExplosionForce;
-                missile.transform.position = transform.position;
-                missile.sameModuleDamageMultiplier = m_mineSameModuleDamageMultiplier;
-                missile.owner = this;
+                Mine mine = NonPersistentSingleton<ProjectileCache>.Instance.Spawn( m_minePrefab, null ) as Mine;
+                mine.SetSide( m_side );
+                mine.lifetime = m_mineLifetime;
+                mine.aliveTime = m_mineLifetime;
+                mine.damage = m_dmg;
+                mine.explosionRadius = m_mineExplosionRadius;
+                mine.explosionForce = m_mineExplosionForce;
+                mine.transform.position = transform.position;
+                mine.sameModuleDamageMultiplier = m_mineSameModuleDamageMultiplier;
+                mine.owner = this;
 
                 m_deployedCount++;
 

@@ -60,14 +60,14 @@ namespace ShipBuilding.Modules {
                             Debug.DrawLine(transform.position, hit.point, Color.red, .5f);
                             IntVector2 projPos = ship.GetCellPos(hit.point);
                             // Find exit point
-                            IntVector2 origin = new IntVector2();
+                            IntVector2 exitPos = new IntVector2();
                             // Casts back from a point beyond the hull (offset by the grid
                             // diagonal) toward the gun, so the first hit on this ship is where the
-                            // ray leaves it. If none matches, origin stays at the default cell.
+                            // ray leaves it. If none matches, exitPos stays at the default cell.
                             RaycastHit2D[] reverseHits = Physics2D.RaycastAll(hit.point + (Vector2)(dir * ship.gridSize.magnitude), -dir);
                             foreach(RaycastHit2D reverseHit in reverseHits) {
                                 if(reverseHit.collider != null && reverseHit.collider.gameObject == ship.gameObject) {
-                                    origin = ship.GetCellPos(reverseHit.point);
+                                    exitPos = ship.GetCellPos(reverseHit.point);
                                     Debug.DrawLine(hit.point, reverseHit.point, Color.yellow, .5f);
                                     break;
                                 }
@@ -76,7 +76,7 @@ namespace ShipBuilding.Modules {
 
 
                             Vector2 pos1 = new Vector2(projPos.x, projPos.y);
-                            Vector2 pos2 = new Vector2(origin.x, origin.y);
+                            Vector2 pos2 = new Vector2(exitPos.x, exitPos.y);
                             Debug.DrawLine(transform.position, hit.point, Color.red, 0.5f);
 
                             List<Module> modulesOnLine = ship.GetModulesOnLine(pos1, pos2);
@@ -121,9 +121,9 @@ namespace ShipBuilding.Modules {
                 }
             } else {
                 // On a miss the tracer is drawn to full range and flagged as not hitting anything.
-                ProjectileEffect p = NonPersistentSingleton<EffectManager>.Instance.SpawnProjectile(m_projectilePrefab, transform.position, transform.position + dir*m_range);
-                if(p != null) {
-                    p.hitSomething = false;
+                ProjectileEffect proj = NonPersistentSingleton<EffectManager>.Instance.SpawnProjectile(m_projectilePrefab, transform.position, transform.position + dir*m_range);
+                if(proj != null) {
+                    proj.hitSomething = false;
                 }
             }
 
@@ -135,14 +135,14 @@ namespace ShipBuilding.Modules {
         /// Equal distances, and a module compared with itself, return 0.
         /// </summary>
         int DistanceSort(Module x, Module y) {
-            Vector3 impactPos = gameObject.transform.position;
-            Vector3 a = x.transform.position;
-            Vector3 b = y.transform.position;
+            Vector3 gunPos = gameObject.transform.position;
+            Vector3 xPos = x.transform.position;
+            Vector3 yPos = y.transform.position;
 
-            if((impactPos - a).sqrMagnitude < (impactPos - b).sqrMagnitude) {
+            if((gunPos - xPos).sqrMagnitude < (gunPos - yPos).sqrMagnitude) {
                 return -1;
             }
-            return (impactPos - a).sqrMagnitude > (impactPos - b).sqrMagnitude ? 1 : 0;
+            return (gunPos - xPos).sqrMagnitude > (gunPos - yPos).sqrMagnitude ? 1 : 0;
         }
     }
 }

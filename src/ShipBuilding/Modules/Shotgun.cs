@@ -47,9 +47,9 @@ namespace ShipBuilding.Modules {
                         }
                     }
                 } else {
-                    ProjectileEffect p = NonPersistentSingleton<EffectManager>.Instance.SpawnProjectile(m_projectilePrefab, transform.position, transform.position + dir*m_range);
-                    if(p != null) {
-                        p.hitSomething = false;
+                    ProjectileEffect proj = NonPersistentSingleton<EffectManager>.Instance.SpawnProjectile(m_projectilePrefab, transform.position, transform.position + dir*m_range);
+                    if(proj != null) {
+                        proj.hitSomething = false;
                     }
                 }
             }

@@ -41,8 +41,8 @@ namespace ShipBuilding.Modules {
                 // The -90 matches a sprite whose forward direction is local up.
                 torpedo.transform.rotation = Quaternion.Euler(0, 0, angle - 90);
                 // Unit vector for the launch angle, used only for the debug line.
-                Vector3 hit = new Vector3(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad), 0);
-                Debug.DrawLine(transform.position, transform.position + hit, Color.red, 1f);
+                Vector3 launchDir = new Vector3(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad), 0);
+                Debug.DrawLine(transform.position, transform.position + launchDir, Color.red, 1f);
 
             }
             m_timeToNextAttack = randomizedAttackTime;

@@ -97,13 +97,13 @@ namespace ShipBuilding.Modules
 
         public string GetStats()
         {
-            Dictionary<string, object> aDictionary = new Dictionary<string, object>
+            Dictionary<string, object> stats = new Dictionary<string, object>
             {
                 { "size", m_size },
                 { "health", m_maxHealth }
             };
 
-            return JsonConvert.SerializeObject(aDictionary);
+            return JsonConvert.SerializeObject(stats);
         }
 
         /// <summary>
@@ -121,9 +121,9 @@ namespace ShipBuilding.Modules
         {
         }
 
-        public void SetKey( string s )
+        public void SetKey( string key )
         {
-            m_moduleKey = s;
+            m_moduleKey = key;
         }
 
         public void SetColor( Color color )
@@ -295,9 +295,8 @@ namespace ShipBuilding.Modules
             int hardCost = this.m_hardCost;
             // Hard cost is scaled by the share of the soft cost not covered. E.g. cost 100,
             // hardCost 10, soft 40: 10 × 0.6 = 6. A cost of 0 divides by zero.
-            float coveredRate = 1 - (float)soft/(float)fullCost;
-            int finalCost = Mathf.CeilToInt(hardCost * coveredRate);
-            return finalCost;
+            float uncoveredRate = 1 - (float)soft/(float)fullCost;
+            return Mathf.CeilToInt(hardCost * uncoveredRate);
         }
 
         /// <summary>

@@ -99,15 +99,15 @@ namespace ShipBuilding.Modules
             // cell won the roll at start.
             if( healthPercentage < m_smokeHealthPercentage && m_smoke == null && m_canSmoke )
             {
-                int r = Random.Range( 0, m_smokePrefabs.Count );
-                m_smoke = NonPersistentSingleton<EffectManager>.Instance.Spawn( m_smokePrefabs[r], transform.position ) as ParticleEffect;
+                int smokeIndex = Random.Range( 0, m_smokePrefabs.Count );
+                m_smoke = NonPersistentSingleton<EffectManager>.Instance.Spawn( m_smokePrefabs[smokeIndex], transform.position ) as ParticleEffect;
             }
 
             if( m_smoke )
             {
                 // The scale is re-randomised every frame, which gives the smoke a flicker.
-                float r = Random.Range( 0.05f, 0.20f );
-                m_smoke.transform.localScale = new Vector3( r, r, 1 );
+                float smokeScale = Random.Range( 0.05f, 0.20f );
+                m_smoke.transform.localScale = new Vector3( smokeScale, smokeScale, 1 );
                 m_smoke.transform.position = transform.position + new Vector3( 0, 0, -1 );
                 // Refreshing the lifetime every frame keeps the smoke alive while this cell lives.
                 // OnDestroy sets it to zero.

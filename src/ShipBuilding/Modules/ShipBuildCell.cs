@@ -207,16 +207,16 @@ namespace ShipBuilding.Modules
         }
 
         //-------------------------------------------------------------------------
-        public void SelectHighlight( Module m )
+        public void SelectHighlight( Module module )
         {
             // Dragging the same module again changes nothing, which avoids restarting the fades
             // every frame.
-            if( m == m_lastHighlightedModule )
+            if( module == m_lastHighlightedModule )
             {
                 return;
             }
 
-            ModuleTypes t = m.moduleType;
+            ModuleTypes moduleType = module.moduleType;
 
             HOTween.Kill( m_baseSpriteRenderer );
             HOTween.Kill( m_halfSpriteRenderer );
@@ -229,19 +229,19 @@ namespace ShipBuilding.Modules
                 if( !IsEmpty() )
                 {
                     HighlightCannotPlace();
-                    m_lastHighlightedModule = m;
+                    m_lastHighlightedModule = module;
                     return;
                 }
 
                 // The cell can take a module if any allowed module fits it; it is highlighted once.
                 bool canPlace = false;
-                foreach( string s in data.canUseModules )
+                foreach( string moduleName in data.canUseModules )
                 {
                     // Highlight valid cells.
-                    if( s == "Ballistic1x1" && GridPosition.x == 1 && ( GridPosition.y == 2 || GridPosition.y == 3 ) ||
-                        s == "Reactor1x1" && GridPosition.x == 1 && GridPosition.y == 1 ||
-                        s == "Engine1x1" && GridPosition.x == 1 && GridPosition.y == 0 ||
-                        s == "Armor1x1" && ( ( GridPosition.x == 1 && GridPosition.y == 4 ) || ( GridPosition.x == 0 && GridPosition.y == 1 ) || ( GridPosition.x == 2 && GridPosition.y == 1 ) ) )
+                    if( moduleName == "Ballistic1x1" && GridPosition.x == 1 && ( GridPosition.y == 2 || GridPosition.y == 3 ) ||
+                        moduleName == "Reactor1x1" && GridPosition.x == 1 && GridPosition.y == 1 ||
+                        moduleName == "Engine1x1" && GridPosition.x == 1 && GridPosition.y == 0 ||
+                        moduleName == "Armor1x1" && ( ( GridPosition.x == 1 && GridPosition.y == 4 ) || ( GridPosition.x == 0 && GridPosition.y == 1 ) || ( GridPosition.x == 2 && GridPosition.y == 1 ) ) )
                     {
                         canPlace = true;
                     }
@@ -255,16 +255,16 @@ namespace ShipBuilding.Modules
                     HighlightCannotPlace();
                 }
 
-                m_lastHighlightedModule = m;
+                m_lastHighlightedModule = module;
                 return;
             }
             else if( data.isSecondShipBuild )
             {
                 // Can place, but don't highlight the occupied cell that the player can not see.
-                foreach( string s in data.canUseModules )
+                foreach( string moduleName in data.canUseModules )
                 {
                     // Highlight valid cells.
-                    if( s == "Ballistic1x2" && GridPosition.x == 1 && ( GridPosition.y == 2 || GridPosition.y == 3 ) )
+                    if( moduleName == "Ballistic1x2" && GridPosition.x == 1 && ( GridPosition.y == 2 || GridPosition.y == 3 ) )
                     {
                         HighlightOccupied();
                     }
@@ -274,7 +274,7 @@ namespace ShipBuilding.Modules
                     }
                 }
 
-                m_lastHighlightedModule = m;
+                m_lastHighlightedModule = module;
                 return;
             }
 
@@ -284,7 +284,7 @@ namespace ShipBuilding.Modules
             {
                 // if we can place this type
                 // based on module type flags
-                if( CanPlaceType( t ) )
+                if( CanPlaceType( moduleType ) )
                 {
                     // show we can place in this spot, OR if filled, we also CAN place, but its not allowed to
                     if( m_module )
@@ -301,7 +301,7 @@ namespace ShipBuilding.Modules
                     HighlightCannotPlace();
                 }
             }
-            m_lastHighlightedModule = m;
+            m_lastHighlightedModule = module;
         }
 
         //-------------------------------------------------------------------------

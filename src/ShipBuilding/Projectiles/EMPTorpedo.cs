@@ -20,10 +20,10 @@ namespace ShipBuilding.Projectiles
             cells.Add(ship.GetCell(cell));
             foreach (ShipCell c in cells)
             {
-                Module m = c.GetModule();
-                if (m != null && m.health > 0f)
+                Module module = c.GetModule();
+                if (module != null && module.health > 0f)
                 {
-                    m.temporaryOfflineTime = Mathf.Max(m.temporaryOfflineTime, m_offlineTime);
+                    module.temporaryOfflineTime = Mathf.Max(module.temporaryOfflineTime, m_offlineTime);
                 }
             }
         }

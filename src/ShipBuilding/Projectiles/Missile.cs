@@ -17,22 +17,22 @@ namespace ShipBuilding.Projectiles
 
         protected override void Fly(float dt)
         {
-            Vector2 v = velocity;
-            Vector2 aim = targetAlive ? (Vector2)(m_target.transform.position - transform.position) : v;
+            Vector2 currentVelocity = velocity;
+            Vector2 aim = targetAlive ? (Vector2)(m_target.transform.position - transform.position) : currentVelocity;
             if (aim.sqrMagnitude < 0.0001f)
             {
                 aim = transform.up;
             }
 
             Vector2 wanted = Quaternion.Euler(0f, 0f, Random.Range(-m_flightJitter, m_flightJitter)) * (Vector3)aim.normalized * m_speed;
-            Vector2 change = wanted - v;
+            Vector2 change = wanted - currentVelocity;
             float maxChange = m_acceleration * dt;
             if (change.magnitude > maxChange)
             {
                 change = change.normalized * maxChange;
             }
 
-            velocity = v + change;
+            velocity = currentVelocity + change;
             FaceAlong(velocity);
         }
     }

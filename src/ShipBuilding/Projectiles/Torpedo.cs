@@ -19,8 +19,8 @@ namespace ShipBuilding.Projectiles
 
             if (targetAlive)
             {
-                Vector2 to = m_target.transform.position - transform.position;
-                float turn = Mathf.Atan2(to.y, to.x) * Mathf.Rad2Deg - heading;
+                Vector2 toTarget = m_target.transform.position - transform.position;
+                float turn = Mathf.Atan2(toTarget.y, toTarget.x) * Mathf.Rad2Deg - heading;
                 turn %= 360f;
                 if (turn > 180f)
                 {

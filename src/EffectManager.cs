@@ -24,10 +24,10 @@ public class EffectManager: NonPersistentSingleton<EffectManager> {
 			// Pooled objects start inactive; an inactive object is what marks a slot free.
 			while(m_pool[i].Count<m_poolCounts[i])
 			{
-				Effect e = Instantiate(m_poolList[i]) as Effect;
-				e.transform.parent = transform;
-				e.gameObject.SetActive(false);
-				m_pool[i].Add(e);
+				Effect instance = Instantiate(m_poolList[i]);
+				instance.transform.parent = transform;
+				instance.gameObject.SetActive(false);
+				m_pool[i].Add(instance);
 			}
 		}
 	}
@@ -37,9 +37,9 @@ public class EffectManager: NonPersistentSingleton<EffectManager> {
 	/// </summary>
 	public ProjectileEffect SpawnProjectile(ProjectileEffect effect, Vector3 start, Vector3 end)
 	{
-		Effect e = Spawn(effect,start);
-		if(e){
-			ProjectileEffect pe = e.GetComponent<ProjectileEffect>();
+		Effect spawned = Spawn(effect,start);
+		if(spawned){
+			ProjectileEffect pe = spawned.GetComponent<ProjectileEffect>();
 			SetupProjectile(pe,start,end);
 			pe.Spawned();
 			return pe;
@@ -87,8 +87,7 @@ public class EffectManager: NonPersistentSingleton<EffectManager> {
 	/// </summary>
 	public Effect SpawnExplosion(float explosionRadius, Effect effect, Vector3 position)
 	{
-		ExplosionOccuredEvent evnt = new ExplosionOccuredEvent{explosionRadius =explosionRadius};
-		EventManager.Send<ExplosionOccuredEvent>(evnt);
+		EventManager.Send<ExplosionOccuredEvent>(new ExplosionOccuredEvent{explosionRadius =explosionRadius});
 		return Spawn(effect,position);
 	}
 }

@@ -303,10 +303,10 @@ public class EnergyShield : DestryoableObject
     return new Vector2(x, y);
   }
 
-  private void SetShaderAmount(int i, float r)
+  private void SetShaderAmount(int i, float amount)
   {
-    m_amounts[i] = r;
-    m_material.SetFloat("_Point" + i + "R", r);
+    m_amounts[i] = amount;
+    m_material.SetFloat("_Point" + i + "R", amount);
   }
 
   private void SetShaderPosition(int i, Vector2 pos)

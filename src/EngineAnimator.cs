@@ -16,33 +16,33 @@ public class EngineAnimator : MonoBehaviour {
 	private bool m_rampScale;
 	private float m_additionScale = 1;
 	void Update(){
-		float a = Random.Range(0.8f,1.2f);
-		float b = a;
-		float f = 1f;
+		float jitterX = Random.Range(0.8f,1.2f);
+		float jitterY = jitterX;
+		float alpha = 1f;
 		// Ramps by 1 per second inside the 1 to 2 range, so a full ramp takes one second.
 		m_additionScale+=m_rampScale?Time.deltaTime:-Time.deltaTime;
 		m_additionScale = Mathf.Clamp(m_additionScale,1,2);
 
-		Color c = m_flareSpriteRenderer.color;
-		c.a = f;
-		m_flareSpriteRenderer.color = c;
+		Color color = m_flareSpriteRenderer.color;
+		color.a = alpha;
+		m_flareSpriteRenderer.color = color;
 		m_flareSpriteRenderer.transform.rotation = Quaternion.identity;
 		Vector3 flareScale = m_flareSpriteRenderer.transform.localScale;
-		flareScale.x = m_originalFlareScale.x*a*m_additionScale;
-		flareScale.y = m_originalFlareScale.y*b*m_additionScale;
+		flareScale.x = m_originalFlareScale.x*jitterX*m_additionScale;
+		flareScale.y = m_originalFlareScale.y*jitterY*m_additionScale;
 		m_flareSpriteRenderer.transform.localScale = flareScale;
 
-		a = Random.Range(0.8f,1.2f);
-		b = Random.Range(0.8f,1.2f);
+		jitterX = Random.Range(0.8f,1.2f);
+		jitterY = Random.Range(0.8f,1.2f);
 
 		Vector3 streakScale = m_streakSpriteRenderer.transform.localScale;
-		streakScale.x = m_originalStreakScale.x*a*m_additionScale;
-		streakScale.y = m_originalStreakScale.y*b*m_additionScale;
+		streakScale.x = m_originalStreakScale.x*jitterX*m_additionScale;
+		streakScale.y = m_originalStreakScale.y*jitterY*m_additionScale;
 		m_streakSpriteRenderer.transform.localScale = streakScale;
 
-		c = m_streakSpriteRenderer.color;
-		c.a = f;
-		m_streakSpriteRenderer.color = c;
+		color = m_streakSpriteRenderer.color;
+		color.a = alpha;
+		m_streakSpriteRenderer.color = color;
 	}
 
 	/// <summary>

@@ -35,8 +35,8 @@ public class ExplosionSpriteLuminator : MonoBehaviour {
 		m_alpha-=Time.deltaTime*m_vanishSpeed;
 		// The alpha never drops below m_baseAlpha.
 		m_alpha = Mathf.Max(m_alpha,m_baseAlpha);
-		Color c = m_spriteRenderer.color;
-		c.a = m_alpha;
-		m_spriteRenderer.color = c;
+		Color color = m_spriteRenderer.color;
+		color.a = m_alpha;
+		m_spriteRenderer.color = color;
 	}
 }

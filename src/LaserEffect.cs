@@ -24,7 +24,7 @@ public class LaserEffect : Effect {
 	protected virtual void SetEndPoint(Vector3 end){
 		if(!m_hitEffect)
 		{
-			m_hitEffect = Instantiate(m_hitEffectPrefab) as GameObject;
+			m_hitEffect = Instantiate(m_hitEffectPrefab);
 			m_hitEffect.transform.parent = transform;
 		}
 		m_hitEffect.transform.position = end;
@@ -36,7 +36,7 @@ public class LaserEffect : Effect {
         transform.position = start;
 		if(!m_muzzleFlash)
 		{
-			m_muzzleFlash = Instantiate(m_muzzleFlashPrefab) as GameObject;
+			m_muzzleFlash = Instantiate(m_muzzleFlashPrefab);
 			m_muzzleFlash.transform.parent = transform;
 		}
 		m_muzzleFlash.transform.position = start;
@@ -61,15 +61,15 @@ public class LaserEffect : Effect {
 		end.z-=Z_DEPTH;
 		SetStartPoint(start);
 		SetEndPoint(end);
-		Vector3 v = (end-start).normalized;
-		float angle = Mathf.Atan2(v.y,v.x)*Mathf.Rad2Deg;
+		Vector3 dir = (end-start).normalized;
+		float angle = Mathf.Atan2(dir.y,dir.x)*Mathf.Rad2Deg;
 		m_muzzleFlash.transform.rotation = Quaternion.Euler(0,0,angle - 90);
 		m_startPosition = start;
 	}
 	protected override void Update () {
 		base.Update();
-		Vector3 v = (m_endPosition - m_startPosition).normalized;
-		float angle = Mathf.Atan2(v.y,v.x)*Mathf.Rad2Deg;
+		Vector3 dir = (m_endPosition - m_startPosition).normalized;
+		float angle = Mathf.Atan2(dir.y,dir.x)*Mathf.Rad2Deg;
 		if(m_muzzleFlash != null)
 		{
 			m_muzzleFlash.transform.rotation = Quaternion.Euler(0,0,angle - 90);
@@ -77,8 +77,8 @@ public class LaserEffect : Effect {
 		float len = (m_endPosition-m_startPosition).magnitude;
 		// The texture repeats once per 40 units of beam, e.g. a 120-unit beam tiles 3 times.
 		m_lineRenderer.material.mainTextureScale = new Vector2(len/40,1);
-		Color c = new Color(1,1,1,Random.Range(m_flickerMin,m_flickerMax));
-		m_lineRenderer.SetColors(c,c);
+		Color color = new Color(1,1,1,Random.Range(m_flickerMin,m_flickerMax));
+		m_lineRenderer.SetColors(color,color);
 		if(m_randomWidth)
 		{
 			float width = Random.Range(m_minWidth,m_maxWidth);

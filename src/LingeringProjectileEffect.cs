@@ -40,8 +40,8 @@ public class LingeringProjectileEffect : ProjectileEffect {
 		}
 		// Alpha falls linearly from 1 to 0 as lifetime runs out.
 		float lifeRatio = m_currentLifetime/m_lifetime;
-		Color c = new Color(1f,1f,1f,lifeRatio);
-		m_lineRenderer.SetColors(c,c);
+		Color color = new Color(1f,1f,1f,lifeRatio);
+		m_lineRenderer.SetColors(color,color);
 		if(m_hit != null){
 			m_hit.transform.position = m_endPosition;
 		}

@@ -31,10 +31,10 @@ public class ProjectileCache:NonPersistentSingleton<ProjectileCache>
         }
 
         // No free instance, so the pool grows by one and never shrinks.
-        Projectile p = Object.Instantiate(projectile);
-        p.transform.parent = parent;
-        m_pool[projectileID].Add(p);
-        return p;
+        Projectile instance = Object.Instantiate(projectile);
+        instance.transform.parent = parent;
+        m_pool[projectileID].Add(instance);
+        return instance;
     }
 
     private void AssertPool(Projectile projectile)

@@ -52,7 +52,7 @@ public class ProjectileEffect : Effect {
 		transform.position = start;
 		if(!m_muzzleFlash)
 		{
-			m_muzzleFlash = Instantiate(m_muzzleFlashPrefab) as GameObject;
+			m_muzzleFlash = Instantiate(m_muzzleFlashPrefab);
 			m_muzzleFlash.transform.parent = transform;
 		}
 		m_muzzleFlash.transform.position = start;
@@ -65,8 +65,8 @@ public class ProjectileEffect : Effect {
 		SetStartPoint(start);
 		SetEndPoint(end);
 
-		Vector3 v = (end-start).normalized;
-		float angle = Mathf.Atan2(v.y,v.x)*Mathf.Rad2Deg;
+		Vector3 dir = (end-start).normalized;
+		float angle = Mathf.Atan2(dir.y,dir.x)*Mathf.Rad2Deg;
 		m_muzzleFlash.transform.rotation = Quaternion.Euler(0,0,angle - 90);
 
 		m_projectileVector = (end-start).normalized;
@@ -95,11 +95,11 @@ public class ProjectileEffect : Effect {
 		// per shot.
 		if(m_currentLifetime<=0 && m_hitSomething)
 		{
-			Effect g = EffectManager.Instance.Spawn(m_hitEffectPrefab,p0);
-			if(g!=null){
-				Vector3 v = (m_endPosition - m_startPosition).normalized;
-				float angle = Mathf.Atan2(v.y,v.x)*Mathf.Rad2Deg;
-				g.transform.rotation = Quaternion.Euler(0,0,angle - 90);
+			Effect hitEffect = EffectManager.Instance.Spawn(m_hitEffectPrefab,p0);
+			if(hitEffect!=null){
+				Vector3 dir = (m_endPosition - m_startPosition).normalized;
+				float angle = Mathf.Atan2(dir.y,dir.x)*Mathf.Rad2Deg;
+				hitEffect.transform.rotation = Quaternion.Euler(0,0,angle - 90);
 			}
 		}
 

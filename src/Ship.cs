@@ -245,25 +245,25 @@ public class Ship : MonoBehaviour
 
     private void AddMovements()
     {
-        float backwards = m_spriteRenderer.bounds.size.y / 2f;
+        float closeRange = m_spriteRenderer.bounds.size.y / 2f;
 
         // Add some random movement
         m_movementManager = new ShipMovementManager();
         float maxTime = Random.Range(4f, 6f);
 
-        // The state ranges 0 to 90 and 90 to 180 appear to be angles to the enemy, with distance
+        // The state ranges 0 to 90 and 90 to 180 are angles to the enemy, with distance
         // bounds after them. Distances of up to half the sprite height count as too close, and the
         // ship backs off.
-        m_movementManager.AddState(0, 90, backwards, float.MaxValue, new ForwardTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.relativeAngleToTarget > 90f || d.time > maxTime * 0.4f));
-        m_movementManager.AddState(0, 90, backwards, float.MaxValue, new ForwardStrafeTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.relativeAngleToTarget > 90f || d.time > maxTime * 0.4f));
-        m_movementManager.AddState(0, 90, backwards, float.MaxValue, new StopTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.time > maxTime * 0.3f || d.distanceToTarget < backwards));
-        m_movementManager.AddState(0, 90, backwards, float.MaxValue, new BackwardTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.time > maxTime * 0.25f || !d.owner.isInRange));
-        m_movementManager.AddState(0, 90, 0f, backwards, new ForwardAwayFromEnemy(null, (ShipMovementState.CompletionEvalData d) => d.distanceToTarget > backwards));
+        m_movementManager.AddState(0, 90, closeRange, float.MaxValue, new ForwardTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.relativeAngleToTarget > 90f || d.time > maxTime * 0.4f));
+        m_movementManager.AddState(0, 90, closeRange, float.MaxValue, new ForwardStrafeTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.relativeAngleToTarget > 90f || d.time > maxTime * 0.4f));
+        m_movementManager.AddState(0, 90, closeRange, float.MaxValue, new StopTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.time > maxTime * 0.3f || d.distanceToTarget < closeRange));
+        m_movementManager.AddState(0, 90, closeRange, float.MaxValue, new BackwardTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.time > maxTime * 0.25f || !d.owner.isInRange));
+        m_movementManager.AddState(0, 90, 0f, closeRange, new ForwardAwayFromEnemy(null, (ShipMovementState.CompletionEvalData d) => d.distanceToTarget > closeRange));
 
-        m_movementManager.AddState(90, 180, backwards, float.MaxValue, new DriftTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.relativeAngleToTarget < 8f || !d.owner.isInRange));
-        m_movementManager.AddState(90, 180, backwards, float.MaxValue, new ForwardAwayFromEnemy(null, (ShipMovementState.CompletionEvalData d) => d.time > maxTime || d.relativeAngleToTarget < 15f || d.distanceToTarget > d.owner.maxRange));
-        m_movementManager.AddState(90, 180, backwards, float.MaxValue, new BackwardTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.time > maxTime * 0.25f || !d.owner.isInRange));
-        m_movementManager.AddState(90, 180, backwards, float.MaxValue, new ForwardTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.relativeAngleToTarget < 85f || d.time > maxTime * 0.4f));
+        m_movementManager.AddState(90, 180, closeRange, float.MaxValue, new DriftTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.relativeAngleToTarget < 8f || !d.owner.isInRange));
+        m_movementManager.AddState(90, 180, closeRange, float.MaxValue, new ForwardAwayFromEnemy(null, (ShipMovementState.CompletionEvalData d) => d.time > maxTime || d.relativeAngleToTarget < 15f || d.distanceToTarget > d.owner.maxRange));
+        m_movementManager.AddState(90, 180, closeRange, float.MaxValue, new BackwardTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.time > maxTime * 0.25f || !d.owner.isInRange));
+        m_movementManager.AddState(90, 180, closeRange, float.MaxValue, new ForwardTurnToEnemy(null, (ShipMovementState.CompletionEvalData d) => d.relativeAngleToTarget < 85f || d.time > maxTime * 0.4f));
     }
 
     public int GetBlueprintSize()
@@ -275,7 +275,7 @@ public class Ship : MonoBehaviour
     void Start()
     {
         // A small random z offset per ship keeps the draw order stable when ships overlap.
-        transform.position += new Vector3(0, 0, Random.Range(SHIP_MOD_Z, 0.1f));
+        transform.position += new Vector3(0, 0, Random.Range(-0.1f, 0.1f));
         CalculateMinMaxRanges();
 
         AddMovements();
@@ -290,14 +290,14 @@ public class Ship : MonoBehaviour
         {
             if (m is Gun)
             {
-                float r = (m as Gun).range;
-                if (r > max)
+                float range = (m as Gun).range;
+                if (range > max)
                 {
-                    max = r;
+                    max = range;
                 }
-                if (r < min)
+                if (range < min)
                 {
-                    min = r;
+                    min = range;
                 }
             }
         }
@@ -354,7 +354,7 @@ public class Ship : MonoBehaviour
         float levelBonus = 1f;
         // Only side 9 receives the league bonus. The loop walks the league list from the end and
         // applies the first league whose minimum rating the player meets.
-        if (m_side == 9)
+        if (m_side == ShipSide.Hero)
         {
             for (int i = PlayerData.leagueData.Count - 1; i >= 0; i--)
             {
@@ -431,11 +431,11 @@ public class Ship : MonoBehaviour
             m_collisionPoints[i] -= new Vector2(m_blueprint.width * 0.5f, m_blueprint.height * 0.5f);
         }
 
-        PolygonCollider2D p = gameObject.AddComponent<PolygonCollider2D>();
+        PolygonCollider2D polygon = gameObject.AddComponent<PolygonCollider2D>();
         Quaternion originalRotation = transform.rotation;
         transform.rotation = Quaternion.identity;
-        p.points = m_collisionPoints.ToArray();
-        p.isTrigger = true;
+        polygon.points = m_collisionPoints.ToArray();
+        polygon.isTrigger = true;
         transform.rotation = originalRotation;
     }
 
@@ -452,8 +452,8 @@ public class Ship : MonoBehaviour
 
     void SetupBattleHud()
     {
-        m_hudOutOfScreenIndicator = Instantiate(m_hudOutOfScreenPrefab) as GameObject;
-        m_hudOutOfScreenIndicator.GetComponent<SpriteRenderer>().color = m_side == 9 ? m_friendGlowColor : m_enemyGlowColor;
+        m_hudOutOfScreenIndicator = Instantiate(m_hudOutOfScreenPrefab);
+        m_hudOutOfScreenIndicator.GetComponent<SpriteRenderer>().color = m_side == ShipSide.Hero ? m_friendGlowColor : m_enemyGlowColor;
         if (isMainPlayer)
         {
             BattleHealthMeter.Instance.ship = this;
@@ -474,29 +474,29 @@ public class Ship : MonoBehaviour
     {
         AudioManager.Instance.Play(AudioManager.Channel.SoundEffectsGeneric, m_afterBurnerAudioClip, 0f);
 
-        TemporaryBoostData tbd = new TemporaryBoostData();
-        tbd.movementBonus = movementBonus;
-        tbd.turnBonus = turnBonus;
-        tbd.duration = duration;
-        m_speedBoosts.Add(tbd);
+        TemporaryBoostData boost = new TemporaryBoostData();
+        boost.movementBonus = movementBonus;
+        boost.turnBonus = turnBonus;
+        boost.duration = duration;
+        m_speedBoosts.Add(boost);
     }
 
     public void UpdateSpeedBoosts()
     {
-        List<TemporaryBoostData> pop = new List<TemporaryBoostData>();
+        List<TemporaryBoostData> expired = new List<TemporaryBoostData>();
 
         for (int i = 0; i < m_speedBoosts.Count; i++)
         {
             m_speedBoosts[i].duration -= Time.fixedDeltaTime;
             if (m_speedBoosts[i].duration <= 0)
             {
-                pop.Add(m_speedBoosts[i]);
+                expired.Add(m_speedBoosts[i]);
             }
         }
 
-        for (int i = 0; i < pop.Count; i++)
+        for (int i = 0; i < expired.Count; i++)
         {
-            m_speedBoosts.Remove(pop[i]);
+            m_speedBoosts.Remove(expired[i]);
         }
     }
 
@@ -686,11 +686,11 @@ public class Ship : MonoBehaviour
                 bool blockedByShield = false;
                 foreach (ShieldModule s in m_shields)
                 {
-                    IntVector2 p = c.GridPosition;
+                    IntVector2 cellPos = c.GridPosition;
                     float sqrRad = s.radius * s.radius;
                     // The first active shield covering a splash cell absorbs the damage for that
                     // cell, so the module underneath is not touched.
-                    if ((p - s.cell.GridPosition).sqrMagnitude < sqrRad && s != null && s.shield.gameObject != null && s.shield.gameObject.activeSelf && s.shield.health > 0 && s.isEnabled)
+                    if ((cellPos - s.cell.GridPosition).sqrMagnitude < sqrRad && s != null && s.shield.gameObject != null && s.shield.gameObject.activeSelf && s.shield.health > 0 && s.isEnabled)
                     {
                         s.shield.FlashPosition(c.transform.position);
                         s.shield.TakeDamage(damage, false, 0, false, true);
@@ -742,15 +742,15 @@ public class Ship : MonoBehaviour
             // Bullets hits from behind, need a special treatment
             float dist = m_grid.GetLength(1) * 1.1f;
             Vector2 start = gameObject.transform.position + shootDirection * dist;
-            RaycastHit2D[] hit2D = Physics2D.RaycastAll(start, -shootDirection, dist, m_mask);
-            foreach (RaycastHit2D res in hit2D)
+            RaycastHit2D[] hits = Physics2D.RaycastAll(start, -shootDirection, dist, m_mask);
+            foreach (RaycastHit2D hit in hits)
             {
-                if (res.collider != null)
+                if (hit.collider != null)
                 {
-                    Ship s = res.collider.gameObject.GetComponent<Ship>();
-                    if (s == this)
+                    Ship hitShip = hit.collider.gameObject.GetComponent<Ship>();
+                    if (hitShip == this)
                     {
-                        newPos = res.point;
+                        newPos = hit.point;
                         break;
                     }
                 }
@@ -759,13 +759,13 @@ public class Ship : MonoBehaviour
 
         // Local coordinates are centred on the ship, so half the grid size is added to shift them
         // into cell indices. They are then clamped to the grid.
-        UnityEngine.Vector2 trans = transform.InverseTransformPoint(newPos.x, newPos.y, 0);
+        UnityEngine.Vector2 localPos = transform.InverseTransformPoint(newPos.x, newPos.y, 0);
 
-        trans.x += m_grid.GetLength(0) * 0.5f;
-        trans.y += m_grid.GetLength(1) * 0.5f;
+        localPos.x += m_grid.GetLength(0) * 0.5f;
+        localPos.y += m_grid.GetLength(1) * 0.5f;
 
-        result.x = (int)Mathf.Clamp(trans.x, 0, m_grid.GetLength(0) - 1);
-        result.y = (int)Mathf.Clamp(trans.y, 0, m_grid.GetLength(1) - 1);
+        result.x = (int)Mathf.Clamp(localPos.x, 0, m_grid.GetLength(0) - 1);
+        result.y = (int)Mathf.Clamp(localPos.y, 0, m_grid.GetLength(1) - 1);
 
         return result;
     }
@@ -780,10 +780,10 @@ public class Ship : MonoBehaviour
             foreach (ShieldModule s in m_shields)
             {
                 float radius = s.radius;
-                float d = UnityEngine.Vector2.Distance(pos.ToVector2(), s.cell.GridPosition.ToVector2());
+                float distance = UnityEngine.Vector2.Distance(pos.ToVector2(), s.cell.GridPosition.ToVector2());
                 // Shots that are not lasers are stopped entirely by the first enabled shield in
                 // range. Lasers skip the shield check.
-                if (d < radius && s != null && s.shield.gameObject != null && s.shield.gameObject.activeSelf && s.shield.health > 0 && s.isEnabled)
+                if (distance < radius && s != null && s.shield.gameObject != null && s.shield.gameObject.activeSelf && s.shield.health > 0 && s.isEnabled)
                 {
                     UnityEngine.Vector3 globalPos = transform.TransformPoint(pos.x, pos.y, 0);
                     s.shield.FlashPosition(globalPos);
@@ -824,10 +824,10 @@ public class Ship : MonoBehaviour
             {
                 if (CheckBounds(ix, iy))
                 {
-                    ShipBuilding.Modules.ShipBattleCell cb = m_grid[ix, iy] as ShipBuilding.Modules.ShipBattleCell;
-                    if (cb)
+                    ShipBuilding.Modules.ShipBattleCell battleCell = m_grid[ix, iy] as ShipBuilding.Modules.ShipBattleCell;
+                    if (battleCell)
                     {
-                        cb.FlashDamage();
+                        battleCell.FlashDamage();
                     }
                 }
             }
@@ -844,10 +844,10 @@ public class Ship : MonoBehaviour
             {
                 if (CheckBounds(ix, iy))
                 {
-                    ShipBuilding.Modules.ShipBattleCell cb = m_grid[ix, iy] as ShipBuilding.Modules.ShipBattleCell;
-                    if (cb)
+                    ShipBuilding.Modules.ShipBattleCell battleCell = m_grid[ix, iy] as ShipBuilding.Modules.ShipBattleCell;
+                    if (battleCell)
                     {
-                        cb.isOffline = isOffline;
+                        battleCell.isOffline = isOffline;
                     }
                 }
             }
@@ -860,14 +860,14 @@ public class Ship : MonoBehaviour
         {
             GameObject go = new GameObject("Outline");
             SpriteRenderer sr = go.AddComponent<SpriteRenderer>();
-            OutlineOrthoOffset oof = go.AddComponent<OutlineOrthoOffset>();
-            oof.index = i;
-            oof.shipSize = GetBlueprintSize();
+            OutlineOrthoOffset outlineOffset = go.AddComponent<OutlineOrthoOffset>();
+            outlineOffset.index = i;
+            outlineOffset.shipSize = GetBlueprintSize();
             sr.sprite = m_sprite;
             sr.sharedMaterial = m_outlineMaterial;
             if (isBattle && !isReroll)
             {
-                sr.material.color = m_side == 9 ? m_friendGlowColor : m_enemyGlowColor;
+                sr.material.color = m_side == ShipSide.Hero ? m_friendGlowColor : m_enemyGlowColor;
             }
             else
             {
@@ -876,7 +876,7 @@ public class Ship : MonoBehaviour
 
             if (!isBattle || isReroll)
             {
-                oof.offsetMultiplier = 4;
+                outlineOffset.offsetMultiplier = 4;
             }
             go.transform.SetParent(m_spriteRenderer.transform, false);
             go.transform.localPosition = new Vector3(0, 0, 1);
@@ -888,14 +888,14 @@ public class Ship : MonoBehaviour
             {
                 GameObject go = new GameObject("Outline");
                 SpriteRenderer sr = go.AddComponent<SpriteRenderer>();
-                OutlineOrthoOffset oof = go.AddComponent<OutlineOrthoOffset>();
-                oof.index = i;
-                oof.shipSize = GetBlueprintSize();
+                OutlineOrthoOffset outlineOffset = go.AddComponent<OutlineOrthoOffset>();
+                outlineOffset.index = i;
+                outlineOffset.shipSize = GetBlueprintSize();
                 sr.sprite = sm.GetSprite();
                 sr.sharedMaterial = m_outlineMaterial;
                 if (isBattle && !isReroll)
                 {
-                    sr.material.color = m_side == 9 ? m_friendGlowColor : m_enemyGlowColor;
+                    sr.material.color = m_side == ShipSide.Hero ? m_friendGlowColor : m_enemyGlowColor;
                 }
                 else
                 {
@@ -904,7 +904,7 @@ public class Ship : MonoBehaviour
 
                 if (!isBattle || isReroll)
                 {
-                    oof.offsetMultiplier = 4;
+                    outlineOffset.offsetMultiplier = 4;
                 }
                 go.transform.SetParent(sm.transform, false);
                 go.transform.localPosition = new Vector3(0, 0, 1.1f);
@@ -928,9 +928,9 @@ public class Ship : MonoBehaviour
         return (x >= 0 && x < m_grid.GetLength(0) && y >= 0 && y < m_grid.GetLength(1));
     }
 
-    public void SetEnemies(List<Ship> e)
+    public void SetEnemies(List<Ship> enemies)
     {
-        m_enemies = e;
+        m_enemies = enemies;
     }
 
     public void ShowMod(int modNumber)
@@ -989,7 +989,7 @@ public class Ship : MonoBehaviour
                 bool highlight = m_blueprint.modGrid[i] != 0 && (m_blueprint.modGrid[i] & m_modHighlightMask) > 0;
                 if (isActive || isPreview)
                 {
-                    cell.SetModuleFlags((ModuleTypes)m_blueprint.grid[i]);
+                    cell.SetModuleFlags(m_blueprint.grid[i]);
                 }
                 else
                 {
@@ -1010,9 +1010,9 @@ public class Ship : MonoBehaviour
 
     #region Building Logic
 
-    public void LoadBlueprint(Blueprint sg, bool isBattle, bool isReroll = false)
+    public void LoadBlueprint(Blueprint blueprint, bool isBattle, bool isReroll = false)
     {
-        m_blueprint = sg;
+        m_blueprint = blueprint;
         if (m_blueprint != null)
         {
             m_grid = new ShipCell[m_blueprint.width, m_blueprint.height];
@@ -1036,8 +1036,7 @@ public class Ship : MonoBehaviour
                     SpriteRenderer sr = cell.GetComponent<SpriteRenderer>();
                     // Each cell sprite is scaled so its larger side is one unit. This lets one
                     // grid cell match one world unit.
-                    float shipScale = (1.0f / Mathf.Max(sr.bounds.size.x, sr.bounds.size.y));
-                    float scale = shipScale;
+                    float scale = (1.0f / Mathf.Max(sr.bounds.size.x, sr.bounds.size.y));
 
                     Vector3 pos = new Vector3(0, 0, m_battleStarted ? CELL_DEPTH_BATTLE : CELL_DEPTH);
                     // The cells are centred on the ship. On a width of 4, for example, x runs from
@@ -1056,7 +1055,7 @@ public class Ship : MonoBehaviour
                     // Set meta
                     if (m_blueprint.modGrid[i] == 0 || (m_blueprint.modGrid[i] & m_modMask) > 0)
                     {
-                        cell.SetModuleFlags((ModuleTypes)m_blueprint.grid[i]);
+                        cell.SetModuleFlags(m_blueprint.grid[i]);
                     }
                     else
                     {
@@ -1077,12 +1076,12 @@ public class Ship : MonoBehaviour
             {
                 foreach (Vector2 p in m_blueprint.engineGlowPositions)
                 {
-                    GameObject o = Instantiate(m_engineJetPrefab) as GameObject;
-                    o.transform.parent = gameObject.transform;
-                    o.transform.localPosition = p;
-                    o.transform.localPosition += new Vector3(0, 0, CELL_DEPTH);
-                    o.transform.localScale = new Vector3(m_blueprint.engineGlowScale, m_blueprint.engineGlowScale, 1);
-                    m_engineJets.Add(o.GetComponent<EngineAnimator>());
+                    GameObject jetObject = Instantiate(m_engineJetPrefab);
+                    jetObject.transform.parent = gameObject.transform;
+                    jetObject.transform.localPosition = p;
+                    jetObject.transform.localPosition += new Vector3(0, 0, CELL_DEPTH);
+                    jetObject.transform.localScale = new Vector3(m_blueprint.engineGlowScale, m_blueprint.engineGlowScale, 1);
+                    m_engineJets.Add(jetObject.GetComponent<EngineAnimator>());
                 }
             }
 
@@ -1094,14 +1093,14 @@ public class Ship : MonoBehaviour
                 // objects that already exist.
                 if (m_mods.All(e => e.sprite != modBlueprint.spriteName))
                 {
-                    ShipMod m = Instantiate(m_shipModPrefab);
-                    m.sprite = modBlueprint.spriteName;
-                    m.transform.SetParent(gameObject.transform, false);
-                    m.transform.localPosition = new Vector3(modBlueprint.spriteX, modBlueprint.spriteY, SHIP_MOD_Z);
+                    ShipMod mod = Instantiate(m_shipModPrefab);
+                    mod.sprite = modBlueprint.spriteName;
+                    mod.transform.SetParent(gameObject.transform, false);
+                    mod.transform.localPosition = new Vector3(modBlueprint.spriteX, modBlueprint.spriteY, SHIP_MOD_Z);
                     // Bit n of the mask controls whether the nth mod in the blueprint is shown.
-                    m.gameObject.SetActive(((m_modMask >> n) & 1) == 1);
+                    mod.gameObject.SetActive(((m_modMask >> n) & 1) == 1);
 
-                    m_mods.Add(m);
+                    m_mods.Add(mod);
                 }
             }
 
@@ -1123,15 +1122,15 @@ public class Ship : MonoBehaviour
                 m_loadGraphic.SetActive(true);
             }
 
-            Sprite s = ShipSpriteCache.Load(m_blueprint.name, m_spriteRenderer);
-            Texture2D t = ShipSpriteCache.LoadNormal(m_blueprint.name, m_spriteRenderer);
-            if (s != null)
+            Sprite sprite = ShipSpriteCache.Load(m_blueprint.name, m_spriteRenderer);
+            Texture2D normalMap = ShipSpriteCache.LoadNormal(m_blueprint.name, m_spriteRenderer);
+            if (sprite != null)
             {
-                m_sprite = s;
+                m_sprite = sprite;
             }
-            if (t != null)
+            if (normalMap != null)
             {
-                m_normalMap = t;
+                m_normalMap = normalMap;
             }
 
             if (!m_isSupport)
@@ -1202,9 +1201,9 @@ public class Ship : MonoBehaviour
         {
             for (int i = 0; i < emptyCells.Count; i++)
             {
-                ShipCell c = emptyCells[i];
-                int cx = c.GridPosition.x;
-                int cy = c.GridPosition.y;
+                ShipCell cell = emptyCells[i];
+                int cx = cell.GridPosition.x;
+                int cy = cell.GridPosition.y;
                 switch (fd.shipBuildIndex)
                 {
                     case 0:
@@ -1248,7 +1247,7 @@ public class Ship : MonoBehaviour
 
     public ModulePlacement CanPlace(int x, int y, int sizeX, int sizeY, Module m)
     {
-        ModuleTypes type = (ModuleTypes)m.moduleType;
+        ModuleTypes type = m.moduleType;
 
         // Check out of bounds
         if (x < 0 || x + sizeX > m_grid.GetLength(0) || y < 0 || y + sizeY > m_grid.GetLength(1))
@@ -1339,7 +1338,7 @@ public class Ship : MonoBehaviour
 
     public void ClearModule(Module m)
     {
-        // The state before the change is captured here but is not used in the visible code.
+        // The state before the change is captured here but is not used.
         string before = GetShipSaveData();
         List<ShipCell> cellsForModule = new List<ShipCell>();
 
@@ -1475,10 +1474,10 @@ public class Ship : MonoBehaviour
                         {
                             m_guns.Add(gun);
                         }
-                        Engine e = m as Engine;
-                        if (e != null)
+                        Engine engine = m as Engine;
+                        if (engine != null)
                         {
-                            m_engines.Add(e);
+                            m_engines.Add(engine);
                         }
                         if (m.GetComponent<ShieldModule>() != null)
                         {
@@ -1538,8 +1537,7 @@ public class Ship : MonoBehaviour
 
             if (fd.isThirdShipBuild && manual)
             {
-                BuildFaults fault = IsBattleReady();
-                if (fault == BuildFaults.Valid)
+                if (IsBattleReady() == BuildFaults.Valid)
                 {
                     fd.OnShipModifyComplete();
                 }
@@ -1564,7 +1562,7 @@ public class Ship : MonoBehaviour
 
     private void SpawnUIPowerParticle(Module m)
     {
-        GameObject go = Instantiate(m_uiPowerParticle) as GameObject;
+        GameObject go = Instantiate(m_uiPowerParticle);
         go.transform.position = m.transform.position + new UnityEngine.Vector3(0, 0, -10);
     }
 
@@ -1661,7 +1659,7 @@ public class Ship : MonoBehaviour
     {
         m_powerUse -= m.powerUsage;
         m_powerGain -= m.powerGeneration;
-        if (m_battleStarted && m_side == 9)
+        if (m_battleStarted && m_side == ShipSide.Hero)
         {
             SetUIPowerPercentage();
         }
@@ -1753,11 +1751,11 @@ public class Ship : MonoBehaviour
 
     public string GetShipSaveData()
     {
-        Dictionary<string, object> o = new Dictionary<string, object>();
+        Dictionary<string, object> saveData = new Dictionary<string, object>();
         List<string> cells = new List<string>();
-        o["blueprint"] = m_blueprint.name;
-        o["modMask"] = m_modMask;
-        o["version"] = Settings.Instance.applicationVersionHACK;
+        saveData["blueprint"] = m_blueprint.name;
+        saveData["modMask"] = m_modMask;
+        saveData["version"] = Settings.Instance.applicationVersionHACK;
 
         for (int x = 0; x < m_grid.GetLength(0); x++)
         {
@@ -1766,24 +1764,24 @@ public class Ship : MonoBehaviour
                 cells.Add(m_grid[x, y].GetSaveData());
             }
         }
-        o["cells"] = cells;
+        saveData["cells"] = cells;
 
         // The save holds the blueprint name, the mod mask, the version and one serialized entry
         // per cell, in x-major order.
-        return JsonConvert.SerializeObject(o, Newtonsoft.Json.Formatting.None);
+        return JsonConvert.SerializeObject(saveData, Newtonsoft.Json.Formatting.None);
     }
 
     public void LoadData(string dataString, bool isBattle = false, bool isReroll = false)
     {
         ClearPowerUse();
-        Dictionary<string, object> o = JsonConvert.DeserializeObject<Dictionary<string, object>>(dataString);
-        m_blueprint = BlueprintDatabase.Instance.GetBlueprint((string)o["blueprint"]);
+        Dictionary<string, object> saveData = JsonConvert.DeserializeObject<Dictionary<string, object>>(dataString);
+        m_blueprint = BlueprintDatabase.Instance.GetBlueprint((string)saveData["blueprint"]);
         LoadBlueprint(m_blueprint, isBattle, isReroll);
         IntVector2 moduleOffset = new IntVector2(0, 0);
 
         // Saves from before 1.1.0, or saves with no version at all, are shifted by the blueprint's
         // offset fix so their modules land on the current grid.
-        if (!o.ContainsKey("version") || ConfigLoader.UpdateNeeded((string)o["version"], "1.1.0"))
+        if (!saveData.ContainsKey("version") || ConfigLoader.UpdateNeeded((string)saveData["version"], "1.1.0"))
         {
             moduleOffset = m_blueprint.GetModuleOffsetFix();
         }
@@ -1793,9 +1791,9 @@ public class Ship : MonoBehaviour
         m_destroyedModuleSlotCount = 0;
         m_totalModuleSlotCount = 0;
 
-        if (o.ContainsKey("cells"))
+        if (saveData.ContainsKey("cells"))
         {
-            List<string> cells = ((Newtonsoft.Json.Linq.JArray)o["cells"]).ToObject<List<string>>();
+            List<string> cells = ((Newtonsoft.Json.Linq.JArray)saveData["cells"]).ToObject<List<string>>();
             foreach (string c in cells)
             {
                 Dictionary<string, object> cell = JsonConvert.DeserializeObject<Dictionary<string, object>>(c);
@@ -1848,12 +1846,12 @@ public class Ship : MonoBehaviour
             PowerMeter.Instance.powerIndicatorRotation = m_powerDelta * 360f;
         }
 
-        float powerUse = 1 - (powerPercentage);
+        float unpoweredShare = 1 - (powerPercentage);
         // The ship is powered only for the part of each cycle where the phase exceeds 1 minus the
         // gain/use ratio. With gain 6 and use 8 the ratio is 0.75, so modules run while the phase
         // is above 0.25, which is three quarters of every cycle. A ratio of 1 or more keeps the
         // ship powered for the whole cycle.
-        m_hasPower = m_powerDelta > powerUse;
+        m_hasPower = m_powerDelta > unpoweredShare;
         m_offlineEffect.SetActive(!m_hasPower);
         // Modules are enabled or disabled only when the power state flips, not on every frame.
         // This matters because each switch also recalculates engine force and velocity caps.
@@ -2011,23 +2009,23 @@ public class Ship : MonoBehaviour
                 Effect explosion = m_finalDestructionExplosionSmall;
                 // The explosion size is chosen by grid area. For example, 6 by 10 = 60 cells gives
                 // the large explosion.
-                float size = gridSize.x * gridSize.y;
-                if (size >= 30)
+                float gridArea = gridSize.x * gridSize.y;
+                if (gridArea >= 30)
                 {
                     explosion = m_finalDestructionExplosionMedium;
                 }
-                if (size >= 60)
+                if (gridArea >= 60)
                 {
                     explosion = m_finalDestructionExplosionLarge;
                 }
-                if (size >= 136)
+                if (gridArea >= 136)
                 {
                     explosion = m_finalDestructionExplosionGiant;
                 }
-                Effect e = EffectManager.Instance.SpawnExplosion(10f, explosion, transform.position);
-                if (e)
+                Effect explosionInstance = EffectManager.Instance.SpawnExplosion(10f, explosion, transform.position);
+                if (explosionInstance)
                 {
-                    e.follow = transform;
+                    explosionInstance.follow = transform;
                 }
                 m_isDestroyExploding = true;
             }
@@ -2200,13 +2198,13 @@ public class Ship : MonoBehaviour
                     // This pushes the ship perpendicular to the enemy and slightly away from it.
                     // The force scales with mass, so every ship gets the same acceleration from
                     // it.
-                    Vector2 test = new Vector2(desiredRelativeHeading.y, -desiredRelativeHeading.x) - desiredRelativeHeading * 0.2f;
-                    m_rigidbody.AddForce(test.normalized * (m_mass * 7));
+                    Vector2 dodgeDirection = new Vector2(desiredRelativeHeading.y, -desiredRelativeHeading.x) - desiredRelativeHeading * 0.2f;
+                    m_rigidbody.AddForce(dodgeDirection.normalized * (m_mass * 7));
                 }
                 else
                 {
-                    Vector2 test = new Vector2(-desiredRelativeHeading.y, desiredRelativeHeading.x) - desiredRelativeHeading * 0.2f;
-                    m_rigidbody.AddForce(test.normalized * (m_mass * 7));
+                    Vector2 dodgeDirection = new Vector2(-desiredRelativeHeading.y, desiredRelativeHeading.x) - desiredRelativeHeading * 0.2f;
+                    m_rigidbody.AddForce(dodgeDirection.normalized * (m_mass * 7));
                 }
             }
 
@@ -2255,9 +2253,9 @@ public class Ship : MonoBehaviour
             }
         }
     }
-    void UpdateEngineJets(float p)
+    void UpdateEngineJets(float throttle)
     {
-        m_engineScale += (p - m_engineScale) * Time.deltaTime * 4f;
+        m_engineScale += (throttle - m_engineScale) * Time.deltaTime * 4f;
         for (int i = 0; i < m_engineJets.Count; i++)
         {
             m_engineJets[i].UpdateBurn(m_speedBoosts.Count > 0);
@@ -2303,8 +2301,8 @@ public class Ship : MonoBehaviour
             }
             // The torque fades linearly once the ship is within 15 degrees of the enemy. At 7.5
             // degrees it uses half the torque.
-            float rat = Mathf.Clamp(Mathf.Abs(m_relativeAngleToEnemy) / 15f, 0f, 1f);
-            m_rigidbody.AddTorque(m_torque * dir * rat * turnBoost);
+            float torqueScale = Mathf.Clamp(Mathf.Abs(m_relativeAngleToEnemy) / 15f, 0f, 1f);
+            m_rigidbody.AddTorque(m_torque * dir * torqueScale * turnBoost);
         }
     }
 
@@ -2349,10 +2347,10 @@ public class Ship : MonoBehaviour
         // The chance of a sudden total explosion is the base value plus a term that is negative
         // until half of the slots are destroyed. For example, at 75% destroyed the multiplier is
         // applied to 0.25.
-        float ranFrom50Percent = ((float)m_destroyedModuleSlotCount / (float)m_totalModuleSlotCount) - 0.5f;
-        float ranValue = Settings.Instance.shipImminentDestructionBaseChange + (ranFrom50Percent * Settings.Instance.shipImminentDestructionMultiplier);
+        float destroyedBeyondHalf = ((float)m_destroyedModuleSlotCount / (float)m_totalModuleSlotCount) - 0.5f;
+        float explodeChance = Settings.Instance.shipImminentDestructionBaseChange + (destroyedBeyondHalf * Settings.Instance.shipImminentDestructionMultiplier);
 
-        if (!m_imminentExploded && Random.value < ranValue)
+        if (!m_imminentExploded && Random.value < explodeChance)
         {
             ImminentExplode();
         }
@@ -2397,11 +2395,11 @@ public class Ship : MonoBehaviour
             m_engineTotalTurn = baseTurnPower + m_engines.Select(e => e.turnSpeed).DefaultIfEmpty(0).Sum();
         }
 
-        int engineCount = m_engines.Where(e => e.isEnabled).Sum(e => e.size.x * e.size.y);
+        int enabledEngineArea = m_engines.Where(e => e.isEnabled).Sum(e => e.size.x * e.size.y);
         float enginePercent = 0f;
         if (m_totalEngineArea != 0)
         {
-            enginePercent = ((float)engineCount / (float)m_totalEngineArea) * 0.75f;
+            enginePercent = ((float)enabledEngineArea / (float)m_totalEngineArea) * 0.75f;
         }
 
         // A quarter of the total engine force is always available, and the other three quarters
@@ -2756,21 +2754,19 @@ public class Ship : MonoBehaviour
         // The hard-currency cost falls in proportion to the soft currency already paid. Paying
         // half of the cost, for example, halves the hard cost.
         float hardMul = 1f - (float)softAmount / (float)maxCost;
-        int result = Mathf.CeilToInt(hardCost * hardMul);
-
-        return result;
+        return Mathf.CeilToInt(hardCost * hardMul);
     }
 
     public IntVector2 GetCellPos(UnityEngine.Vector2 pos)
     {
-        UnityEngine.Vector2 trans = transform.InverseTransformPoint(pos.x, pos.y, 0);
+        UnityEngine.Vector2 localPos = transform.InverseTransformPoint(pos.x, pos.y, 0);
 
-        trans.x += m_grid.GetLength(0) / 2f;
-        trans.y += m_grid.GetLength(1) / 2f;
+        localPos.x += m_grid.GetLength(0) / 2f;
+        localPos.y += m_grid.GetLength(1) / 2f;
 
         IntVector2 cell = new IntVector2();
-        cell.x = (int)Mathf.Clamp(trans.x, 0, m_grid.GetLength(0) - 1);
-        cell.y = (int)Mathf.Clamp(trans.y, 0, m_grid.GetLength(1) - 1);
+        cell.x = (int)Mathf.Clamp(localPos.x, 0, m_grid.GetLength(0) - 1);
+        cell.y = (int)Mathf.Clamp(localPos.y, 0, m_grid.GetLength(1) - 1);
         return cell;
     }
 
@@ -2856,24 +2852,24 @@ public class Ship : MonoBehaviour
         return m_undoList.Count > 0;
     }
 
-    public List<ShipCell> GetNeighbourCells(ShipCell pos)
+    public List<ShipCell> GetNeighbourCells(ShipCell cell)
     {
         List<ShipCell> cells = new List<ShipCell>();
-        if (pos.GridPosition.x > 0)
+        if (cell.GridPosition.x > 0)
         {
-            cells.Add(m_grid[pos.GridPosition.x - 1, pos.GridPosition.y]);
+            cells.Add(m_grid[cell.GridPosition.x - 1, cell.GridPosition.y]);
         }
-        if (pos.GridPosition.x < m_blueprint.width - 1)
+        if (cell.GridPosition.x < m_blueprint.width - 1)
         {
-            cells.Add(m_grid[pos.GridPosition.x + 1, pos.GridPosition.y]);
+            cells.Add(m_grid[cell.GridPosition.x + 1, cell.GridPosition.y]);
         }
-        if (pos.GridPosition.y > 0)
+        if (cell.GridPosition.y > 0)
         {
-            cells.Add(m_grid[pos.GridPosition.x, pos.GridPosition.y - 1]);
+            cells.Add(m_grid[cell.GridPosition.x, cell.GridPosition.y - 1]);
         }
-        if (pos.GridPosition.y < m_blueprint.height - 1)
+        if (cell.GridPosition.y < m_blueprint.height - 1)
         {
-            cells.Add(m_grid[pos.GridPosition.x, pos.GridPosition.y + 1]);
+            cells.Add(m_grid[cell.GridPosition.x, cell.GridPosition.y + 1]);
         }
 
         return cells;

@@ -33,10 +33,10 @@ public class ShipCell : MonoBehaviour
     }
 
     //-------------------------------------------------------------------------
-    public void SetShip( Ship s )
+    public void SetShip( Ship ship )
     {
-        m_ship = s;
-        m_side = s.side;
+        m_ship = ship;
+        m_side = ship.side;
     }
 
     //-------------------------------------------------------------------------
@@ -52,9 +52,9 @@ public class ShipCell : MonoBehaviour
     }
 
     //-------------------------------------------------------------------------
-    public virtual void SetModule( Module m, bool isRoot = false )
+    public virtual void SetModule( Module module, bool isRoot = false )
     {
-        m_module = m;
+        m_module = module;
 
         if( isRoot )
         {
@@ -92,22 +92,22 @@ public class ShipCell : MonoBehaviour
     }
 
     //-------------------------------------------------------------------------
-    public bool CanPlaceType( ModuleTypes m )
+    public bool CanPlaceType( ModuleTypes types )
     {
-        return HasModuleFlag( m );
+        return HasModuleFlag( types );
     }
 
     //-------------------------------------------------------------------------
-    private bool HasModuleFlag( ModuleTypes m )
+    private bool HasModuleFlag( ModuleTypes types )
     {
         // True if any of the given flags is accepted, not necessarily all of them.
-        return ( 0 < ( m_moduleTypeFlags & m ) );
+        return ( 0 < ( m_moduleTypeFlags & types ) );
     }
 
     //-------------------------------------------------------------------------
-    public void SetModuleFlags( ModuleTypes t )
+    public void SetModuleFlags( ModuleTypes flags )
     {
-        m_moduleTypeFlags = t;
+        m_moduleTypeFlags = flags;
         UpdateGraphics();
     }
 
@@ -118,15 +118,15 @@ public class ShipCell : MonoBehaviour
     }
 
     //-------------------------------------------------------------------------
-    public void SetModuleFlag( ModuleTypes m, bool value )
+    public void SetModuleFlag( ModuleTypes flag, bool value )
     {
         if( value )
         {
-            m_moduleTypeFlags |= m;
+            m_moduleTypeFlags |= flag;
         }
         else
         {
-            m_moduleTypeFlags = ( m_moduleTypeFlags & ~m );
+            m_moduleTypeFlags = ( m_moduleTypeFlags & ~flag );
         }
         UpdateGraphics();
     }

@@ -18,8 +18,8 @@ public class StopTurnToEnemy : ShipMovementState
             // World velocity expressed in the ship's axes, reversed.
             Vector2 up = owner.transform.up;
             Vector2 right = new Vector2(up.y, -up.x);
-            Vector2 v = body.velocity;
-            m_relativeDirection = -new Vector2(v.x * right.x + v.y * right.y, v.x * up.x + v.y * up.y).normalized;
+            Vector2 velocity = body.velocity;
+            m_relativeDirection = -new Vector2(velocity.x * right.x + velocity.y * right.y, velocity.x * up.x + velocity.y * up.y).normalized;
         }
 
         m_relativeAngle = CalculateRelativeAngleToTarget(owner, target);

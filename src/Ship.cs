@@ -275,7 +275,7 @@ public class Ship : MonoBehaviour
     void Start()
     {
         // A small random z offset per ship keeps the draw order stable when ships overlap.
-        transform.position += new Vector3(0, 0, Random.Range(-0.1f, 0.1f));
+        transform.position += new Vector3(0, 0, Random.Range(SHIP_MOD_Z, 0.1f));
         CalculateMinMaxRanges();
 
         AddMovements();

@@ -77,10 +77,10 @@ public class HelpModuleDrag:NonPersistentSingleton<HelpModuleDrag>
 
 		m_sequence.Append(HOTween.To(transform, 0.1f, "localScale", new Vector3(1.4f,1.4f,1.4f)));
 		m_sequence.Append(HOTween.To(transform, 0.1f, "position", start.position));
-		// Append returns the sequence length so far; inserting at v-0.4 runs the shrink over the
-		// same 0.4s as the fade-in.
-		float v = m_sequence.Append(HOTween.To(m_image, 0.4f, "color", new Color(1f,1f,1f,1f), false, EaseType.EaseOutQuad, 0f));
-		m_sequence.Insert(v-0.4f, HOTween.To(transform, 0.4f, "localScale", new Vector3(1f,1f,1f), false, EaseType.EaseOutQuad, 0f));
+		// Append returns the sequence length so far; inserting at fadeEnd-0.4 runs the shrink over
+		// the same 0.4s as the fade-in.
+		float fadeEnd = m_sequence.Append(HOTween.To(m_image, 0.4f, "color", new Color(1f,1f,1f,1f), false, EaseType.EaseOutQuad, 0f));
+		m_sequence.Insert(fadeEnd-0.4f, HOTween.To(transform, 0.4f, "localScale", new Vector3(1f,1f,1f), false, EaseType.EaseOutQuad, 0f));
 		
 		m_sequence.AppendInterval (0.5f);
 		m_sequence.Append(HOTween.To(transform, 1.5f, "position", stopPos, false, EaseType.EaseInOutQuad, 0f));
@@ -88,8 +88,8 @@ public class HelpModuleDrag:NonPersistentSingleton<HelpModuleDrag>
 		m_sequence.AppendInterval (0.5f);
 		// Fade out while growing back to 1.4, matching the loop's opening scale so the restart is
 		// not visible.
-		v = m_sequence.Append(HOTween.To(m_image, 0.4f, "color", new Color(1f,1f,1f,0f), false, EaseType.EaseInQuad, 0f));
-		m_sequence.Insert(v-0.4f, HOTween.To(transform, 0.4f, "localScale", new Vector3(1.4f,1.4f,1.4f), false, EaseType.EaseInQuad, 0f));
+		fadeEnd = m_sequence.Append(HOTween.To(m_image, 0.4f, "color", new Color(1f,1f,1f,0f), false, EaseType.EaseInQuad, 0f));
+		m_sequence.Insert(fadeEnd-0.4f, HOTween.To(transform, 0.4f, "localScale", new Vector3(1.4f,1.4f,1.4f), false, EaseType.EaseInQuad, 0f));
 		m_sequence.loops = int.MaxValue;
 		m_sequence.Play ();
 		
@@ -134,12 +134,11 @@ public class HelpModuleDrag:NonPersistentSingleton<HelpModuleDrag>
 	/// </summary>
 	private Vector3 TransferCoordinates(Vector3 pos)
 	{
-		Camera uiCam = Camera.main;
-		Camera shipCam = GameObject.Find ("UI Camera").GetComponent<Camera> ();
-		Vector3 screenPos = uiCam.WorldToScreenPoint (pos);
-		Vector3 newPos = shipCam.ScreenToWorldPoint (screenPos);
+		Camera mainCam = Camera.main;
+		Camera uiCam = GameObject.Find ("UI Camera").GetComponent<Camera> ();
+		Vector3 screenPos = mainCam.WorldToScreenPoint (pos);
 		
-		return newPos;
+		return uiCam.ScreenToWorldPoint (screenPos);
 	}
 
 	public bool IsPlaying()

@@ -164,26 +164,26 @@ public class Shipyard : BehaviourSingleton<Shipyard>
         m_slotsOpen = i;
 	}
 
-    private void SaveShipOnServer(int i, bool battleReady)
+    private void SaveShipOnServer(int slot, bool battleReady)
     {
 		// The current nickname is stamped onto the slot before every upload.
-		m_slotDatas[i].playerName = PlayerData.nickname;
-        string data = JsonConvert.SerializeObject(m_slotDatas[i]);
+		m_slotDatas[slot].playerName = PlayerData.nickname;
+        string data = JsonConvert.SerializeObject(m_slotDatas[slot]);
         DebugWrapper.Log("SlotData: " + data);
-		ServerManager.Instance.UploadShip(data, i,battleReady);
+		ServerManager.Instance.UploadShip(data, slot,battleReady);
 	}
 
-	public void SaveShipToBulk(int i, int rating)
+	public void SaveShipToBulk(int slot, int rating)
 	{
 	}
 
 	/// <summary>
 	/// Sends ShipBuiltEvent only when the main data actually differs; returns whether it did.
 	/// </summary>
-	public bool SetSlotMain (string data, int i)
+	public bool SetSlotMain (string data, int slot)
 	{
-		bool shipChanged = m_slotDatas [i].main != data;
-		m_slotDatas [i].main = data;
+		bool shipChanged = m_slotDatas [slot].main != data;
+		m_slotDatas [slot].main = data;
 		if (shipChanged) 
 		{
 			EventManager.Send(new ShipBuiltEvent ());
@@ -202,10 +202,10 @@ public class Shipyard : BehaviourSingleton<Shipyard>
         m_slotDatas[slot].canSell = value;
     }
 
-    public bool SetSlotSupport(string data, int i)
+    public bool SetSlotSupport(string data, int slot)
 	{
-		bool shipChanged = m_slotDatas [i].support != data;
-		m_slotDatas [i].support = data;
+		bool shipChanged = m_slotDatas [slot].support != data;
+		m_slotDatas [slot].support = data;
 		if (shipChanged)
 		{
 			EventManager.Send (new ShipBuiltEvent ());
@@ -246,8 +246,7 @@ public class Shipyard : BehaviourSingleton<Shipyard>
 	/// </summary>
 	public SlotData GetSlotData(int slot)
 	{
-		SlotData rateData = m_slotDatas [slot];
-		return rateData;
+		return m_slotDatas [slot];
 	}
 
 	public class ShipBuiltEvent : EventManager.IEvent { }
@@ -288,13 +287,13 @@ public class Shipyard : BehaviourSingleton<Shipyard>
 		return m_iterationCounts[slot] += 1;
     }
 
-	internal int GetMods(int i)
+	internal int GetMods(int slot)
 	{
-		return m_slotDatas[i].mods;
+		return m_slotDatas[slot].mods;
 	}
 
-    internal void SetSlotMask(int i, int mask)
+    internal void SetSlotMask(int slot, int mask)
     {
-		m_slotDatas[i].mods = mask;
+		m_slotDatas[slot].mods = mask;
     }
 }

@@ -134,7 +134,7 @@ namespace UI.TechTree
 
 			// Starts at 1 for the top row and adds one per level that has modules, e.g. 10 such
 			// levels give 11.
-			int moduleCount = 1;
+			int rowCount = 1;
 
 			// Most relevant module for player's level (purchasable one or the nearest locked one)
 			int levelIndex = -1;
@@ -144,14 +144,14 @@ namespace UI.TechTree
 			for (int i = 1; i <= 50; i++)
 			{
 				// We get modules with required level equal to current level we're going through
-				List<Module> modulesOnLevel = (from Module e in modules
+				List<Module> modulesOnLevel = (from e in modules
 											   where e.requiredPlayerLevel == i
 											   select e).ToList();
 
 				// Do we have any modules on this level?
 				if (modulesOnLevel.Count > 0)
 				{
-					moduleCount++;
+					rowCount++;
 
 					bool weaponsPut = false;
 					bool defensePut = false;
@@ -165,16 +165,16 @@ namespace UI.TechTree
 						{
 							// The first level at or below the player's level that still holds a
 							// module not yet unlocked. Like the divisor below, this counts only
-							// levels with modules: moduleCount - 3 is k - 2 on the k-th of them.
+							// levels with modules: rowCount - 3 is k - 2 on the k-th of them.
 							if (levelIndex == -1 && !unlockedList.Contains(m.name))
 							{
 								// We're closing in to the most relevant level index
-								levelIndex = moduleCount - 3;
+								levelIndex = rowCount - 3;
 							}
 						}
 						else if (firstLockedIndex == -1)
 						{
-							firstLockedIndex = moduleCount - 3;
+							firstLockedIndex = rowCount - 3;
 						}
 
 						// A module whose flags span several groups gets a button in each matching
@@ -234,9 +234,9 @@ namespace UI.TechTree
 			yield return null;
 
 			// With no relevant or locked level, index is -1 and the clamp keeps ver at 1. E.g.
-			// index 4 and moduleCount 11 give 1 - 4/11 ≈ 0.64.
+			// index 4 and rowCount 11 give 1 - 4/11 ≈ 0.64.
 			int index = levelIndex >= 0 ? levelIndex : firstLockedIndex;
-			float ver = 1f - index / (float)moduleCount;
+			float ver = 1f - index / (float)rowCount;
 			ver = Mathf.Clamp01(ver);
 
 			// Hide loading
@@ -249,10 +249,10 @@ namespace UI.TechTree
 			m_isPopulating = false;
 		}
 
-		private void CreateTechButton(Transform container, Module m, int level)
+		private void CreateTechButton(Transform container, Module module, int level)
 		{
 			TechTreeButton button = Instantiate(m_techTemplate);
-			button.module = m;
+			button.module = module;
 			// worldPositionStays false keeps the prefab's local layout under the container.
 			button.transform.SetParent(container, false);
 			button.gameObject.SetActive(true);

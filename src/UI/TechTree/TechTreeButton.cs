@@ -108,9 +108,7 @@ namespace UI.TechTree
 
                         // The module becomes available once the player level reaches the required
                         // level, equality included.
-                        bool available = m_module.requiredPlayerLevel <= PlayerData.playerLevel;
-
-                        if (available)
+                        if (m_module.requiredPlayerLevel <= PlayerData.playerLevel)
                         {
                             m_lock.gameObject.SetActive(false);
                             m_unlock.gameObject.SetActive(true);
@@ -168,8 +166,7 @@ namespace UI.TechTree
                 }
                 else
                 {
-                    bool available = m_module.requiredPlayerLevel <= PlayerData.playerLevel;
-                    if (available)
+                    if (m_module.requiredPlayerLevel <= PlayerData.playerLevel)
                     {
                         // Only an available module gets a buy callback; a locked one shows its
                         // cost without a purchase action.

@@ -871,10 +871,10 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
         }
         else
         {
-            TutorialPopup p = Instantiate(m_popupPrefab);
-            p.text = localStr;
+            TutorialPopup popup = Instantiate(m_popupPrefab);
+            popup.text = localStr;
 
-            PopupManager.Instance.ShowCustomPopup(p, false);
+            PopupManager.Instance.ShowCustomPopup(popup, false);
         }
     }
 
@@ -984,9 +984,9 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
     public void ShowTapHint()
     {
         ShowDialog();
-        List<ShipCell> c = FindObjectOfType<Ship>().GetEmptyCells();
+        List<ShipCell> emptyCells = FindObjectOfType<Ship>().GetEmptyCells();
         // Assumes a Ship exists in the scene and has at least one empty cell; otherwise the lookup
-        // or c[0] throws.
-        NonPersistentSingleton<HelpModuleDrag>.Instance.ScaleAtPosition(c[0].gameObject.transform.position, true);
+        // or emptyCells[0] throws.
+        NonPersistentSingleton<HelpModuleDrag>.Instance.ScaleAtPosition(emptyCells[0].gameObject.transform.position, true);
     }
 }

@@ -53,8 +53,8 @@ public class FriendsList : MonoBehaviour
 
             // Height counts friends plus the player's own row; the invite-more row is not included
             // in the height.
-            int num = BehaviourSingleton<ServerManager>.Instance.friendData.Count + 1;
-            float height = num * m_friendTemplate.transform.GetComponent<RectTransform>().sizeDelta.y;
+            int rowCount = BehaviourSingleton<ServerManager>.Instance.friendData.Count + 1;
+            float height = rowCount * m_friendTemplate.transform.GetComponent<RectTransform>().sizeDelta.y;
             m_friendsContainer.sizeDelta = new Vector2(m_friendsContainer.sizeDelta.x, height);
         }
         else

@@ -52,12 +52,12 @@ public class IntroAnimator : MonoBehaviour
             }
         }
 
-        int num = m_currentTextShownLength;
-        if (num > m_currentText.Length)
+        int shownLength = m_currentTextShownLength;
+        if (shownLength > m_currentText.Length)
         {
-            num = m_currentText.Length;
+            shownLength = m_currentText.Length;
         }
-        m_text.text = m_currentText.Substring(0, num);
+        m_text.text = m_currentText.Substring(0, shownLength);
 	}
 
     public void AnimateFirstText()

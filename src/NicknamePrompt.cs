@@ -70,35 +70,35 @@ public class NicknamePrompt : NonPersistentSingleton<NicknamePrompt> {
 			NameFailed ("Choose gender");
 			return;
 		}
-		string str = m_inputField.text;
+		string nickname = m_inputField.text;
 		// Accepted names are 3 to 16 characters with no spaces.
-		if(str.Length <= 2) {
+		if(nickname.Length <= 2) {
 			NameFailed ("Name too short!");
 		}
-		else if (str.Length > 16) {
+		else if (nickname.Length > 16) {
 			NameFailed ("Name too long!");
-		} else if (str.Contains (" ")) {
+		} else if (nickname.Contains (" ")) {
 			NameFailed ("Name cannot contain a space!");
 		} else {
 			// Lowercases and maps digits to look-alike letters before filtering, so "t3st" is
 			// checked as "test".
-			string text = str.ToLower ();
-			text = text.Replace ("1", "i");
-			text = text.Replace ("3", "e");
-			text = text.Replace ("4", "a");
-			text = text.Replace ("5", "s");
-			text = text.Replace ("7", "t");
+			string normalized = nickname.ToLower ();
+			normalized = normalized.Replace ("1", "i");
+			normalized = normalized.Replace ("3", "e");
+			normalized = normalized.Replace ("4", "a");
+			normalized = normalized.Replace ("5", "s");
+			normalized = normalized.Replace ("7", "t");
 
 			// The black list rejects any substring match; the brown list rejects only the whole
 			// name.
 			for (int i = 0; i < m_blackList.Count; i++) {
-				if (text.Contains (m_blackList[i])) {
+				if (normalized.Contains (m_blackList[i])) {
 					NameFailed ("Name must not contain " + m_blackList[i]);
 					return;
 				}
 			}
 			for (int i = 0; i < m_brownList.Count; i++) {
-				if (text.Equals(m_brownList[i])) {
+				if (normalized.Equals(m_brownList[i])) {
 					NameFailed ("Name must not be " + m_brownList[i]);
 					return;
 				}
@@ -109,7 +109,7 @@ public class NicknamePrompt : NonPersistentSingleton<NicknamePrompt> {
 
 			UI.Popup.PopupManager.Instance.ShowLoadPopup ();
 
-            ServerManager.Instance.SetNickname (str);
+            ServerManager.Instance.SetNickname (nickname);
 		}
 	}
 }

@@ -25,19 +25,19 @@ public class TextNumberDotDivider : MonoBehaviour {
 	/// </summary>
 	public static string Convert(string str)
 	{
-		string num = "";
+		string result = "";
 		int iii = 1;
 
 		string subStr = "";
 		for (int i = str.Length - 1; i >= 0; i--)
 		{
 			subStr = str.Substring(i, 1);
-			num = subStr + (iii == 4 ?  "," : "") + num;
+			result = subStr + (iii == 4 ?  "," : "") + result;
 			if (iii == 4)
 				iii = 1;
 			iii++;
 		}
 
-		return num;
+		return result;
 	}
 }

@@ -31,14 +31,13 @@ public class FFASetup : NonPersistentSingleton<FFASetup>
     {
         if(PlayerData.FFATimer > 0)
         {
-            // The cooldown is shown as h:mm:ss, e.g. 3725.4 s gives 1:02:05; here totalTime
-            // becomes the seconds part after the % 60.
-            var totalTime = Mathf.FloorToInt(PlayerData.FFATimer);
+            // The cooldown is shown as h:mm:ss, e.g. 3725.4 s gives 1:02:05.
+            var seconds = Mathf.FloorToInt(PlayerData.FFATimer);
             var minutes = Mathf.FloorToInt(PlayerData.FFATimer / 60f);
             var hours = Mathf.FloorToInt(minutes / 60f);
             minutes = minutes % 60;
-            totalTime = totalTime % 60;
-            m_ffaButtonText.text = hours + ":" + StringUtil.WrapZeroFront(minutes.ToString(), 2) + ":" + StringUtil.WrapZeroFront(totalTime.ToString(), 2);
+            seconds = seconds % 60;
+            m_ffaButtonText.text = hours + ":" + StringUtil.WrapZeroFront(minutes.ToString(), 2) + ":" + StringUtil.WrapZeroFront(seconds.ToString(), 2);
             // Battle stays blocked while any cooldown remains, so the text is rewritten every
             // frame.
             m_ffaButton.interactable = false;

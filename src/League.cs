@@ -41,8 +41,7 @@ public class League : MonoBehaviour
         {
             // Fraction of the way from the current league's minimum to the next one's; minimums
             // 1000 and 1500 with rating 1200 give 0.4.
-            float rating = (PlayerData.rating - currentLeague.minRating) / (float)(nextLeague.minRating - currentLeague.minRating);
-            m_leagueProgress.fillAmount = rating;
+            m_leagueProgress.fillAmount = (PlayerData.rating - currentLeague.minRating) / (float)(nextLeague.minRating - currentLeague.minRating);
         }
 
         if (leagueNum != -1)

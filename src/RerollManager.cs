@@ -78,7 +78,7 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
 		// Only the "blueprint" key is read here, to get the support ship count.
 		Dictionary<string, object> blueprintDict = JsonConvert.DeserializeObject<Dictionary<string,object>>(m_enemyData.main, new JsonSerializerSettings(){TypeNameHandling = TypeNameHandling.None});
 		Blueprint blueprint = BehaviourSingleton<BlueprintDatabase>.Instance.GetBlueprint((string)blueprintDict["blueprint"]);
-		int cnt = blueprint.supportShipCount;
+		int supportShipCount = blueprint.supportShipCount;
 
 		m_ship = Instantiate(m_shipPrefab);
 		m_ship.mods = m_enemyData.mods;
@@ -101,16 +101,16 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
 
 		// Support ship modules are counted once per support slot, so one loaded support with 3
 		// lasers and a count of 2 adds 6 lasers.
-		if(!string.IsNullOrEmpty(m_enemyData.support) && cnt > 0) {
+		if(!string.IsNullOrEmpty(m_enemyData.support) && supportShipCount > 0) {
 			var support = Instantiate(m_shipPrefab);
 			support.mods = 0;
 			support.LoadData(m_enemyData.support, true, false);
-			var data = support.GetModuleDistributionData();
-			lasers += data[ModuleCategories.Energy] * cnt;
-			missiles += data[ModuleCategories.Missile] * cnt;
-			ballistics += data[ModuleCategories.Ballistic] * cnt;
-			shields += data[ModuleCategories.Shield] * cnt;
-			armors += data[ModuleCategories.Armor] * cnt;
+			var supportDistribution = support.GetModuleDistributionData();
+			lasers += supportDistribution[ModuleCategories.Energy] * supportShipCount;
+			missiles += supportDistribution[ModuleCategories.Missile] * supportShipCount;
+			ballistics += supportDistribution[ModuleCategories.Ballistic] * supportShipCount;
+			shields += supportDistribution[ModuleCategories.Shield] * supportShipCount;
+			armors += supportDistribution[ModuleCategories.Armor] * supportShipCount;
 			// The support ship is instantiated only to read its module counts.
 			Destroy(support.gameObject);
 		}
@@ -147,7 +147,7 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
 		float gridWithRatio = gridSize/((float) Screen.width/ (float)Screen.height);
 		float calculatedSize = Mathf.Max( gridWithRatio, m_ship.gridSize.y ) * 1.2f;
 
-		m_camera.transform.position = new Vector3(0, -((float)m_ship.gridSize.y)/3f, -15f);
+		m_camera.transform.position = new Vector3(0, -m_ship.gridSize.y/3f, -15f);
 		HOTween.To(m_camera, .5f, "orthographicSize", calculatedSize);
 	}
 

@@ -40,17 +40,15 @@ namespace Utils
             //bulk discount
             discount -= Settings.Instance.GetBPDiscount(bp.requiredLevel);
 
-            long p_cost = softCost;
-            float p_price = (float)hardCost * discount;
+            float hardPrice = (float)hardCost * discount;
 
             // The price covers only the soft currency the player still lacks. For example, holding
             // 300 of a 1000 soft cost leaves a ratio of 0.7, so a hard cost of 100 with no
             // discount gives 70.
-            float ratio = 1f - (float)softAmount / p_cost;
+            float ratio = 1f - (float)softAmount / softCost;
 
             // Rounds up, so any remaining shortfall costs at least 1 hard unit.
-            int cost = Mathf.CeilToInt(p_price * ratio);
-            return cost;
+            return Mathf.CeilToInt(hardPrice * ratio);
 
         }
     }

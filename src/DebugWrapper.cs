@@ -6,9 +6,9 @@ public class DebugWrapper {
 	/// <summary>
 	/// Both methods deliberately discard their argument.
 	/// </summary>
-	public static void Log(object o) {
+	public static void Log(object message) {
 	}
 	
-	public static void LogWarning(object o) {
+	public static void LogWarning(object message) {
 	}
 }

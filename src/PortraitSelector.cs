@@ -7,7 +7,7 @@ public class PortraitSelector : MonoBehaviour {
     [SerializeField] private Image m_female = null;
 
     /// <summary>
-    /// Any value other than Male, including Undefined, takes the female branch.
+    /// Any value other than Male, including None, takes the female branch.
     /// </summary>
     public void Choose(PlayerData.Genders gender) {
         if(gender == PlayerData.Genders.Male) {

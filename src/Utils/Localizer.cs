@@ -48,12 +48,12 @@ namespace Utils
                 LangData dataToSet = null;
 
                 string wantedLang = Application.systemLanguage.ToString();
-                foreach (var ld in m_languages)
+                foreach (var langData in m_languages)
                 {
                     // Case-insensitive match; if several entries match, the last one wins.
-                    if (ld.lang.ToLowerInvariant().Equals(wantedLang.ToLowerInvariant()))
+                    if (langData.lang.ToLowerInvariant().Equals(wantedLang.ToLowerInvariant()))
                     {
-                        dataToSet = ld;
+                        dataToSet = langData;
                     }
                 }
 
@@ -97,10 +97,10 @@ namespace Utils
 			}
 
 			// Add language data to langlist
-			LangData ld = new LangData();
-			ld.lang = language;
-			ld.strings = tempDictionary;
-			m_languages.Add(ld);
+			LangData langData = new LangData();
+			langData.lang = language;
+			langData.strings = tempDictionary;
+			m_languages.Add(langData);
 		}
 
 		/// <summary>

@@ -116,7 +116,7 @@ namespace Data
                     ShipBuilding.Modules.Module current = enumerator.Current;
                     // Categories are treated as bit flags, so a module matches when it shares any
                     // bit with the request; a request for several flags returns their union.
-                    if ((current.gategory & category) > 0)
+                    if ((current.category & category) > 0)
                     {
                         modules.Add(current);
                     }

@@ -315,7 +315,6 @@ namespace ShipBuilding.Modules
 
         #region properties
 
-        public ModuleCategories gategory          { get { return m_category; } }
         public int side                 { get { return m_side; } }
         public virtual void SetSide (int value)
         {
